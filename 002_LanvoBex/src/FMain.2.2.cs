@@ -1,0 +1,9 @@
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+
+namespace LanvoBex
+{
+    partial class FMain
+    {
+    }
+}
