@@ -149,7 +149,7 @@ namespace Argo.Protocols
         Rp, Rp_T1, Rp_T2, Rp_T3, Rp_T4,
         Rm, Rm_T1, Rm_T2, Rm_T3, Rm_T4,
         U, I, In, Cos, P, Q, F, S,
-        Tarif, Temperature, Reserve, Flags
+        Tarif, MagnetAndSeals, ShortStatus, Flags
     }
 
     /// <summary>Описание архива счетчика: период, длина записи, адрес и состав параметров.</summary>
