@@ -5,15 +5,9 @@ using System.Windows.Forms;
 using System.IO;
 using System.Collections;
 
-using DevExpress.XtraEditors.DXErrorProvider;
-using DevExpress.XtraScheduler;
-using SmartOn.ConnectiveClass;
-using SmartOn.Classes;
-using SmartOn.TypeSchedules;
 using Argo.Protocols;
 using System.Net.Sockets;
 using System.Threading;
-using DevExpress.XtraGrid.Views.BandedGrid;
 
 namespace LanvoBex
 {

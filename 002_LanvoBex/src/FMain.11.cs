@@ -7,10 +7,7 @@ using System.Windows.Forms;
 using Argo;
 using Argo.Protocols;
 using System.Data;
-using Argo.Tables;
-using Argo.Utils;
-using Argo.Settings;
-using FileManager = Argo.FileManager;
+using static Argo.Utils;
 
 
 namespace LanvoBex
@@ -116,8 +113,6 @@ namespace LanvoBex
             }
 
         }
-
-        public int TimeOut;
 
         /// <summary>
         /// Resets the editor to defaults for a new frame in the currently shown group; the row is

@@ -1,9 +1,7 @@
 using Argo;
 using Argo.Protocols;
-using Argo.Utils;
+using static Argo.Utils;
 using Microsoft.Win32;
-using Modbus.IO;
-using SmartOn;
 using System;
 using System.Collections.Generic;
 using System.Data;

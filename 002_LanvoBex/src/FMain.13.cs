@@ -3,12 +3,10 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Argo.Com.ZETLab;
 using Argo.Protocols;
 using Argo;
 using Argo.Devices.SmartOn;
-using Argo.Com;
-using Argo.Utils;
+using static Argo.Utils;
 using Argo.Checksums;
 
 namespace LanvoBex

@@ -5,18 +5,12 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using System.Xml;
 
-using Argo.Utils;
-using Argo.Devices.a3xx;
-using Argo.Devices.SmartOn.SegaEE.Config;
-using Argo.Exchange;
+using static Argo.Utils;
 using Argo.Devices;
-using DevSet = Argo.Devices.SmartOn.SegaEE.Config;
-using Helpers;
 using DevExpress.XtraEditors;
 using Argo;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Mask;
-using DevExpress.XtraEditors.Registrator;
 
 using System.Data;
 

@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Data;
 using Argo.Devices;
 using Argo.Devices.SmartOn;
-using SmartOn_Config;
 using System.Collections.Generic;
 using System.Text;
 using DevExpress.XtraEditors;

@@ -18,12 +18,9 @@ using DevExpress.XtraEditors.Controls;
 using System.Collections;
 using System.Runtime;
 using Modbus.Device;
-using Modbus.Data;
-using Modbus.Utility;
 using System.Data;
 using DevExpress.XtraGrid;
 using DevExpress.XtraEditors;
-using Argo.Devices.SmartOn.MEWorks;
 
 namespace LanvoBex
 {

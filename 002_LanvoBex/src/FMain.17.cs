@@ -1,9 +1,5 @@
 using DevExpress.XtraEditors;
 using Microsoft.CSharp.RuntimeBinder;
-using Modbus.Utility;
-using SDevice.Classes.Prim;
-using SmartOn.Classes;
-using SmartOnEE_Config;
 using System;
 using System.CodeDom.Compiler;
 using System.Data.OleDb;
@@ -119,7 +115,7 @@ namespace LanvoBex
             public string Name;//Измеряемый параметр
             public string EI;//Единица измерения/ текстовое состояние
             public double K;//множитель перевода в физическую величину
-            public bool ForwardRead;
+            public bool Znak;//знаковая величина
             public string Value;//текущее значение измеряемой величины 
             public MapRegister(ushort _adr, ushort _len, string _name, double _k, string _ei, bool _zn = false)
             {
@@ -128,7 +124,7 @@ namespace LanvoBex
                 Name = _name;
                 EI = _ei;
                 K = _k;
-                ForwardRead = _zn;
+                Znak = _zn;
                 Value = "";
             }
         }

@@ -3,8 +3,6 @@ using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
-using LanvoBex.CAD;
-using LanvoBex.MVD;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,9 +14,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Modbus.Device;
-using Modbus.IO;
-using Modbus.Utility;
-using SmartOnLib;
 
 namespace LanvoBex
 {

@@ -1,12 +1,8 @@
 using System.Windows.Forms;
 using Argo;
 using Argo.Protocols;
-using Argo.Tables;
-using Argo.Utils;
-using Argo.Settings;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using Argo.Extensions.TransformContent;
 namespace LanvoBex
 {
     public partial class FMain : Form

@@ -7,7 +7,6 @@ using Argo.Devices.SmartOn;
 using System.IO.Ports;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraEditors.Controls;
-using DataSmartOn;
 using System.Threading;
 using System.Linq;
 using System.Data;

@@ -9,7 +9,6 @@ using Argo.Devices.SmartOn;
 using System.Data.OleDb;
 using DevExpress.XtraEditors;
 using DevExpress.Utils;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraEditors.Repository;
 
 namespace LanvoBex

@@ -12,7 +12,6 @@ using System.Xml;
 using DevExpress.XtraEditors.Controls;
 using Argo.Protocols;
 using DevExpress.XtraEditors;
-using DevExpress.XtraScheduler;
 
 namespace LanvoBex
 {

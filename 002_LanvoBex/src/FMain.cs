@@ -8,10 +8,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Scrolling;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
-using DevExpress.XtraScheduler;
-using DevExpress.XtraSplashScreen;
 using DevExpress.XtraTab;
 
 using Argo;
@@ -34,7 +30,6 @@ namespace LanvoBex
         public int lBufPower = 162;
         public int[] ArraySpeed = { 115200, 57600, 38400, 28800, 19200, 9600, 4800, 2400, 1200, 600, 300 };
         public string[] FCOM = { "8N1", "8O1", "8E1" };
-        public enum ConnectionType { COMPort, Socket, None }
         public ConnectionType TypeConnect = ConnectionType.COMPort;
         public string IP = "127.0.0.1"; public int IPPort = 5000;
 
@@ -50,7 +45,6 @@ namespace LanvoBex
 
         #region Вспомогательные параметры работы
 
-        enum ReadFrom { None, Device, Bufer };                     // источник чтения
         ReadFrom RFrom = ReadFrom.None;
         public string DefaultPassword = string.Empty;
         public bool Connected = false;
