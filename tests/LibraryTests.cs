@@ -183,7 +183,7 @@ namespace Tests
         public void UnknownCommand_AnswersCode1()
         {
             SmartOn s = Connected(0);
-            Bin2 answer = _io.Query_Execution(new Bin2 { DS = s.NetAdress, Code = 0x50 }) as Bin2;
+            Bin2 answer = _io.Query_Execution(new Bin2 { DS = s.NetAdress, Code = 0x41 }) as Bin2;
             Assert.Equal(1, answer.Code);
         }
     }

@@ -10,12 +10,14 @@ using Argo.Protocols;
 
 namespace MeterSim
 {
-    /// <summary>Параметры стенд-ина (командная строка: [порт] [--dcc] [--image файл] [--session секунды]).</summary>
+    /// <summary>Параметры стенд-ина (командная строка: [порт] [--dcc] [--image файл] [--session секунды] [--serial порт]).</summary>
     public class MeterOptions
     {
         public bool Dcc;
         public string ImageFile;
         public int SessionSeconds = 60;
+        /// <summary>TCP-порт последовательной стороны (UART2, Meter.Serial.cs): -1 — нет, 0 — любой свободный.</summary>
+        public int SerialPort = -1;
 
         /// <summary>Разбор командной строки; возвращает порт (по умолчанию 5000).</summary>
         public static int Parse(string[] args, out MeterOptions options)
@@ -27,6 +29,7 @@ namespace MeterSim
                 if (args[i] == "--dcc") options.Dcc = true;
                 else if (args[i] == "--image") options.ImageFile = args[++i];
                 else if (args[i] == "--session") options.SessionSeconds = int.Parse(args[++i]);
+                else if (args[i] == "--serial") options.SerialPort = int.Parse(args[++i]);
                 else port = int.Parse(args[i]);
             }
             return port;
@@ -56,6 +59,7 @@ namespace MeterSim
             Dcc = Options.Dcc;
             InitMemory(Options.ImageFile);
             RegisterCore();
+            RegisterSerial();
             RegisterMemory();
             RegisterService();
             if (Dcc)

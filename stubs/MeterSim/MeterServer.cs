@@ -1,5 +1,6 @@
 // Стенд-ин (заменитель) счетчика SmartOn и концентратора (ССЧ): TCP-сервер на 127.0.0.1.
 // Принимает повторные и одновременные соединения; состояние устройства (Meter) общее и переживает переподключения.
+// Порт — канал UART1 (Bin2); с MeterOptions.SerialPort еще порт последовательной стороны — канал UART2 (Bin2 или Modbus RTU).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -12,6 +13,7 @@ namespace MeterSim
     public class MeterServer
     {
         private readonly TcpListener _listener;
+        private readonly TcpListener _serial;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private volatile bool _stopped;
 
@@ -20,42 +22,56 @@ namespace MeterSim
         {
             Meter = new Meter(options);
             _listener = new TcpListener(IPAddress.Loopback, port);
+            if (Meter.Options.SerialPort >= 0)
+                _serial = new TcpListener(IPAddress.Loopback, Meter.Options.SerialPort);
         }
 
         public Meter Meter { get; private set; }
         public int Port { get; private set; }
+        /// <summary>Порт последовательной стороны (после Start).</summary>
+        public int SerialPort { get; private set; }
 
         public void Start()
         {
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(Accept) { IsBackground = true }.Start();
+            new Thread(() => Accept(_listener, Meter.TcpChannel)) { IsBackground = true }.Start();
+            if (_serial == null)
+                return;
+            _serial.Start();
+            SerialPort = ((IPEndPoint)_serial.LocalEndpoint).Port;
+            new Thread(() => Accept(_serial, Meter.SerialChannel)) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
             _stopped = true;
             _listener.Stop();
+            if (_serial != null)
+                _serial.Stop();
             lock (_clients)
                 foreach (TcpClient c in _clients)
                     c.Close();
         }
 
-        private void Accept()
+        private void Accept(TcpListener listener, int channel)
         {
             while (!_stopped)
             {
                 TcpClient client;
-                try { client = _listener.AcceptTcpClient(); }
+                try { client = listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
                 lock (_clients)
                     _clients.Add(client);
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                new Thread(() => Serve(client, channel)) { IsBackground = true }.Start();
             }
         }
 
-        /// <summary>Собирает кадры Bin2 из потока (синхронизация по 0xB2) и отвечает на каждый.</summary>
-        private void Serve(TcpClient client)
+        /// <summary>
+        /// Собирает кадры Bin2 из потока (синхронизация по 0xB2) и отвечает на каждый; в канале Modbus — запросы
+        /// RTU по 8 байтов (функции 03, 04, 06), синхронизация по CRC.
+        /// </summary>
+        private void Serve(TcpClient client, int channel)
         {
             byte[] buf = new byte[Bin2.HeadLength + 0x10000 + 2];
             int count = 0;
@@ -70,14 +86,15 @@ namespace MeterSim
                     count += n;
                     while (count > 0)
                     {
-                        int start = Array.IndexOf(buf, Bin2.Start, 0, count);
+                        bool modbus = Meter.ModbusOn(channel);
+                        int start = modbus ? 0 : Array.IndexOf(buf, Bin2.Start, 0, count);
                         if (start != 0)
                         {
                             count = start < 0 ? 0 : count - start;
                             Array.Copy(buf, Math.Max(start, 0), buf, 0, count);
                             continue;
                         }
-                        int need = Bin2.FrameLength(buf, count);
+                        int need = modbus ? 8 : Bin2.FrameLength(buf, count);
                         if (need < 0 || count < need)
                             break;
                         byte[] frame = new byte[need];
@@ -86,7 +103,7 @@ namespace MeterSim
                             need = 1;   // битый кадр: ищем следующее начало
                         else
                         {
-                            byte[] answer = Meter.HandleFrame(frame);
+                            byte[] answer = modbus ? Meter.HandleModbus(frame) : Meter.HandleFrame(frame, channel);
                             if (answer != null)
                                 net.Write(answer, 0, answer.Length);
                         }

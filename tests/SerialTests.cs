@@ -1,0 +1,83 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Threading;
+using Argo;
+using Argo.Devices.SmartOn;
+using MeterSim;
+using Modbus.Device;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Последовательная линия: стенд-ин счетчика в процессе с последовательной стороной (UART2) и socat, связывающий ее
+    /// с pty. Хост тестов запускают с LD_PRELOAD=stubs/serial/ptyserial.so (см. README): без нее SerialPort не откроет pty.
+    /// </summary>
+    public class SerialTests : IDisposable
+    {
+        private readonly MeterServer _sim = new MeterServer(0, new MeterOptions { SerialPort = 0 });
+        private readonly string _tty = Path.Combine(Path.GetTempPath(), "ttyUSB-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _socat;
+
+        public SerialTests()
+        {
+            Assert.True((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("ptyserial.so"),
+                "Нет последовательной линии: запускайте тесты с LD_PRELOAD=.../stubs/serial/ptyserial.so (см. README)");
+            _sim.Start();
+            try
+            {
+                _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + _tty + " tcp:127.0.0.1:" + _sim.SerialPort)
+                    { UseShellExecute = false });
+            }
+            catch (Win32Exception)
+            {
+                _sim.Stop();
+                throw new InvalidOperationException("Нет socat (apt-get install socat)");
+            }
+            for (int i = 0; i < 50 && !File.Exists(_tty); i++)
+                Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            _socat.Kill();
+            _socat.WaitForExit();
+            _sim.Stop();
+        }
+
+        [Fact]
+        public void ModbusMaster_ReadsInputRegisters_WritesChannelRegister()
+        {
+            _sim.Meter.Eeprom[Meter.SerialChannel] = 0x45;   // протокол 1 (Modbus), формат 0, скорость 5
+            using (SerialPort port = new SerialPort(_tty, 9600, Parity.None, 8, StopBits.One))
+            {
+                port.Open();
+                ModbusSerialMaster master = ModbusSerialMaster.CreateRtu(port);
+                ushort[] sn = master.ReadInputRegisters(Meter.ModbusSlave, 336, 2);
+                Assert.Equal(_sim.Meter.Serial, (uint)(sn[0] << 16 | sn[1]));
+                master.WriteSingleRegister(Meter.ModbusSlave, Meter.SerialChannel, 0x05);   // бит 6 снят: снова Bin2
+                Assert.Equal(0x05, _sim.Meter.Eeprom[Meter.SerialChannel]);
+            }
+        }
+
+        [Fact]
+        public void IOStream_Com_OpenConnect()
+        {
+            IOStream io = new IOStream(ConnectionType.COM, _tty, 9600, 1000, 1000, "8N1");
+            try
+            {
+                SmartOn s = new SmartOn { AccType = SmartOn.AccessType.Пользователь, DefPass = "01010101" };
+                string msg;
+                Assert.True(s.OpenConnect(io, out msg), msg);
+                Assert.Equal(0, _sim.Meter.Session);
+            }
+            finally
+            {
+                io.Close();
+            }
+        }
+    }
+}
