@@ -287,6 +287,35 @@ namespace LanvoBex
 
         #endregion
 
+        #region "Чтение каналов A и B"
+
+        // Калибровка канала читается запросом [0, канал], как у каналов ССЧ; ответ разбирается так
+        // же, как строка HEX: 48 байт для канала A и 36 для B.
+        private void b_ReadA_Click(object sender, EventArgs e)
+        {
+            ReadCalibrChannel(0, 48, HEX_A, b_HEX_A_Click, "Чтение калибровки канала A");
+        }
+
+        private void b_ReadB_Click(object sender, EventArgs e)
+        {
+            ReadCalibrChannel(1, 36, HEX_B, b_HEX_B_Click, "Чтение калибровки канала B");
+        }
+
+        private void ReadCalibrChannel(byte channel, int len, DevExpress.XtraEditors.TextEdit hex, EventHandler parse, string operName)
+        {
+            ReadCalibrAll = false;
+            if (!OpenCon()) return;
+            Bin2 ans = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0, channel }));
+            if (AnalAnswer(ans, operName, len))
+            {
+                hex.Text = BytesToHexString(ans.Data);
+                parse(this, EventArgs.Empty);
+            }
+            IoStream.Close();
+        }
+
+        #endregion
+
         #region "Строка ->"
 
         private void b_HEX_A_Click(object sender, EventArgs e)

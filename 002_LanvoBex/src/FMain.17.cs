@@ -131,6 +131,8 @@ namespace LanvoBex
         #endregion
 
         private static System.Text.Encoding enc8 = System.Text.Encoding.UTF8;
+
+        private static byte[] coder(byte[] dat, byte[] key) { return Security.coder(dat, key); }
     }
 
     static class Program

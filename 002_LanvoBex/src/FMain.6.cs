@@ -346,6 +346,7 @@ namespace LanvoBex
 							    if (reader.GetAttribute("IP") != "") IP = reader.GetAttribute("IP");
                                 IPPort = int.Parse(reader.GetAttribute("Port"));
 								string _str1 = reader.GetAttribute("NetAdr");
+								if (_str1 != null) se_DefAdr.Value = int.Parse(_str1);
 
 								_str1 = reader.GetAttribute("AccLevel");
 								if (_str1 != null) TAcc.SelectedIndex = int.Parse(_str1);

@@ -22,6 +22,17 @@ namespace LanvoBex
 {
 	public partial class FMain : Form
 	{
+		// Кнопка дня, номер дня в году которой записан в G_DOUT.Tag (так же, как в b_Day1_Click).
+		private Control GetControl()
+		{
+			int day = int.Parse(G_DOUT.Tag.ToString());
+			foreach (Control b in b_DOUT)
+				if (Convert.ToDateTime(int.Parse(b.Name.Substring(5)).ToString().PadLeft(2, '0') + "/" +
+					(c_month.SelectedIndex + 1).ToString().PadLeft(2, '0') + "/2016").DayOfYear == day)
+					return b;
+			return null;
+		}
+
 		private void b_AddRecShedulDay_Click(object sender, EventArgs e)
 		{
 			// The number of switchings per day cannot be more than Count_switch.

@@ -577,6 +577,120 @@ namespace LanvoBex
 
         }
 
+        /// <summary>
+        /// Строка в лог StatusList и в строку состояния; ошибки помечаются.
+        /// </summary>
+        public void PrintStatus(string message, bool isError = false)
+        {
+            StatusList.Items.Add(DateTime.Now.ToString("HH:mm:ss ") + (isError ? "Ошибка: " : "") + message);
+            StatusList.SelectedIndex = StatusList.Items.Count - 1;
+            StatusList.Refresh();
+            l_Status.Text = message;
+            statusStrip1.Refresh();
+        }
+
+        /// <summary>
+        /// Один обмен с устройством. Канал открывается сам; null - ответа нет.
+        /// </summary>
+        public Bin2 GetAnswer(Bin2 com, bool waitAnswer = true)
+        {
+            try
+            {
+                if (IoStream == null) CreateIOS();
+                return Smart.Query_Execution(IoStream, com, waitAnswer) as Bin2;
+            }
+            catch (Exception ex)
+            {
+                PrintStatus(ex.Message, true);
+                return null;
+            }
+        }
+
+        // Открытие доступа: для разработчика через модуль расширения, иначе паролем.
+        private bool OpenAccess(out string msg)
+        {
+            if (DMethods != null && TAcc.SelectedIndex == 2)
+            {
+                byte adr;
+                string info;
+                bool ok = DMethods.OpenConnect2(IoStream, (byte)se_DefAdr.Value, out msg, out adr, out info);
+                Smart.NetAdress = adr;
+                return ok;
+            }
+            return Smart.OpenConnect(IoStream, out msg);
+        }
+
+        /// <summary>
+        /// Готовит канал к обмену: открывает порт и, если доступ истек, открывает его снова.
+        /// </summary>
+        public bool OpenCon()
+        {
+            if (b_Connect.Tag.ToString() != "1")
+            {
+                PrintStatus("Устройство не подключено", true);
+                return false;
+            }
+            if (IoStream == null) CreateIOS();
+            if (IoStream == null || !IoStream.Open())
+            {
+                PrintStatus("Порт не открылся", true);
+                return false;
+            }
+            string msg;
+            if (Smart.OpenExchange || OpenAccess(out msg)) return true;
+            PrintStatus(msg, true);
+            return false;
+        }
+
+        /// <summary>
+        /// Подключение и отключение. Вызов из кода (не кнопкой) всегда означает отключение.
+        /// </summary>
+        private void b_Connect_Click(object sender, EventArgs e)
+        {
+            if (b_Connect.Tag.ToString() == "1" || sender != b_Connect)
+            {
+                if (IoStream != null) IoStream.Close();
+                Smart.OpenExchange = false;
+                Connected = false;
+                b_Connect.Tag = "0";
+                b_Connect.Text = "Подключить";
+                ConStatus.Text = "Нет подключения";
+                SetAccess2Control();
+                return;
+            }
+            CreateIOS();
+            if (IoStream == null) return;
+            Smart = new Argo.Devices.SmartOn.SmartOn();
+            Smart.DefPass = Pass.Text;
+            Smart.NetAdress = (byte)se_DefAdr.Value;
+            Smart.AlwaysFF = ch_AlwaysFF.Checked;
+            Smart.AccType = (Argo.Devices.SmartOn.SmartOn.AccessType)(byte)TAcc.SelectedIndex;
+            string msg;
+            if (!OpenAccess(out msg))
+            {
+                PrintStatus(msg, true);
+                IoStream.Close();
+                return;
+            }
+            PrintStatus(msg);
+            if (!string.IsNullOrEmpty(Smart.Version)) CurrentVersPO = Smart.Version;
+            Connected = true;
+            b_Connect.Tag = "1";
+            b_Connect.Text = "Отключить";
+            TypeDevice = GetDeviceType();
+            Bin2 ans = GetAnswer(CreateNewCom(Commands.ReadDefUART));
+            if (AnalAnswer(ans, "Опрос канала связи", 1)) DefUART = ans.Data[0];
+            if (c_TypeDev.SelectedIndex == 0)
+            {
+                // Бит 16 состояния конфигурации: предусмотрена резервная конфигурация.
+                ans = GetAnswer(CreateNewCom(Commands.ReadStatusMap));
+                IsReservConfig = AnalAnswer(ans, "Опрос состояния конфигурации", 3) && (ans.Data[2] & 1) != 0;
+            }
+            ConStatus.Text = "Подключено: " + TAcc.Text + ", адрес " + Smart.NetAdress + ", ПО " + CurrentVersPO;
+            IoStream.Close();
+            SetAccess2Control();
+        }
+
         private void testToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // шифрование и дешифрование

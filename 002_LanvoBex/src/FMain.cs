@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Data;
 using System.Drawing.Printing;
 using System.IO;
 using System.Reflection;
@@ -58,6 +59,11 @@ namespace LanvoBex
         public int ManufVariant = -1;
 
         private bool IsReservConfig = false;
+        private Control[] b_DOUT;                           // кнопки дней расписания DOUT
+        private DataTable DefaultJurnalTable;               // таблица журналов, выбранная для правки
+        private UInt32 LEN;                                 // заголовок файла прошивки: длина,
+        private UInt16 cs16, crc16;                         // сумма и CRC16
+        private byte[] VER;                                 // и версия
         private int DefUART = 1;
         private byte[] _dump = new byte[0];
         private ushort blockSize = 153;

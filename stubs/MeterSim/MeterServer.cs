@@ -10,7 +10,7 @@ using Argo.Protocols;
 
 namespace MeterSim
 {
-    public class MeterServer
+    public class MeterServer : IDisposable
     {
         private readonly TcpListener _listener;
         private readonly TcpListener _serial;
@@ -42,6 +42,8 @@ namespace MeterSim
             SerialPort = ((IPEndPoint)_serial.LocalEndpoint).Port;
             new Thread(() => Accept(_serial, Meter.SerialChannel)) { IsBackground = true }.Start();
         }
+
+        public void Dispose() { Stop(); }
 
         public void Stop()
         {
