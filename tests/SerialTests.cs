@@ -16,28 +16,29 @@ namespace Tests
     /// Последовательная линия: стенд-ин счетчика в процессе с последовательной стороной (UART2) и socat, связывающий ее
     /// с pty. Хост тестов запускают с LD_PRELOAD=stubs/serial/ptyserial.so (см. README): без нее SerialPort не откроет pty.
     /// </summary>
-    public class SerialTests : IDisposable
+    public sealed class SerialLine : IDisposable
     {
-        private readonly MeterServer _sim = new MeterServer(0, new MeterOptions { SerialPort = 0 });
-        private readonly string _tty = Path.Combine(Path.GetTempPath(), "ttyUSB-" + Guid.NewGuid().ToString("N"));
+        public readonly MeterServer Sim;
+        public readonly string Tty = Path.Combine(Path.GetTempPath(), "ttyUSB-" + Guid.NewGuid().ToString("N"));
         private readonly Process _socat;
 
-        public SerialTests()
+        public SerialLine(bool dcc = false)
         {
             Assert.True((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("ptyserial.so"),
                 "Нет последовательной линии: запускайте тесты с LD_PRELOAD=.../stubs/serial/ptyserial.so (см. README)");
-            _sim.Start();
+            Sim = new MeterServer(0, new MeterOptions { SerialPort = 0, Dcc = dcc });
+            Sim.Start();
             try
             {
-                _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + _tty + " tcp:127.0.0.1:" + _sim.SerialPort)
+                _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " tcp:127.0.0.1:" + Sim.SerialPort)
                     { UseShellExecute = false });
             }
             catch (Win32Exception)
             {
-                _sim.Stop();
+                Sim.Stop();
                 throw new InvalidOperationException("Нет socat (apt-get install socat)");
             }
-            for (int i = 0; i < 50 && !File.Exists(_tty); i++)
+            for (int i = 0; i < 50 && !File.Exists(Tty); i++)
                 Thread.Sleep(100);
         }
 
@@ -45,7 +46,19 @@ namespace Tests
         {
             _socat.Kill();
             _socat.WaitForExit();
-            _sim.Stop();
+            Sim.Stop();
+        }
+    }
+
+    public class SerialTests : IDisposable
+    {
+        private readonly SerialLine _line = new SerialLine();
+        private MeterServer _sim { get { return _line.Sim; } }
+        private string _tty { get { return _line.Tty; } }
+
+        public void Dispose()
+        {
+            _line.Dispose();
         }
 
         [Fact]
