@@ -306,7 +306,8 @@ namespace LanvoBex
 
         private void ch_LIO4_CheckedChanged(object sender, EventArgs e)
         {
-
+            if (b_ReadLinesIOState.Tag.ToString() != "0")
+                b_Change_IO4.Enabled = true;
         }
 
         private void b_Change_IO3_Click(object sender, EventArgs e)
@@ -770,7 +771,7 @@ namespace LanvoBex
             {
                 case 0: iCount2 = 1;
                     break;
-                case 1: iCount2 = 8;
+                case 1: iCount2 = (int)e_maxtypeday.Value;
                     break;
                 case 2: iCount2 = 31;
                     break;

@@ -12,8 +12,9 @@ namespace MeterSim
         public bool Relay = true, Out, InOutIsOutput, InOutLevel, CalibrLine, RelayFitted = true;
         /// <summary>Реле с входами в коробке (бит 3 состояния АСУНО).</summary>
         public bool RelInBox;
-        /// <summary>Линии под управлением АСУНО: бит 0 InOut, бит 1 CALIBR, бит 2 реле; в режиме АСУНО их ведет расписание.</summary>
-        public byte AsunoControl;
+        /// <summary>Линии под управлением АСУНО — биты 5-7 байта 121 образа (ControlIO): бит 0 InOut, бит 1 CALIBR, бит 2 реле;
+        /// в режиме АСУНО их ведет расписание.</summary>
+        public byte AsunoControl { get { return (byte)(Eeprom[121] >> 5 & 7); } }
         public bool AsunoMode;
         /// <summary>Электронные пломбы 0..2: бит 1 — нарушена.</summary>
         public byte Seals = 0x03;
@@ -162,7 +163,6 @@ namespace MeterSim
                 InOutLevel = (d[0] & 1) != 0;
                 CalibrLine = (d[0] & 2) != 0;
                 Relay = (d[0] & 4) != 0;
-                AsunoControl = (byte)(d[0] >> 4 & 7);
                 AsunoMode = (d[0] & 0x80) != 0;
                 return Ok(0);
             });
