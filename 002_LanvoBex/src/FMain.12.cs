@@ -287,6 +287,19 @@ namespace LanvoBex
 
         #endregion
 
+        #region "Выключить режим калибровки"
+
+        // Режим калибровки (0x42) выключает библиотека: режим, отличный от нормального, сбрасывается в 0.
+        private void b_CalibrOff_Click(object sender, EventArgs e)
+        {
+            if (!OpenCon()) return;
+            if (Smart.UnSetVerification(IoStream)) PrintStatus("Режим калибровки выключен");
+            else PrintStatus("Режим калибровки не выключен", true);
+            IoStream.Close();
+        }
+
+        #endregion
+
         #region "Чтение каналов A и B"
 
         // Калибровка канала читается запросом [0, канал], как у каналов ССЧ; ответ разбирается так

@@ -1865,6 +1865,7 @@ namespace LanvoBex
             this.b_WritePro.Click += new EventHandler(this.b_WritePro_Click);
             this.b_SaveCalibr.Click += new EventHandler(this.b_SaveCalibr_Click);
             this.b_LoadCalibr.Click += new EventHandler(this.b_LoadCalibr_Click);
+            this.b_CalibrOff.Click += new EventHandler(this.b_CalibrOff_Click);
             // дамп памяти
             this.t_FileName.ButtonClick += new ButtonPressedEventHandler(this.t_FileName_ButtonClick);
             this.b_ReadSaveMem.Click += new EventHandler(this.b_ReadSaveMem_Click);

@@ -71,8 +71,9 @@ namespace MeterSim
         /// <summary>Флаги калибровок (0x43 [07]): бит 0 A, бит 1 B, бит 2 RTC.</summary>
         public byte CalFlags = 0x07;
         /// <summary>
-        /// 0x43 [04] отвечает программными калибровками (40 байтов), если последней записью [05] были они,
-        /// иначе — калибровкой RTC (3 или 5 байтов по типу МК).
+        /// 0x43 [04] — один запрос у чтения RTC (3 или 5 байтов по типу МК) и у чтения программных калибровок (40 байтов).
+        /// При неизвестном типе МК конфигуратор RTC не читает, и [04] — программные калибровки. При известном
+        /// запросы совпадают, и ответ — того же вида, что последняя запись [05] (длина записи их различает).
         /// </summary>
         public bool ProgramCalRead;
 
@@ -118,7 +119,7 @@ namespace MeterSim
                 case 4:
                     if (v.Length != 0)
                         return Error(2);
-                    return ProgramCalRead ? Ok(ProgramCal) : RtcLength == 0 ? Error(3) : Ok(Rtc);
+                    return ProgramCalRead || RtcLength == 0 ? Ok(ProgramCal) : Ok(Rtc);
                 case 5:
                     if (v.Length == ProgramCal.Length)
                     {
