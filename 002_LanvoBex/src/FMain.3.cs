@@ -34,7 +34,7 @@ namespace LanvoBex
                     {
                         Save2File(sdlgMain.FileName, config);
                     }
-                    else PrintStatus("Запись конфигурации в файл - отмена", false);
+                    else { PrintStatus("Запись конфигурации в файл - отмена", false); return; }
                 }
                 catch (Exception except)
                 {
