@@ -185,7 +185,7 @@ namespace LanvoBex
                         G_DCCJur.Rows[j].Cells[2].Value = BitConverter.ToUInt32(b, 0).ToString();
                         b = Enumerable.ToArray(Enumerable.Concat(BitConverter.GetBytes(ss[8]), BitConverter.GetBytes(ss[7])));
                         G_DCCJur.Rows[j].Cells[3].Value = BitConverter.ToUInt32(b, 0).ToString("X");
-                        b = BitConverter.GetBytes(ss[8]);
+                        b = BitConverter.GetBytes(ss[9]);
                         G_DCCJur.Rows[j].Cells[4].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X");
                         b = BitConverter.GetBytes(ss[9]);
                         G_DCCJur.Rows[j].Cells[5].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X"); ;
@@ -275,7 +275,7 @@ namespace LanvoBex
             else return;
 
             x = GetAnswer(CreateNewCom(Commands.ReadRawCurVal, new byte[] { (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
-            if (AnalAnswer(x, "Опрос устройства", 24, true))
+            if (AnalAnswer(x, "Опрос устройства", 25, true))
             {
                 uint b1 = BitConverter.ToUInt32(x.Data, 0);
                 uint b2 = BitConverter.ToUInt32(x.Data, 4);

@@ -55,7 +55,7 @@ namespace LanvoBex
                 dcPzv_h.Value = DCCMap.Pzv_h;
                 Pzv_d.Value = DCCMap.Pzv_d;
                 Pzv_m.Value = DCCMap.Pzv_m;
-                cb_PLZ.Checked = DCCMap.SummerWinter;
+                dc_PLZ.Checked = DCCMap.SummerWinter;
                 dc_RecCount.Value = DCCMap.JurRecCount;
                 dcAMax.Value = DCCMap.AmperMax;
                 Encoding MyEncoding = Encoding.Default;
