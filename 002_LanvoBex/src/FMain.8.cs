@@ -233,7 +233,9 @@ namespace LanvoBex
                     oldNetAdr = 0;
                     PrintStatus("В устройство отправлена команда отмены временной адресации", false);
                 }
-                Bin2 res = GetAnswer(CreateNewCom(Commands.SetNetAdr, dat), true);
+                // The cancel answer comes from the primary address, not from 253, so an answer
+                // from another address is accepted.
+                Bin2 res = Smart.Query_Execution(IoStream, CreateNewCom(Commands.SetNetAdr, dat), true, true) as Bin2;
                 if (AnalAnswer(res, "Вторичная адресация", -1))
                     PrintStatus("Операция с вторичной адресацией выполнена", false);
                 else
@@ -581,8 +583,8 @@ namespace LanvoBex
 
             PrintStatus("Команда на перезагрузку отправлена в устройство", false);
 
-            // b_Connect_Click runs before IoStream.Close(), so the reconnect follows the restart
-            // command directly on the same stream.
+            // Called with a sender other than b_Connect, b_Connect_Click drops the connection; the
+            // user reconnects after the restart.
             b_Connect_Click(sender, e);
 
             IoStream.Close();
