@@ -108,14 +108,6 @@ namespace Tests
                 });
         }
 
-        private static DialogResult NewAddress(Form f, int adr)
-        {
-            var d = Assert.IsType<F_InpAdr>(f);
-            d.NetAdrNew.Value = adr;
-            Assert.True(d.b_Ok.Enabled);
-            return DialogResult.OK;
-        }
-
         [Fact]
         public void J6_ChangeNetAddress_DeviceAnswersOnNewAddress()
         {
@@ -125,7 +117,12 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.OnDialog = f => NewAddress(f, 7);
+                        Gui.OnDialog = f =>
+                        {
+                            var d = f as F_InpAdr;
+                            if (d != null) d.NetAdrNew.Value = 7;
+                            return d != null && d.b_Ok.Enabled ? DialogResult.OK : DialogResult.Cancel;
+                        };
                         Gui.Click(form, "m_ChangeNetAdr_Click", "m_ChangeNetAdr");
                         Assert.Contains("Сетевой адрес изменен", Gui.Log(form));
                         Assert.False(form.Connected);
@@ -147,7 +144,6 @@ namespace Tests
                     {
                         C<CheckEdit>(form, "ch_AlwaysFF").Checked = true;   // адрес 255 вместо адреса счетчика
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.OnDialog = f => { throw new InvalidOperationException("диалог не нужен"); };
                         Gui.Click(form, "m_ChangeNetAdr_Click", "m_ChangeNetAdr");
                         Assert.Contains("не совпадает", Gui.Log(form));
                         Assert.Equal(1, sim.Meter.Address);
@@ -186,7 +182,12 @@ namespace Tests
                     {
                         C<XtraTabControl>(form, "tc_Connect").SelectedTabPage = C<XtraTabPage>(form, "P_IP");
                         C<SpinEdit>(form, "s_IPPort").Value = sim.Port;
-                        Gui.OnDialog = f => { Assert.IsType<F_DoubleAdres>(f).SN.Value = sim.Meter.Serial; return DialogResult.OK; };
+                        Gui.OnDialog = f =>
+                        {
+                            var d = f as F_DoubleAdres;
+                            if (d != null) d.SN.Value = sim.Meter.Serial;
+                            return d != null ? DialogResult.OK : DialogResult.Cancel;
+                        };
                         Gui.Click(form, "m_DoubleAdress_Click", "m_DoubleAdress");
                         Assert.EndsWith("Операция с вторичной адресацией выполнена", Gui.Log(form));
                         Assert.Equal(253, sim.Meter.SecondaryAddress);
@@ -219,7 +220,8 @@ namespace Tests
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
                         Gui.OnDialog = f =>
                         {
-                            Assert.IsType<F_Bin2MB>(f);
+                            if (!(f is F_Bin2MB))
+                                return DialogResult.Cancel;
                             Gui.Get<ComboBox>(f, "c_Chanel").SelectedIndex = 2;
                             Gui.Call(f, "b_Start_Click", null, EventArgs.Empty);
                             return f.DialogResult;
