@@ -392,6 +392,9 @@ namespace LanvoBex
                         // 234.56.
                         return Math.Round(dd, 3).ToString();
                     case 1:
+                        // K = 0 means raw here too (the flags register).
+                        if (MR.K == 0)
+                            return _reg[0].ToString();
                         if (MR.Znak)
                             dd = (short)_reg[0] * MR.K;
                         else

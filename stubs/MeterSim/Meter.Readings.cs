@@ -62,7 +62,7 @@ namespace MeterSim
             return Simulate(s, Relay ? 1 : 0, 0, Math.Sin(2 * Math.PI * s / 7200) < -0.8);
         }
 
-        /// <summary>Интегрирование энергий до текущего момента (шаг не более 10 с).</summary>
+        /// <summary>Интегрирование энергий до текущего момента (шаг не более 10 с), затем журнал ССЧ или выходы по расписанию и архивы счетчика.</summary>
         public void Advance()
         {
             DateTime now = DateTime.UtcNow;
@@ -94,7 +94,10 @@ namespace MeterSim
             if (Dcc)
                 JournalAdvance();
             else
+            {
                 ApplySchedule();
+                ArchiveAdvance();
+            }
         }
 
         #region Тарифы

@@ -68,7 +68,7 @@ namespace MeterSim
             {
                 RegisterReadings();
                 RegisterOutputs();
-                // 0x60/0x64 (архивы) не зарегистрированы: ответ Code 1, пока их не добавит RegisterArchives.
+                // Архивы (0x60, 0x64, 0x69) — последними: RegisterArchives оборачивает уже зарегистрированные команды.
                 RegisterArchives();
             }
             _lastAdvance = DateTime.UtcNow;
@@ -78,7 +78,7 @@ namespace MeterSim
                 JournalAdd(0, 0);
         }
 
-        /// <summary>Архивы счетчика (0x60, 0x64, 0x65-0x69): реализуется в отдельном файле Meter.Archives.cs.</summary>
+        /// <summary>Архивы счетчика (0x60, 0x64, 0x69): реализуется в отдельном файле Meter.Archives.cs.</summary>
         partial void RegisterArchives();
 
         public MeterOptions Options { get; private set; }
