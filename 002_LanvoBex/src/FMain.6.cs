@@ -23,9 +23,9 @@ namespace LanvoBex
 		private void be_Leto_ButtonClick(object sender, ButtonPressedEventArgs e)
 		{
 			F_DateEdit _F_DateEdit;
-			// The dialog opens with the summer date for be_Leto and the winter date for any other
-			// button; the result is stored back using be_Leto or dcbe_Leto as the summer test.
-			if ((sender as ButtonEdit).Name == be_Leto.Name)
+			// The dialog opens with the summer date for be_Leto or dcbe_Leto and the winter date for
+			// any other button; the result is stored back with the same test.
+			if ((sender as ButtonEdit).Name == be_Leto.Name || (sender as ButtonEdit).Name == dcbe_Leto.Name)
 				_F_DateEdit = new F_DateEdit(((byte)Plv_m.Value),((byte)Plv_d.Value));
 			else _F_DateEdit = new F_DateEdit(((byte)Pzv_m.Value),((byte)Pzv_d.Value));
 			Point _temp_point = Control.MousePosition;
@@ -93,9 +93,8 @@ namespace LanvoBex
 			PrintStatus("Запись тарифного расписания в файл...",false);
 			#region Формирование расписаний
 			// The day string is built as md1 twice, then md1 through md8, so it holds nine digits;
-			// loading reads only the first eight, so each md field comes back from its own
-			// position offset by one (md2 gets md1's digit, and so on). Each md value must be a
-			// single digit or the positions shift.
+			// loading skips the first one. Each md value must be a single digit or the positions
+			// shift.
 			string s = md1.Value.ToString() + md1.Value.ToString() + md2.Value.ToString() + md3.Value.ToString() + md4.Value.ToString() + md5.Value.ToString() + md6.Value.ToString() + md7.Value.ToString() + md8.Value.ToString();
 			Data.DayArray.Clear();
 			DataRow t = Data.DayArray.NewRow();
@@ -166,9 +165,10 @@ namespace LanvoBex
 			try
 			{
 				tarif_Count.Value = int.Parse(t["Tar_count"].ToString());
-				string s = t["Days"].ToString();
-				// Characters 0..7 of Days are read one digit each; a shorter string throws and the
-				// whole load reports a parse error after the tables have already been cleared.
+				// The first digit repeats md1 (as saving writes it), so characters 1..8 of Days are
+				// read one digit each; a shorter string throws and the whole load reports a parse
+				// error after the tables have already been cleared.
+				string s = t["Days"].ToString().Substring(1);
 				md1.Value = int.Parse(s.Substring(0, 1));
 				md2.Value = int.Parse(s.Substring(1, 1));
 				md3.Value = int.Parse(s.Substring(2, 1));
