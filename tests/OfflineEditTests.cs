@@ -22,13 +22,22 @@ namespace Tests
         static Map Image(FMain f)
         {
             var m = new Map(false);
-            Assert.Empty(m.DeCompilDetail((byte[])Gui.Call(f, "CompilMap", false)));
+            var err = m.DeCompilDetail((byte[])Gui.Call(f, "CompilMap", false));
+            Assert.True(err.Count == 0, string.Join("\n", err.Concat(Gui.Messages)));
             return m;
         }
 
         static void SetMd(FMain f, params int[] md)
         {
             for (int i = 0; i < 8; i++) Spin(f, "md" + (i + 1)).Value = md[i];
+        }
+
+        /// <summary>Уровень разработчика тест выбирает сам (без подключаемого модуля его нет в списке).</summary>
+        static void Developer(FMain f)
+        {
+            var acc = Gui.Get<ComboBoxEdit>(f, "TAcc");
+            acc.Properties.Items.Add("Разработчик");
+            acc.SelectedIndex = 2;
         }
 
         static int[] Md(Map.Block_A a) => new int[] { a.md1, a.md2, a.md3, a.md4, a.md5, a.md6, a.md7, a.md8 };
@@ -66,6 +75,145 @@ namespace Tests
                 Assert.Empty(Gui.Errors);
             });
             File.Delete(file);
+        }
+
+        [Fact]
+        public void TariffPlanEditedInDialogs()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Spin(form, "tarif_Count").Value = 2;
+                    SetMd(form, 1, 3, 3, 3, 3, 3, 5, 1);
+                    Gui.Click(form, "gb_DayArray_Leave");      // типы 1, 3, 5 становятся 1, 2, 3
+                    Spin(form, "md8").Value = 4;                 // новый тип дня
+                    Gui.Call(form, "md1_Leave", Spin(form, "md8"), EventArgs.Empty);
+
+                    Gui.OnDialog = dlg =>
+                    {
+                        foreach (Button b in Gui.Controls(dlg).OfType<Button>().Where(b => b.Text == "Добавить").ToArray())
+                            b.PerformClick();
+                        T(form, "Sesons").Rows[0]["M"] = 10;
+                        T(form, "Holiday").Rows[0]["D"] = 7;
+                        T(form, "SpecialDay").Rows[0].ItemArray = new object[] { 3, 8, 2 };
+                        return DialogResult.OK;
+                    };
+                    Gui.Click(form, "b_ListChang_Click");
+
+                    Gui.OnDialog = dlg =>
+                    {
+                        for (int i = 0; i < 4; i++)
+                        {
+                            Gui.Call(dlg, "V_SD_RowCellClick", null, new DevExpress.XtraGrid.Views.Grid.RowCellClickEventArgs(
+                                new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0), i, null));
+                            Gui.Get<Button>(dlg, "b_Add").PerformClick();
+                            if (i == 0)
+                            {
+                                Gui.Get<Button>(dlg, "b_Del").PerformClick();
+                                Gui.Get<Button>(dlg, "b_Add").PerformClick();
+                                Gui.Get<Button>(dlg, "b_Add").PerformClick();
+                                T(form, "Tariffing").Rows[1].ItemArray = new object[] { 1, 1, 7, 30, 2 };
+                            }
+                        }
+                        return DialogResult.OK;
+                    };
+                    Gui.Click(form, "b_Tarif_Click");
+
+                    var a = Image(form).Bl_A;
+                    Assert.Equal(new[] { 1, 2, 2, 2, 2, 2, 3, 4 }, Md(a));
+                    Assert.Equal(new byte[] { 4, 2 }, new[] { a.Typeday_Count, a.Switch_Tarif_Max });
+                    Assert.Equal("10.1 1.7 35.8", string.Join(" ", a.LSesons.Concat(a.LHoliday).Concat(a.LSpecialDay).Select(x => x.M + "." + x.D)));
+                    Assert.Equal("1:0:0:1,1:7:30:2,2:0:0:1,3:0:0:1,4:0:0:1", string.Join(",", a.LTariffing.Select(x => x.TypeDay + ":" + x.HH + ":" + x.MM + ":" + x.Tarif)));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
+        public void DoutScheduleEditedByDay()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Gui.OnDialog = dlg =>
+                    {
+                        Gui.Get<SpinEdit>(dlg, "Count_switch").Value = 2;
+                        Gui.Get<ComboBox>(dlg, "c_Type_Schedule").SelectedIndex = 3;    // по дням года
+                        return DialogResult.OK;
+                    };
+                    Gui.Click(form, "b_ChangeDOUT_Click");
+                    Gui.Get<ComboBoxEdit>(form, "c_month").SelectedIndex = 1;
+                    Gui.Click(form, "b_Day1_Click", "b_Day29");                     // 29 февраля, день 60
+                    for (int i = 0; i < 3; i++) Gui.Click(form, "b_AddRecShedulDay_Click");
+                    Assert.Equal("Ввод нового переключения: Нельзя задать больше переключений, чем указано (2)", Gui.Messages.Last());
+                    var dout = T(form, "DOUT");
+                    dout.Rows[0].ItemArray = new object[] { 60, 6, 15, true, false, false };
+                    dout.Rows[1].ItemArray = new object[] { 60, 20, 0, false, false, true };
+                    Gui.Click(form, "b_Copy_Click");
+
+                    var b = Image(form).Bl_B;
+                    Assert.Equal(new byte[] { 2, 3 }, new[] { b.Count_switch, b.Type_Schedule });
+                    Assert.Equal(732, b.LDOUT.Count);
+                    Assert.Equal("366 6:15 True False False|366 20:0 False False True", string.Join("|", b.LDOUT.Skip(730).Select(x =>
+                        x.IndDay + " " + x.HH + ":" + x.MM + " " + x.OnOff_IO1 + " " + x.OnOff_IO2 + " " + x.OnOff_Rel)));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
+        public void ArchivesAddedEditedAndDeletedAtDeveloperLevel()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Developer(form);
+                    var par = Gui.Get<CheckedListBoxControl>(form, "CL_BDParams");
+                    var events = Gui.Get<CheckedListBoxControl>(form, "JournalBits1List");
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Gui.Click(form, "b_BD_Add_Click");
+                        Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = i;
+                        Spin(form, "se_AdrBD").Value = 0x4000 + i;
+                        if (i == 1) par.Items[0].CheckState = CheckState.Checked;
+                        Gui.Click(form, i == 0 ? "menu_SelectAll_Click" : "menu_InvertSelect_Click");
+                        Gui.Click(form, "c_BD_Selector_Enter");
+
+                        Gui.Click(form, "b_Jur_Add_Click");
+                        Gui.Get<ComboBoxEdit>(form, "c_Jur_Selector").SelectedIndex = i;
+                        Spin(form, "JournalAddressSpin").Value = 0x6000 + i;
+                        events.Items[i].CheckState = CheckState.Checked;
+                        Gui.Click(form, "c_Jur_Selector_Enter");
+                    }
+                    Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = 0;
+                    Assert.Equal(0x4000, Spin(form, "se_AdrBD").Value);
+                    Gui.Click(form, "b_BD_Del_Click");
+                    Gui.Get<ComboBoxEdit>(form, "c_Jur_Selector").SelectedIndex = 0;
+                    Gui.Click(form, "b_Jur_Del_Click");
+
+                    Gui.Get<DevExpress.XtraTab.XtraTabControl>(form, "Tab_Arc").SelectedTabPage = Gui.Get<DevExpress.XtraTab.XtraTabPage>(form, "Page_DLMS_Jur");
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Gui.Click(form, "b_Jur2_Add_Click");
+                        Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
+                        Spin(form, "se_TypeEvent_Jur2").Value = 5 + i;
+                        Spin(form, "se_AdrJur2").Value = 0x7000 + i;
+                        Gui.Click(form, "c_Jur2_Selector_Enter");
+                    }
+                    Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 0;
+                    Gui.Click(form, "b_Jur2_Del_Click");
+
+                    var e = Image(form).Bl_E;
+                    Assert.Equal(0x4001u, e.LBD.Single().Adr);
+                    Assert.Equal("0" + new string('1', par.Items.Count - 1), e.LBD[0].BString.TrimEnd('0'));
+                    Assert.Equal("24577 01", e.LJurnals.Single().Adr + " " + e.LJurnals[0].BS1.TrimEnd('0'));
+                    Assert.Equal(6, e.LJurnals2.Single().TypeEvent);
+                }
+                Assert.Empty(Gui.Errors);
+            });
         }
 
         [Fact]

@@ -413,8 +413,9 @@ namespace LanvoBex
 
         private void b_BD_Add_Click(object sender, EventArgs e)
         {
-            // The device configuration allows at most 32 databases. Only the counter is raised
-            // here.
+            // The device configuration allows at most 32 databases. The counter and the map's list
+            // are raised here (b_BD_Del removes from both); the table row is made when the new
+            // database is selected.
             if (DatabaseCountSpin.Value + 1 > 32)
             {
                 MessageBox.Show("Нельзя создавать больше 32 баз");
@@ -422,12 +423,14 @@ namespace LanvoBex
             }
             if (MessageBox.Show("Добавить базу №" + ((decimal)(DatabaseCountSpin.Value + (decimal)1)).ToString() + "?", "Добавление БД",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+            SmartMap.Bl_E.LBD.Add(new Map.BD { Ind = SmartMap.Bl_E.BD_Count++ });
             DatabaseCountSpin.Value++;
         }
 
         private void b_Jur_Add_Click(object sender, EventArgs e)
         {
-            // At most 32 journals are allowed, the same limit as for databases.
+            // At most 32 journals are allowed, the same limit as for databases. As for databases,
+            // the map's list grows with the counter.
             if (C_Jurnal.Value + 1 > 32)
             {
                 MessageBox.Show("Нельзя создавать больше 32 журналов");
@@ -435,6 +438,7 @@ namespace LanvoBex
             }
             if (MessageBox.Show("Добавить журнал №" + ((decimal)(C_Jurnal.Value + (decimal)1)).ToString() + "?", "Добавление БД",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+            SmartMap.Bl_E.LJurnals.Add(new Map.Jurnal { Ind = SmartMap.Bl_E.J_Count++ });
             C_Jurnal.Value++;
         }
 

@@ -878,13 +878,17 @@ namespace LanvoBex
 		}
 		private void b_Jur2_Add_Click(object sender, EventArgs e)
 		{
-			// At most 32 journals are allowed, and the count only increases after confirmation.
+			// At most 32 journals are allowed, and the count (with the map's list) only increases
+			// after confirmation.
 			if (C_Jurnal2.Value + 1 > 32)
 				MessageBox.Show("Нельзя создавать больше 32 журналов");
 			else
 			{
 				if (MessageBox.Show("Добавить журнал №" + (C_Jurnal2.Value + 1).ToString() + "?", "Добавление журнала", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				{
+					SmartMap.Bl_E.LJurnals2.Add(new Argo.Devices.SmartOn.Map.Jurnal2 { Ind = SmartMap.Bl_E.J2_Count++ });
 					C_Jurnal2.Value++;
+				}
 			}
 		}
 		private void c_Jur2_Selector_Enter(object sender, EventArgs e)
