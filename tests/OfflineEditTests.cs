@@ -40,6 +40,34 @@ namespace Tests
             acc.SelectedIndex = 2;
         }
 
+        /// <summary>Рассылка включена, ее страница открыта (дерево фреймов получает выбор узла только показанным).</summary>
+        static void Distribution(FMain f)
+        {
+            Gui.Get<CheckEdit>(f, "ch_EnableDistrib").Checked = true;
+            Gui.Get<DevExpress.XtraTab.XtraTabControl>(f, "tc_Main").SelectedTabPage = Gui.Get<DevExpress.XtraTab.XtraTabPage>(f, "Page_Distributions");
+        }
+
+        /// <summary>Новый фрейм в разделе через редактор; hex-вид включен при старте окна.</summary>
+        static void NewFrame(FMain f, string sect, string tx, bool send = false)
+        {
+            Node(f, sect, -1);
+            Gui.Click(f, "b_AddFrame_Click");
+            Gui.Get<TextBox>(f, "TxTextBox").Text = tx;
+            foreach (string c in new[] { "Fr_SendOnWrite", "Fr_SendFirstCicle", "Fr_SendLastCicle" })
+                Gui.Get<CheckBox>(f, c).Checked = send;
+            Gui.Click(f, "b_SaveFrame_Click");
+        }
+
+        /// <summary>Выбирает раздел дерева фреймов (i &lt; 0) или его i-й фрейм.</summary>
+        static TreeNode Node(FMain f, string sect, int i)
+        {
+            var tree = Gui.Get<TreeView>(f, "FR_Tree");
+            tree.SelectedNode = i < 0 ? tree.Nodes[sect] : tree.Nodes[sect].Nodes[i];
+            return tree.SelectedNode;
+        }
+
+        static string Frames(Map.Block_F b) => string.Join(" ", b.LFrame.Select(x => x.TX));
+
         static int[] Md(Map.Block_A a) => new int[] { a.md1, a.md2, a.md3, a.md4, a.md5, a.md6, a.md7, a.md8 };
 
         [Fact]
@@ -217,6 +245,132 @@ namespace Tests
         }
 
         [Fact]
+        public void FramesEditedInTree()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    NewFrame(form, "Send", "0102", true);
+                    foreach (string tx in new[] { "AA", "BB", "CC" }) NewFrame(form, "Connect", tx);
+                    NewFrame(form, "IniCom", "DD");
+                    Node(form, "Connect", 1);
+                    Gui.Click(form, "b_FUp_Click");                      // BB AA CC
+                    Node(form, "Connect", 1);
+                    Gui.Click(form, "b_FDown_Click");                    // BB CC AA
+                    Gui.Click(form, "b_Ref_Click");
+                    Node(form, "Connect", 2);
+                    Gui.Get<NumericUpDown>(form, "Fr_TimeOut").Value = 1500;
+                    Gui.Click(form, "b_SaveFrame_Click");
+                    Node(form, "IniCom", 0);
+                    Gui.Click(form, "b_DelFrame_Click");
+                    Assert.Equal("4: Таймаут=0 Пауза=0 Попыток=0 Запрос=0102 Ответ=", Gui.Get<TreeView>(form, "FR_Tree").Nodes["Send"].Nodes[0].Text);
+
+                    var b = Image(form).Bl_F;
+                    Assert.Equal("BB CC AA 0102", Frames(b));
+                    Assert.Equal(15, b.LFrame[2].TimeOut);
+                    Assert.Equal(new byte[] { 2, 3, 3, 3 }, new[] { b.ILastFrameConnect, b.ILastFrameSend, b.ISendFrameOnWrite, b.ISendFrameLastCicleBrCast });
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
+        public void FramesSavedAndLoadedAsXml()
+        {
+            string file = Temp(".xml");
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    NewFrame(form, "Send", "0102", true);
+                    NewFrame(form, "Connect", "AA");
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_SaveDistr_Click");
+                    NewFrame(form, "Connect", "BB");
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_LoadDistr_Click");
+                    Assert.Single(Gui.Get<TreeView>(form, "FR_Tree").Nodes["Connect"].Nodes);
+                    Assert.Equal("AA 0102", Frames(Image(form).Bl_F));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void FramesImportedFromTemplate()
+        {
+            string file = Temp(".xml");
+            Func<int, int, string, string, string> frame = (dev, ind, tx, send) =>
+                "<Frames><Id_Dev>" + dev + "</Id_Dev><Ind>" + ind + "</Ind><Sect>" + (send == "true" ? "Send" : "Connect") +
+                "</Sect><PowerKey1>0</PowerKey1><PowerKey2>0</PowerKey2><Timeout>10</Timeout><Pause>0</Pause><ICO_LastFrameVar>false</ICO_LastFrameVar>" +
+                "<B_On>" + send + "</B_On><B_1>" + send + "</B_1><B_Last>" + send + "</B_Last><Trycount>1</Trycount><Endlim>0</Endlim><NFrame>255</NFrame>" +
+                "<TX>" + Argo.Utils.Hex_ASCII_Encoding.ASCII2HEX(tx) + "</TX><RX>4F4B</RX></Frames>";
+            File.WriteAllText(file, "<Template><TDevices><Id>1</Id><Name>Модем 1</Name></TDevices><TDevices><Id>2</Id><Name>Модем 2</Name></TDevices>" +
+                frame(1, 1, "AT$0D", "true") + frame(2, 2, "AT+CSTT=\"%APN%\"$0D", "true") + frame(2, 1, "AT+IPR=%SPEED%$0D", "false") + "</Template>");
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    NewFrame(form, "Connect", "AA");
+                    string names = null;
+                    Gui.OnDialog = dlg =>
+                    {
+                        Gui.Get<ComboBox>(dlg, "cb_Devices").SelectedIndex = 1;
+                        var grid = Gui.Get<DataGridView>(dlg, "Gr_Params");
+                        names = string.Join(" ", grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                        grid.Rows[0].Cells[1].Value = "internet";
+                        grid.Rows[1].Cells[1].Value = "115200";
+                        return DialogResult.OK;
+                    };
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_ImportShablon_Click");
+                    Assert.Equal("%APN% %SPEED%", names);
+                    Assert.Equal(new[] { "AT+IPR=115200$0D", "AT+CSTT=\"internet\"$0D" },
+                        Image(form).Bl_F.LFrame.Select(x => Argo.Utils.Hex_ASCII_Encoding.HEX2ASCII(x.TX)));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void ModemFramesGenerated()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    NewFrame(form, "Send", "0102", true);
+                    NewFrame(form, "IniCom", "DD");
+                    Gui.Get<TextEdit>(form, "s800_Name").Text = "internet";
+                    Gui.Get<TextEdit>(form, "s800_Login").Text = "u";
+                    Gui.Get<TextEdit>(form, "s800_Pass").Text = "p";
+                    Gui.Get<TextEdit>(form, "s800_IP").Text = "127.0.0.1";
+                    Spin(form, "s800_Port").Value = 5000;
+                    Spin(form, "s800_DevId").Value = 42;
+                    Gui.Click(form, "s800_GenFrames_Click");
+                    Assert.Equal(2, Gui.Messages.Count);
+
+                    var b = Image(form).Bl_F;
+                    var tx = b.LFrame.Select(x => Argo.Utils.Hex_ASCII_Encoding.HEX2ASCII(x.TX)).ToArray();
+                    Assert.Equal(16, tx.Length);
+                    Assert.Equal("TEST$0D$0A", tx[1]);
+                    Assert.Equal("AT+CSTT=\"internet\",\"u\",\"p\"$0D", tx[5]);
+                    Assert.Equal("AT+CIPSTART=\"TCP\",\"127.0.0.1\",5000$0D", tx[8]);
+                    Assert.Equal("DEVID:42$0D$0A", tx[15]);
+                    Assert.Equal(new byte[] { 1, 9, 15, 0xFF }, new[] { b.ILastFrame_ICO_Var1, b.ILastFrame_ICO_Var2, b.ILastFrame_ICO_Var3, b.ILastFrame_ICO_Var4 });
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
         public void SummerAndWinterDatesEditedInDialog()
         {
             Gui.Run(() =>
@@ -264,6 +418,50 @@ namespace Tests
                     cl.Items[1].CheckState = CheckState.Unchecked;
                     Gui.Click(form, "b_Invert_Click");
                     Assert.Equal(1u << 1, Image(form).Bl_D.Indicator);
+                }
+            });
+        }
+        [Fact]
+        public void CompilFRefusesTwoFramesThatStartRecording()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    NewFrame(form, "Send", "01", true);
+                    NewFrame(form, "Send", "02", true);
+                    Assert.Empty((byte[])Gui.Call(form, "Compil_F"));
+                    Assert.Equal("Ошибка: Внимание! Не указан фрейм (или их указано больше одного), который включает блок записи.", Gui.Messages.Single());
+                }
+            });
+        }
+
+        [Fact]
+        public void CompilEReportsDatabaseCountMismatch()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Developer(form);
+                    Gui.Click(form, "b_BD_Add_Click");       // база не выбрана, ее строки нет
+                    Assert.Empty((byte[])Gui.Call(form, "Compil_E"));
+                    Assert.Equal(": Найдено несоответствие количества записей по базам", Gui.Messages.Last());
+                }
+            });
+        }
+
+        [Fact]
+        public void DlmsPasswordOver16BytesRefused()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Assert.Equal(17, ((byte[])Gui.Call(form, "SetPasworg", new string('A', 32))).Length);
+                    Assert.Empty((byte[])Gui.Call(form, "SetPasworg", new string('A', 34)));
+                    Assert.Equal("Внимание!!!: В статических параметрах DLMS задан пароль длиннее 16 байт", Gui.Messages.Single());
                 }
             });
         }
