@@ -371,6 +371,47 @@ namespace Tests
         }
 
         [Fact]
+        public void DoutScheduleExportedAndImportedAsCsv()
+        {
+            string file = Temp(".csv"), bad = Temp(".csv");
+            File.WriteAllLines(bad, new[] { "01.01.2016;6:00;1;0;0", "01.01.2016;7:00;0;да;0" });
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    var dout = T(form, "DOUT");
+                    dout.Rows.Add(1, 6, 0, true, false, false);
+                    dout.Rows.Add(1, 12, 30, false, true, true);
+                    dout.Rows.Add(1, 18, 45, false, false, false);
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_SaveSchedule_Click");
+                    Assert.Equal("01.01.2016;12:30;0;1;1", File.ReadAllLines(file)[1]);
+
+                    Gui.OnDialog = dlg =>
+                    {
+                        Gui.Get<SpinEdit>(dlg, "E_IO1").Value = 2;     // IO1 берет второй канал, IO2 — первый
+                        Gui.Get<SpinEdit>(dlg, "E_IO2").Value = 1;
+                        return DialogResult.OK;
+                    };
+                    Gui.Files.Enqueue(bad);
+                    Gui.Click(form, "b_Load_CSV_Click");
+                    Assert.Equal(3, dout.Rows.Count);                  // файл с ошибкой не загружен
+                    dout.Clear();
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_Load_CSV_Click");
+
+                    var b = Image(form).Bl_B;
+                    Assert.Equal(3, b.Count_switch);
+                    Assert.Equal("6:0 False True False|12:30 True False True|18:45 False False False", string.Join("|", b.LDOUT.Select(x =>
+                        x.HH + ":" + x.MM + " " + x.OnOff_IO1 + " " + x.OnOff_IO2 + " " + x.OnOff_Rel)));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+            File.Delete(file);
+            File.Delete(bad);
+        }
+
+        [Fact]
         public void SummerAndWinterDatesEditedInDialog()
         {
             Gui.Run(() =>

@@ -668,19 +668,18 @@ namespace LanvoBex
                         int parsfield;
                         int event_count = 0;
 
-                        read.ToList().ForEach(delegate (string str)
+                        foreach (string str in read)
                         {
                             fields = str.Split(separator);
                             if (DateTime.TryParse(fields[0] + " " + fields[1], out dt))
                             {
-                                // event_count is the largest fields.Length - 2 seen so far. The
-                                // check below covers indices 2 to event_count - 1, so the last
-                                // column of the widest row is not checked. The return inside the
-                                // delegate ends only that row, not the import.
+                                // event_count is the largest fields.Length - 2 seen so far. Every
+                                // channel column of the row is checked, and a value that is not a
+                                // number ends the import.
                                 if (fields.Length - 2 > event_count)
                                     event_count = fields.Length - 2;
 
-                                for (int i = 2; i < event_count; i++)
+                                for (int i = 2; i < fields.Length; i++)
                                 {
                                     if (!int.TryParse(fields[i], out parsfield))
                                     {
@@ -694,7 +693,7 @@ namespace LanvoBex
                             {
                                 MessageBox.Show("В одной из записей файла обнаружена некорректная дата (" + fields[0] + " " + fields[1] + ")", "Ошибка разбора файла");
                             }
-                        });
+                        }
                         // event_count starts at 0 and only grows, so this test never returns.
                         if (event_count < 0)
                             return;
@@ -780,18 +779,17 @@ namespace LanvoBex
                             dr["OnOff_Rel"] = fields[1 + IOR] != "0";
                             Data.DOUT.Rows.Add(dr);
 
-                            curevent++;
-
-                            // curevent is compared when the day changes, after it has already
-                            // counted the first row of the new day. The maximum therefore includes
-                            // one row from the next day, and the last day is never compared.
+                            // curevent counts the rows of the current day; it is compared when the
+                            // day changes and, for the last day, after the loop.
                             if (curday != dt.DayOfYear)
                             {
                                 maxevent = maxevent > curevent ? maxevent : curevent;
                                 curday = dt.DayOfYear;
                                 curevent = 0;
                             }
+                            curevent++;
                         });
+                        maxevent = maxevent > curevent ? maxevent : curevent;
                         Data.DOUT.AcceptChanges();
                         Count_switch.Value = maxevent;
                         SetButtonsVisible(daycount);
