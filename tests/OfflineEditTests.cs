@@ -68,6 +68,40 @@ namespace Tests
 
         static string Frames(Map.Block_F b) => string.Join(" ", b.LFrame.Select(x => x.TX));
 
+        static string Grid(FMain f, string name) => string.Join("|", Gui.Get<DataGridView>(f, name).Rows.Cast<DataGridViewRow>()
+            .Where(r => !r.IsNewRow).Select(r => string.Join(" ", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))));
+
+        /// <summary>Тарифный план для календарей DLMS: два сезона, выходные — тип дня 2, праздник и особый день.</summary>
+        static void DlmsPlan(FMain f)
+        {
+            Spin(f, "DLMS_Volum").Value = 3000;
+            Gui.Get<TextEdit>(f, "CalActName").Text = "Calendar 1";
+            SetMd(f, 2, 1, 1, 1, 1, 1, 2, 1);
+            T(f, "Sesons").Rows.Add(4, 1);
+            T(f, "Sesons").Rows.Add(10, 1);
+            T(f, "Holiday").Rows.Add(1, 7);
+            T(f, "SpecialDay").Rows.Add(3, 8, 2);
+            foreach (var t in new[] { new object[] { 1, 1, 7, 0, 1 }, new object[] { 1, 1, 23, 0, 2 }, new object[] { 1, 2, 0, 0, 2 },
+                                      new object[] { 2, 1, 8, 0, 1 }, new object[] { 2, 2, 0, 0, 2 } })
+                T(f, "Tariffing").Rows.Add(t);
+            foreach (var c in new[] { "tarif_Count", "dl_Sesons", "e_maxtypeday", "Switch_Tarif_Count" }) Spin(f, c).Value = 2;
+            Spin(f, "dl_Holiday").Value = Spin(f, "dl_Special").Value = 1;
+        }
+
+        /// <summary>Образ сохраняется (J12) и читается обратно: календари показаны из его файлов.</summary>
+        static void SaveAndLoadImage(FMain f)
+        {
+            string file = Temp(".bin");
+            Gui.Files.Enqueue(file);
+            Gui.Click(f, "mm_WriteToFile_Click");
+            Gui.Files.Enqueue(file);
+            Gui.Click(f, "mm_ReadFromFile_Click");
+            File.Delete(file);
+            Assert.True(Gui.Log(f).EndsWith("Чтение конфигурации из файла - OK"), Gui.Log(f));
+        }
+
+        static string[] Files(Map.Block_G g) => g.Files.Select(x => BitConverter.ToString(x.F_Body)).ToArray();
+
         static int[] Md(Map.Block_A a) => new int[] { a.md1, a.md2, a.md3, a.md4, a.md5, a.md6, a.md7, a.md8 };
 
         [Fact]
@@ -409,6 +443,93 @@ namespace Tests
             });
             File.Delete(file);
             File.Delete(bad);
+        }
+
+        [Fact]
+        public void DlmsCalendarsBuiltFromTariffPlan()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    DlmsPlan(form);
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays_Click");
+                    SaveAndLoadImage(form);
+
+                    Assert.Equal("Calendar 1", Gui.Get<TextEdit>(form, "CalActName").Text);
+                    Assert.Equal("Season1 01.04.* 00:00:* WeekForS1|Season2 01.10.* 00:00:* WeekForS2", Grid(form, "g_ActSeason"));
+                    Assert.Equal("WeekForS1 11 11 11 11 11 12 12|WeekForS2 21 21 21 21 21 22 22", Grid(form, "g_ActWeek"));
+                    Assert.Equal("12|11|22|21", Grid(form, "g_ActDayId"));
+                    Assert.Equal("1 07 01 *|2 08 03 *", Grid(form, "G_SpDays"));
+                    Assert.Equal("7:0:255 0.0.10.0.100.255 1 11 3|23:0:255 0.0.10.0.100.255 2 11 3", string.Join("|",
+                        T(form, "Days").Select("DayId = '11'").Select(r => string.Join(" ", r.ItemArray))));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
+        public void DlmsCalendarsExportedAndImportedAsXml()
+        {
+            string cal = Temp(".xml"), days = Temp(".xml");
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    DlmsPlan(form);
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays_Click");
+                    var before = Files(Image(form).Bl_G);
+                    Gui.Files.Enqueue(cal);
+                    Gui.Click(form, "b_ActExp_Click");
+                    Gui.Files.Enqueue(days);
+                    Gui.Click(form, "b_SDaysExp_Click");
+                    Gui.Click(form, "b_SDaysExp_Click");               // отмена
+                    Assert.True(Gui.Log(form).EndsWith("Запись списка специальных дней в файл - отмена"), Gui.Log(form));
+
+                    Gui.Files.Enqueue(cal);
+                    Gui.Click(form, "bActImp_Click");
+                    Gui.Files.Enqueue(days);
+                    Gui.Click(form, "b_SDaysImp_Click");
+                    var after = Files(Image(form).Bl_G);
+                    Assert.Equal(before, after);
+                    Assert.True(before[3].Length > 100 && before[8].Length > 20, before[3] + " " + before[8]);
+                }
+                Assert.Empty(Gui.Errors);
+            });
+            File.Delete(cal);
+            File.Delete(days);
+        }
+
+        [Fact]
+        public void DlmsFileBodiesShownAndDefaultSlotSizesSet()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    DlmsPlan(form);
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
+                    SaveAndLoadImage(form);
+                    var files = Gui.Get<ComboBoxEdit>(form, "cb_FileName");
+                    Gui.Get<DataGridView>(form, "g_ActWeek").Rows.Clear();
+                    files.SelectedIndex = 2;
+                    Assert.Equal("WeekForS1 11 11 11 11 11 12 12|WeekForS2 21 21 21 21 21 22 22", Grid(form, "g_ActWeek"));
+                    Assert.Equal(2, Spin(form, "F_ind").Value);
+                    var objOut = Gui.Get<ListBoxControl>(form, "ObjOut");
+                    objOut.Items.Clear();
+                    files.SelectedIndex = 0;
+                    Gui.Click(form, "m_bodyfile2clipboard_Click");
+                    Assert.Equal("Копирование лога: Содержимое лога скопировано в буфер обмена", Gui.Messages.Last());
+                    Assert.Equal("Calendar 1\r\n", Clipboard.GetText());
+
+                    Gui.Click(form, "m_DefVal_Click");
+                    var g = Image(form).Bl_G;
+                    Assert.Equal(new[] { 34, 400, 300, 3600, 34, 400, 300, 3600, 256, 5 }, g.MemArea.Select(m => (int)m.Area_Size));
+                }
+                Assert.Empty(Gui.Errors);
+            });
         }
 
         [Fact]

@@ -448,6 +448,7 @@ namespace LanvoBex
 					doc.InsertBefore(xmlDeclaration, docNode);
 
 					doc.Save(fileName);
+					PrintStatus("Запись тарифного расписания в файл успешно");
 				}
 				else
 				{
@@ -458,9 +459,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Запись тарифного расписания в файл - ошибка!!!" + ex.Message, true);
 			}
-			// This line runs after the cancel and error branches too, so a success message always
-			// follows them.
-			PrintStatus("Запись тарифного расписания в файл успешно");
 		}
 
 		/// <summary>
@@ -571,6 +569,7 @@ namespace LanvoBex
 						}
 					}
 					#endregion
+					PrintStatus("Импорт тарифного расписания в файл успешно");
 				}
 				else
 				{
@@ -581,8 +580,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Импорт тарифного расписания в файл - ошибка!!!" + ex.Message, true);
 			}
-			// Like the export, this is printed even after cancellation or an error.
-			PrintStatus("Импорт тарифного расписания в файл успешно");
 		}
 
 		#endregion
@@ -765,6 +762,7 @@ namespace LanvoBex
 					XmlDeclaration xmlDeclaration = doc.CreateXmlDeclaration("1.0", null, "yes");
 					doc.InsertBefore(xmlDeclaration, docNode);
 					doc.Save(fileName);
+					PrintStatus("Запись списка специальных дней в файл успешно");
 				}
 				else
 				{
@@ -775,7 +773,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Запись списка специальных дней в файл - ошибка!!!" + ex.Message, true);
 			}
-			PrintStatus("Запись списка специальных дней в файл успешно");
 		}
 
 		/// <summary>
@@ -820,6 +817,7 @@ namespace LanvoBex
 							break;
 						}
 					}
+					PrintStatus("Импорт списка специальных дней - успешно");
 				}
 				else
 				{
@@ -830,7 +828,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Импорт списка специальных дней - ошибка!!!" + ex.Message, true);
 			}
-			PrintStatus("Импорт списка специальных дней - успешно");
 		}
 
 		#endregion
