@@ -59,11 +59,10 @@ namespace Tests
         }
 
         /// <summary>Выбирает раздел дерева фреймов (i &lt; 0) или его i-й фрейм.</summary>
-        static TreeNode Node(FMain f, string sect, int i)
+        static void Node(FMain f, string sect, int i)
         {
             var tree = Gui.Get<TreeView>(f, "FR_Tree");
             tree.SelectedNode = i < 0 ? tree.Nodes[sect] : tree.Nodes[sect].Nodes[i];
-            return tree.SelectedNode;
         }
 
         static string Frames(Map.Block_F b) => string.Join(" ", b.LFrame.Select(x => x.TX));
@@ -114,10 +113,10 @@ namespace Tests
                 {
                     Spin(form, "tarif_Count").Value = 2;
                     SetMd(form, 2, 1, 1, 1, 1, 1, 3, 2);
-                    T(form, "Sesons").Rows.Add((byte)4, (byte)1);
-                    T(form, "Holiday").Rows.Add((byte)5, (byte)9);
-                    for (byte t = 1; t <= 3; t++)
-                        T(form, "Tariffing").Rows.Add((byte)1, t, (byte)(6 + t), (byte)30, (byte)2);
+                    T(form, "Sesons").Rows.Add(4, 1);
+                    T(form, "Holiday").Rows.Add(5, 9);
+                    for (int t = 1; t <= 3; t++)
+                        T(form, "Tariffing").Rows.Add(1, t, 6 + t, 30, 2);
                     Gui.Files.Enqueue(file);
                     Gui.Click(form, "b_Save_Template_Click");
 
@@ -583,6 +582,7 @@ namespace Tests
                 }
             });
         }
+
         [Fact]
         public void CompilFRefusesTwoFramesThatStartRecording()
         {

@@ -92,9 +92,8 @@ namespace LanvoBex
 			}
 			PrintStatus("Запись тарифного расписания в файл...",false);
 			#region Формирование расписаний
-			// The day string is built as md1 twice, then md1 through md8, so it holds nine digits;
-			// loading skips the first one. Each md value must be a single digit or the positions
-			// shift.
+			// The day string is md1 followed by md1 through md8, nine digits; loading skips the
+			// first one. Each md value must be a single digit or the positions shift.
 			string s = md1.Value.ToString() + md1.Value.ToString() + md2.Value.ToString() + md3.Value.ToString() + md4.Value.ToString() + md5.Value.ToString() + md6.Value.ToString() + md7.Value.ToString() + md8.Value.ToString();
 			Data.DayArray.Clear();
 			DataRow t = Data.DayArray.NewRow();
