@@ -448,6 +448,7 @@ namespace LanvoBex
 					doc.InsertBefore(xmlDeclaration, docNode);
 
 					doc.Save(fileName);
+					PrintStatus("Запись тарифного расписания в файл успешно");
 				}
 				else
 				{
@@ -458,9 +459,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Запись тарифного расписания в файл - ошибка!!!" + ex.Message, true);
 			}
-			// This line runs after the cancel and error branches too, so a success message always
-			// follows them.
-			PrintStatus("Запись тарифного расписания в файл успешно");
 		}
 
 		/// <summary>
@@ -571,6 +569,7 @@ namespace LanvoBex
 						}
 					}
 					#endregion
+					PrintStatus("Импорт тарифного расписания в файл успешно");
 				}
 				else
 				{
@@ -581,8 +580,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Импорт тарифного расписания в файл - ошибка!!!" + ex.Message, true);
 			}
-			// Like the export, this is printed even after cancellation or an error.
-			PrintStatus("Импорт тарифного расписания в файл успешно");
 		}
 
 		#endregion
@@ -765,6 +762,7 @@ namespace LanvoBex
 					XmlDeclaration xmlDeclaration = doc.CreateXmlDeclaration("1.0", null, "yes");
 					doc.InsertBefore(xmlDeclaration, docNode);
 					doc.Save(fileName);
+					PrintStatus("Запись списка специальных дней в файл успешно");
 				}
 				else
 				{
@@ -775,7 +773,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Запись списка специальных дней в файл - ошибка!!!" + ex.Message, true);
 			}
-			PrintStatus("Запись списка специальных дней в файл успешно");
 		}
 
 		/// <summary>
@@ -820,6 +817,7 @@ namespace LanvoBex
 							break;
 						}
 					}
+					PrintStatus("Импорт списка специальных дней - успешно");
 				}
 				else
 				{
@@ -830,7 +828,6 @@ namespace LanvoBex
 			{
 				PrintStatus("Импорт списка специальных дней - ошибка!!!" + ex.Message, true);
 			}
-			PrintStatus("Импорт списка специальных дней - успешно");
 		}
 
 		#endregion
@@ -878,13 +875,17 @@ namespace LanvoBex
 		}
 		private void b_Jur2_Add_Click(object sender, EventArgs e)
 		{
-			// At most 32 journals are allowed, and the count only increases after confirmation.
+			// At most 32 journals are allowed, and the count (with the map's list) only increases
+			// after confirmation.
 			if (C_Jurnal2.Value + 1 > 32)
 				MessageBox.Show("Нельзя создавать больше 32 журналов");
 			else
 			{
 				if (MessageBox.Show("Добавить журнал №" + (C_Jurnal2.Value + 1).ToString() + "?", "Добавление журнала", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				{
+					SmartMap.Bl_E.LJurnals2.Add(new Argo.Devices.SmartOn.Map.Jurnal2 { Ind = SmartMap.Bl_E.J2_Count++ });
 					C_Jurnal2.Value++;
+				}
 			}
 		}
 		private void c_Jur2_Selector_Enter(object sender, EventArgs e)
