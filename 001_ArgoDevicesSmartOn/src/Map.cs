@@ -377,7 +377,7 @@ namespace Argo.Devices.SmartOn
         }
 
         /// <summary>CRC8 как FMain.CRC8_dallas: начальное 0x55, отраженный полином 0x8C.</summary>
-        private static byte CRC8(byte[] buf, int start, int len)
+        public static byte CRC8(byte[] buf, int start, int len)
         {
             byte crc = 0x55;
             for (int i = start; i < start + len; i++)

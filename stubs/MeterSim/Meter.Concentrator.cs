@@ -80,7 +80,7 @@ namespace MeterSim
             if (_journalCount++ > 0)
                 JournalIndex = (JournalIndex + 1) % DccJournal.Length;
             uint value = ch > 0 ? (uint)(Channels[ch - 1].Energy[0] / 10) : RunTime;
-            byte[] r = Cat(new[] { (byte)(t.Year % 100), (byte)t.Month, (byte)t.Day, (byte)t.Hour, (byte)t.Minute, (byte)t.Second },
+            byte[] r = Cat(Date6(t),
                 BitConverter.GetBytes(value), BitConverter.GetBytes(DccStatus), new[] { ev, ch });
             DccJournal[JournalIndex] = Cat(r, new[] { Crc8(r, 0, r.Length) });
         }
@@ -134,7 +134,7 @@ namespace MeterSim
             DateTime t = Now;
             Load l = ChannelLoad(ch, t);
             Channel c = Channels[ch];
-            return Ok(Cat(new[] { (byte)(c.Fault ? 1 : 0), (byte)(t.Year % 100), (byte)t.Month, (byte)t.Day, (byte)t.Hour, (byte)t.Minute, (byte)t.Second },
+            return Ok(Cat(new[] { (byte)(c.Fault ? 1 : 0) }, Date6(t),
                 BitConverter.GetBytes(RunTime), BitConverter.GetBytes(DccStatus),
                 BitConverter.GetBytes((ulong)(c.Energy[0] / 10)), BitConverter.GetBytes((ulong)(c.Energy[1] / 10)),
                 BitConverter.GetBytes((int)Math.Round(l.P / 100)), BitConverter.GetBytes((int)Math.Round(l.I * 10)), BitConverter.GetBytes((uint)Math.Round(l.U * 10))));

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Argo.Checksums;
+using Argo.Devices.SmartOn;
 using Argo.Protocols;
 
 namespace MeterSim
@@ -38,14 +39,7 @@ namespace MeterSim
         /// <summary>CRC8 (начало 0x55, отраженный полином 0x8C), как FMain.CRC8_dallas.</summary>
         public static byte Crc8(byte[] b, int start, int count)
         {
-            byte crc = 0x55;
-            for (int i = start; i < start + count; i++)
-            {
-                crc ^= b[i];
-                for (int k = 0; k < 8; k++)
-                    crc = (crc & 1) != 0 ? (byte)(crc >> 1 ^ 0x8C) : (byte)(crc >> 1);
-            }
-            return crc;
+            return Map.CRC8(b, start, count);
         }
 
         private bool TableValid(byte[] img)

@@ -190,9 +190,15 @@ namespace MeterSim
             return BitConverter.GetBytes((short)Math.Max(-32768, Math.Min(32767, Math.Round(v))));
         }
 
+        /// <summary>Дата двоичными байтами: гг мм дд чч мм сс.</summary>
+        private static byte[] Date6(DateTime t)
+        {
+            return new[] { (byte)(t.Year % 100), (byte)t.Month, (byte)t.Day, (byte)t.Hour, (byte)t.Minute, (byte)t.Second };
+        }
+
         private static byte[] Bcd6(DateTime t)
         {
-            return Utils.BytesToBCD(new[] { (byte)(t.Year % 100), (byte)t.Month, (byte)t.Day, (byte)t.Hour, (byte)t.Minute, (byte)t.Second });
+            return Utils.BytesToBCD(Date6(t));
         }
 
         /// <summary>Значение пункта текущих показаний (0..20 — 4 байта, 21..28 — 2, 29..32 — 1).</summary>
@@ -315,8 +321,7 @@ namespace MeterSim
                 return Ok(Cat(BitConverter.GetBytes((short)Math.Round(l.Phi * 1800 / Math.PI)), BitConverter.GetBytes((int)Math.Round(Math.Tan(l.Phi) * 1000))));
             });
             On(0xC6, 0, d => Ok(Cat(BitConverter.GetBytes(Status(MeterLoad(Now))), BitConverter.GetBytes(AdeRestarts), new[] { AdeReason })));
-            On(0xC8, 0, d => Ok(new[] { (byte)(RestartTime.Year % 100), (byte)RestartTime.Month, (byte)RestartTime.Day,
-                (byte)RestartTime.Hour, (byte)RestartTime.Minute, (byte)RestartTime.Second }));
+            On(0xC8, 0, d => Ok(Date6(RestartTime)));
             On(0xCE, 2, WriteCurVal);
         }
     }

@@ -208,8 +208,7 @@ namespace MeterSim
         private Bin2 GetDateTime(byte[] d)
         {
             DateTime t = Now;
-            return Ok(Utils.BytesToBCD(new[] { (byte)(Summer ? 1 : 0), (byte)(t.Year % 100), (byte)t.Month, (byte)t.Day,
-                (byte)t.Hour, (byte)t.Minute, (byte)t.Second }));
+            return Ok(Cat(new[] { (byte)(Summer ? 1 : 0) }, Bcd6(t)));
         }
 
         private Bin2 SetDateTime(byte[] d)
