@@ -269,8 +269,7 @@ namespace LanvoBex
                             // button b_Day5 with the second month selected gives 05/02/2016, day
                             // 36. The date string is parsed with the current culture, so the
                             // day/month order depends on system settings.
-                            int indx = Convert.ToDateTime(Int32.Parse(b.Name.Substring(5)).ToString().PadLeft(2,'0') + "/" +
-                                (c_month.SelectedIndex + 1).ToString().PadLeft(2,'0') + "/2016").DayOfYear;
+                            int indx = DayOfYear(b);
                             // Red marks a day that has no rows in the DOUT table; green marks a
                             // day that has at least one.
                             if (Data.Tables["DOUT"].Select("IndDay=" + indx.ToString()).Count() == 0)

@@ -187,13 +187,17 @@ namespace LanvoBex
                         else
                             CL_Indicator.Items[i].CheckState = CheckState.Checked;
                 }
-                private void b_Day1_Click(object sender, EventArgs e)
+                private int DayOfYear(Control dayButton)
                 {
                     // The day number comes from the button name after its five-character prefix. A
                     // leap year is fixed so that 29 February is valid and each date has a stable
                     // day-of-year in the 1..366 range; for example, 1 March is always day 61.
-                    String s1 = int.Parse((sender as  SimpleButton).Name.Substring(5)).ToString().PadLeft(2, '0') + "/" + (c_month.SelectedIndex + 1).ToString().PadLeft(2, '0') + "/2016";
-                    int i1 = Convert.ToDateTime(s1).DayOfYear;
+                    String s1 = int.Parse(dayButton.Name.Substring(5)).ToString().PadLeft(2, '0') + "/" + (c_month.SelectedIndex + 1).ToString().PadLeft(2, '0') + "/2016";
+                    return Convert.ToDateTime(s1).DayOfYear;
+                }
+                private void b_Day1_Click(object sender, EventArgs e)
+                {
+                    int i1 = DayOfYear(sender as SimpleButton);
 
                     // The chosen day is kept in the grid Tag and used as the filter, so the grid
                     // only shows entries for that day.

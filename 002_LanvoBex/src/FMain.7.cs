@@ -22,13 +22,12 @@ namespace LanvoBex
 {
 	public partial class FMain : Form
 	{
-		// Кнопка дня, номер дня в году которой записан в G_DOUT.Tag (так же, как в b_Day1_Click).
+		// Кнопка дня, номер дня в году которой записан в G_DOUT.Tag.
 		private Control GetControl()
 		{
 			int day = int.Parse(G_DOUT.Tag.ToString());
 			foreach (Control b in b_DOUT)
-				if (Convert.ToDateTime(int.Parse(b.Name.Substring(5)).ToString().PadLeft(2, '0') + "/" +
-					(c_month.SelectedIndex + 1).ToString().PadLeft(2, '0') + "/2016").DayOfYear == day)
+				if (DayOfYear(b) == day)
 					return b;
 			return null;
 		}
