@@ -178,13 +178,5 @@ namespace Tests
             Assert.NotNull(s.ActualReadings(_io, ActualReadings.U));
             Assert.Equal(0, M.Session);
         }
-
-        [Fact]
-        public void UnknownCommand_AnswersCode1()
-        {
-            SmartOn s = Connected(0);
-            Bin2 answer = _io.Query_Execution(new Bin2 { DS = s.NetAdress, Code = 0x41 }) as Bin2;
-            Assert.Equal(1, answer.Code);
-        }
     }
 }

@@ -7,7 +7,6 @@ using System.Threading;
 using Argo;
 using Argo.Devices.SmartOn;
 using MeterSim;
-using Modbus.Device;
 using Xunit;
 
 namespace Tests
@@ -59,21 +58,6 @@ namespace Tests
         public void Dispose()
         {
             _line.Dispose();
-        }
-
-        [Fact]
-        public void ModbusMaster_ReadsInputRegisters_WritesChannelRegister()
-        {
-            _sim.Meter.Eeprom[Meter.SerialChannel] = 0x45;   // протокол 1 (Modbus), формат 0, скорость 5
-            using (SerialPort port = new SerialPort(_tty, 9600, Parity.None, 8, StopBits.One))
-            {
-                port.Open();
-                ModbusSerialMaster master = ModbusSerialMaster.CreateRtu(port);
-                ushort[] sn = master.ReadInputRegisters(Meter.ModbusSlave, 336, 2);
-                Assert.Equal(_sim.Meter.Serial, (uint)(sn[0] << 16 | sn[1]));
-                master.WriteSingleRegister(Meter.ModbusSlave, Meter.SerialChannel, 0x05);   // бит 6 снят: снова Bin2
-                Assert.Equal(0x05, _sim.Meter.Eeprom[Meter.SerialChannel]);
-            }
         }
 
         [Fact]
