@@ -109,7 +109,7 @@ namespace Tests
                     using (var form = Start(sim.Port))
                     {
                         Fill(form);
-                        Gui.Click(form, "b_Write2Device_Click", "b_Write2Device");
+                        Gui.Click(form, "b_Write2Device");
                         Assert.False(form.Connected);
                         byte[] img = sim.Meter.Eeprom;
                         Assert.Equal(Meter.Crc8(img, 0, 455), img[455]);
@@ -118,7 +118,7 @@ namespace Tests
                     }
                     using (var form = Start(sim.Port))
                     {
-                        Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                        Gui.Click(form, "b_ReadFromDevice");
                         AssertFilled(form);
                         Assert.Equal(500, C<SpinEdit>(form, "dc_RecCount").Value);
                     }
@@ -139,7 +139,7 @@ namespace Tests
                         Gui.Get<ComboBoxEdit>(form, "c_TypeDev").SelectedIndex = 1;
                         Fill(form);
                         Gui.Files.Enqueue(file);
-                        Gui.Click(form, "mm_WriteToFile_Click", "mm_WriteToFile");
+                        Gui.Click(form, "mm_WriteToFile");
                     }
                     byte[] img = File.ReadAllBytes(file);
                     Assert.Equal(456, img.Length);
@@ -148,7 +148,7 @@ namespace Tests
                     {
                         Gui.Get<ComboBoxEdit>(form, "c_TypeDev").SelectedIndex = 1;
                         Gui.Files.Enqueue(file);
-                        Gui.Click(form, "mm_ReadFromFile_Click", "mm_ReadFromFile");
+                        Gui.Click(form, "mm_ReadFromFile");
                         AssertFilled(form);
                     }
                     Assert.Empty(Gui.Errors);
@@ -169,7 +169,7 @@ namespace Tests
                     sim.Meter.Banks[1] = 32;
                     using (var form = Start(sim.Port))
                     {
-                        Gui.Click(form, "b_DCReadMemSize_Click", "b_DCReadMemSize");
+                        Gui.Click(form, "b_DCReadMemSize");
                         Assert.Equal(sim.Meter.FramKB, C<SpinEdit>(form, "dcFRAM").Value);
                         Assert.Equal(64, C<SpinEdit>(form, "dca0a1").Value);
                         Assert.Equal(32, C<SpinEdit>(form, "dca2a3").Value);
@@ -190,7 +190,7 @@ namespace Tests
                         img[455] ^= 1;
                         img.CopyTo(sim.Meter.Eeprom, 0);
                         C<TextEdit>(form, "dc_PointName").Text = "";
-                        Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                        Gui.Click(form, "b_ReadFromDevice");
                         Assert.Contains("Не совпадают контрольная сумма конфигурации!", Gui.Log(form));
                         Assert.Equal("", C<TextEdit>(form, "dc_PointName").Text);
                     }
@@ -206,20 +206,20 @@ namespace Tests
                     using (var form = Start(sim.Port, 0))
                     {
                         C<RadioGroup>(form, "r_DCC_Chanel").SelectedIndex = 1;
-                        Gui.Click(form, "b_DCC_Read_CurVal_Click", "b_DCC_Read_CurVal");
+                        Gui.Click(form, "b_DCC_Read_CurVal");
                         var v = CurVal(form);
                         Assert.Equal(9, v.Count);
                         Assert.Equal(sim.Meter.Channels[1].Energy[1] / 1000, Num(v["Энергия возвращенная"]), 0.01);
                         Assert.InRange(Num(v["Напряжение. Мгновенное значение"]), 225, 235);
 
                         C<RadioGroup>(form, "r_DCC_TypeRead").SelectedIndex = 1;
-                        Gui.Click(form, "b_DCC_Read_CurVal_Click", "b_DCC_Read_CurVal");
+                        Gui.Click(form, "b_DCC_Read_CurVal");
                         v = CurVal(form);
                         Assert.Equal(7, v.Count);
                         Assert.InRange(Num(v["Напряжение. Мгновенное значение"]), 225000, 235000);
 
                         C<RadioGroup>(form, "r_DCC_TypeRead").SelectedIndex = 2;
-                        Gui.Click(form, "b_DCC_Read_CurVal_Click", "b_DCC_Read_CurVal");
+                        Gui.Click(form, "b_DCC_Read_CurVal");
                         v = CurVal(form);
                         Assert.Equal(7, v.Count);
                         Assert.InRange(Num(v["Энергия возвращенная"]) - sim.Meter.Channels[1].Energy[1], -1, 0);
@@ -237,7 +237,7 @@ namespace Tests
                     using (var form = StartModbus(line))
                     {
                         C<RadioGroup>(form, "r_DCC_Chanel").SelectedIndex = 1;
-                        Gui.Click(form, "b_DCC_Read_CurVal_Click", "b_DCC_Read_CurVal");
+                        Gui.Click(form, "b_DCC_Read_CurVal");
                         var v = CurVal(form);
                         Assert.True(v.Count == 9, Gui.Log(form));
                         Assert.Equal(line.Sim.Meter.Serial.ToString(), v["Серийный номер"]);
@@ -259,7 +259,7 @@ namespace Tests
                         C<CheckEdit>(form, "ch_DefInd").Checked = true;
                         Assert.False(C<NumericUpDown>(form, "n_BeginInd").Enabled);
                         C<NumericUpDown>(form, "n_ReadRecCount").Value = 2;
-                        Gui.Click(form, "b_DCCReadJur_Click", "b_DCCReadJur");
+                        Gui.Click(form, "b_DCCReadJur");
                         var grid = C<DataGridView>(form, "G_DCCJur");
                         Assert.Equal(2, grid.Rows.Count);
                         Assert.Equal("1897", C<TextEdit>(form, "t_IndAll").Text);
@@ -285,7 +285,7 @@ namespace Tests
                     {
                         C<CheckEdit>(form, "ch_DefInd").Checked = true;
                         C<NumericUpDown>(form, "n_ReadRecCount").Value = 1;
-                        Gui.Click(form, "b_DCCReadJur_Click", "b_DCCReadJur");
+                        Gui.Click(form, "b_DCCReadJur");
                         var grid = C<DataGridView>(form, "G_DCCJur");
                         Assert.True(grid.Rows.Count == 1, Gui.Log(form));
                         Assert.Equal("1897", C<TextEdit>(form, "t_IndAll").Text);
@@ -307,7 +307,7 @@ namespace Tests
                     using (var form = Start(sim.Port))
                     {
                         C<RadioGroup>(form, "r_DCCCalibrChanel").SelectedIndex = 1;
-                        Gui.Click(form, "b_DCCReadCalibr_Click", "b_DCCReadCalibr");
+                        Gui.Click(form, "b_DCCReadCalibr");
                         byte[] cal = sim.Meter.Channels[1].Calibr;
                         Assert.Equal(BitConverter.ToUInt32(cal, 4), C<SpinEdit>(form, "DCC_Calibr2").Value);
                         Assert.Equal(BitConverter.ToInt32(cal, 24), C<SpinEdit>(form, "DCC_Calibr7").Value);
@@ -318,7 +318,7 @@ namespace Tests
                             stages.Add(f.Text + " " + ((F_CalibrDCC)f).DCC_CalibrNominal.Value);
                             return DialogResult.OK;
                         };
-                        Gui.Click(form, "b_DCCWriteCalibr_Click", "b_DCCWriteCalibr");
+                        Gui.Click(form, "b_DCCWriteCalibr");
                         Assert.Equal(new[] { "Калибровка канала №2. Этап 1 75", "Калибровка канала №2. Этап 2 10" }, stages);
                         Assert.DoesNotContain("Ошибка", Gui.Log(form));
                     }

@@ -44,7 +44,7 @@ namespace Tests
                         Text(form, "PointName").Text = "";
                         Spin(form, "Lim_Energi").Value = 0;
                         Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                        Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                        Gui.Click(form, "b_ReadFromDevice");
                     }
                     Assert.EndsWith("Чтение конфигурации из устройства - OK", Gui.Log(form));
                     Assert.Equal("TP-12 vvod 2", Text(form, "PointName").Text);
@@ -66,7 +66,7 @@ namespace Tests
                         Spin(form, "ValueSpin02").Value = 2.5m;   // блок C, страница ПКЭ
                         Spin(form, "Dx04").Value = 7;             // блок D, страница индикатора
                         byte[] map = (byte[])Gui.Call(form, "CompilMap", false);
-                        Gui.Click(form, "b_Write2Device_Click", "b_Write2Device");
+                        Gui.Click(form, "b_Write2Device");
                         Assert.Contains("Клонирование конфигурации ОК", Gui.Log(form));
                         Assert.Equal(map, sim.Meter.Cfg.Take(map.Length));
                         Assert.False(form.Connected);
@@ -74,7 +74,7 @@ namespace Tests
                         Spin(form, "ValueSpin02").Value = 0;
                         Spin(form, "Dx04").Value = 0;
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                        Gui.Click(form, "b_ReadFromDevice");
                         Assert.Equal(2.5m, Spin(form, "ValueSpin02").Value);
                         Assert.Equal(7m, Spin(form, "Dx04").Value);
                     }
@@ -92,17 +92,17 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Spin(form, "Lim_Power").Value = 321;
-                        Gui.Click(form, "mm_WriteToFile_Click");   // диалог отменен
+                        Gui.Click(form, "mm_WriteToFile");   // диалог отменен
                         Assert.EndsWith("Запись конфигурации в файл - отмена", Gui.Log(form));
                         Gui.Files.Enqueue(path);
-                        Gui.Click(form, "mm_WriteToFile_Click");
+                        Gui.Click(form, "mm_WriteToFile");
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.Click(form, "b_Write2Device_Click", "b_Write2Device");
+                        Gui.Click(form, "b_Write2Device");
                         Assert.Equal(sim.Meter.Eeprom.Take(sim.Meter.ImageLength), File.ReadAllBytes(path));
 
                         Spin(form, "Lim_Power").Value = 0;
                         Gui.Files.Enqueue(path);
-                        Gui.Click(form, "mm_ReadFromFile_Click");
+                        Gui.Click(form, "mm_ReadFromFile");
                         Assert.EndsWith("Чтение конфигурации из файла - OK", Gui.Log(form));
                         Assert.Equal(321m, Spin(form, "Lim_Power").Value);
                     }
@@ -128,11 +128,11 @@ namespace Tests
                         Assert.Contains("Ошибка: Внимание, обнаружена ошибка в распределении памяти. Требуется вмешательство.", Gui.Messages);
 
                         sim.Meter.Banks[1] = 32;   // 64 + 32 КБ
-                        Gui.Click(form, "b_ReadMemSize_Click", "b_ReadMemSize");
+                        Gui.Click(form, "b_ReadMemSize");
                         Assert.Equal("98304/18000h", Text(form, "v_eeprom").Text);
-                        Gui.Click(form, "b_ReCalc_Click", "b_ReCalc");
+                        Gui.Click(form, "b_ReCalc");
                         Assert.Equal(98304L - 2000, data.Tables["BD"].Rows[0]["Adr"]);
-                        Gui.Click(form, "b_MemRefredh_Click", "b_MemRefredh");
+                        Gui.Click(form, "b_MemRefredh");
                         Assert.All(data.Tables["Obj_In_Mem"].Rows.Cast<DataRow>(), r => Assert.True((bool)r["IsRight"]));
                     }
                     Assert.Empty(Gui.Errors);
@@ -151,7 +151,7 @@ namespace Tests
                         Assert.True(Gui.Get<ToolStripMenuItem>(form, "m_Reserv").Enabled);
                         foreach (string item in new[] { "m_WriteMapToReserv", "m_CheckReserv", "m_CompareMapWorkReserv", "m_RecoveryFromRezerv",
                             "m_CompareMapWorkReserv", "m_StatusMap", "m_CleanReserv", "m_CheckReserv", "m_ClonMapToReserv", "m_CheckReserv" })
-                            Gui.Click(form, item + "_Click", item);
+                            Gui.Click(form, item);
                         byte[] map = (byte[])Gui.Call(form, "CompilMap", false);   // с размерами памяти, прочитанными 0x20
                         Assert.Equal(map, sim.Meter.Eeprom.Take(map.Length));
                         string[] log = Gui.Log(form).Split('\n').Select(l => l.Substring(9)).ToArray();
@@ -190,11 +190,11 @@ namespace Tests
                     byte[] eeprom = sim.Meter.Eeprom;
                     eeprom[BitConverter.ToUInt32(eeprom, 64)] ^= 0xFF;   // первый байт блока C
                     Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                    Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                    Gui.Click(form, "b_ReadFromDevice");
                     Assert.Contains("Ошибка: Ошибка контрольной суммы: описание измерителя ПКЭ", Gui.Log(form));
 
                     eeprom[130] ^= 0xFF;   // CRC таблицы 0
-                    Gui.Click(form, "b_ReadFromDevice_Click", "b_ReadFromDevice");
+                    Gui.Click(form, "b_ReadFromDevice");
                     Assert.EndsWith("Не совпадают контрольные суммы в описателе конфигурации! Чтение прервано", Gui.Log(form));
                 }
                 Assert.Empty(Gui.Errors);

@@ -29,7 +29,7 @@ namespace Tests
                         sim.Meter.ManufFlags = 0x0B;
                         sim.Meter.ClockOffset = new DateTime(2030, 1, 2, 3, 4, 5) - DateTime.Now;
                         Assert.True(Gui.Connect(form, sim.Port, 2, "03030303"), Gui.Log(form));
-                        Gui.Click(form, "b_ReadDeviceInfo_Click", "b_ReadDeviceInfo");
+                        Gui.Click(form, "b_ReadDeviceInfo");
                         Assert.Contains("без ошибок", Gui.Log(form));
                         Assert.Equal(sim.Meter.Serial.ToString(), C<TextEdit>(form, "t_SN").Text);
                         Assert.Equal("32.12A-1  загр.BTLDR 2.04  рев.612  HW3", C<TextEdit>(form, "t_PO").Text);
@@ -53,10 +53,10 @@ namespace Tests
                         C<CheckEdit>(form, "ch_SysDT").Checked = false;
                         C<DateEdit>(form, "d_Date").DateTime = t.Date;
                         C<TimeEdit>(form, "d_Time").Time = t;
-                        Gui.Click(form, "b_SetDateTime_Click", "b_SetDateTime");
+                        Gui.Click(form, "b_SetDateTime");
                         Assert.Contains("Дата и время установлены", Gui.Log(form));
                         C<TimeEdit>(form, "d_Time").Time = DateTime.MinValue;
-                        Gui.Click(form, "b_ReadDeviceInfo_Click", "b_ReadDeviceInfo");
+                        Gui.Click(form, "b_ReadDeviceInfo");
                         Assert.InRange((C<TimeEdit>(form, "d_Time").Time - t).TotalSeconds, 0, 5);
                     }
                     Assert.Empty(Gui.Errors);
@@ -73,7 +73,7 @@ namespace Tests
                     {
                         sim.Meter.ManufFlags = 0x4D;   // A, ИТ, 100 А, сплит
                         Assert.True(Gui.Connect(form, sim.Port, 2, "03030303"), Gui.Log(form));
-                        Gui.Click(form, "b_ReadVarIsp_Click", "b_ReadVarIsp");
+                        Gui.Click(form, "b_ReadVarIsp");
                         Assert.Equal(1, C<ComboBoxEdit>(form, "VarIsp").SelectedIndex);
                         Assert.Equal(0, C<ComboBoxEdit>(form, "VarIsp_React").SelectedIndex);
                         Assert.True(C<CheckEdit>(form, "VarIsp_Trans").Checked);
@@ -82,7 +82,7 @@ namespace Tests
                         C<ComboBoxEdit>(form, "VarIsp").SelectedIndex = 0;
                         C<ComboBoxEdit>(form, "VarIsp_React").SelectedIndex = 1;
                         C<CheckEdit>(form, "VarIsp_Trans").Checked = false;
-                        Gui.Click(form, "b_WriteVarIsp_Click", "b_WriteVarIsp");
+                        Gui.Click(form, "b_WriteVarIsp");
                         Assert.Equal(0x43, sim.Meter.ManufFlags);
                     }
                     Assert.Empty(Gui.Errors);
@@ -98,9 +98,9 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.Click(form, "b_ReReadConfig_Click", "b_ReReadConfig");
+                        Gui.Click(form, "b_ReReadConfig");
                         Assert.Contains("Конфигурация перечитана", Gui.Log(form));
-                        Gui.Click(form, "b_Restar_Click", "b_Restar");
+                        Gui.Click(form, "b_Restar");
                         Assert.Null(sim.Meter.Session);
                         Assert.False(form.Connected);
                     }
@@ -123,7 +123,7 @@ namespace Tests
                             if (d != null) d.NetAdrNew.Value = 7;
                             return d != null && d.b_Ok.Enabled ? DialogResult.OK : DialogResult.Cancel;
                         };
-                        Gui.Click(form, "m_ChangeNetAdr_Click", "m_ChangeNetAdr");
+                        Gui.Click(form, "m_ChangeNetAdr");
                         Assert.Contains("Сетевой адрес изменен", Gui.Log(form));
                         Assert.False(form.Connected);
                         Assert.Equal(7, sim.Meter.Address);
@@ -144,7 +144,7 @@ namespace Tests
                     {
                         C<CheckEdit>(form, "ch_AlwaysFF").Checked = true;   // адрес 255 вместо адреса счетчика
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.Click(form, "m_ChangeNetAdr_Click", "m_ChangeNetAdr");
+                        Gui.Click(form, "m_ChangeNetAdr");
                         Assert.Contains("не совпадает", Gui.Log(form));
                         Assert.Equal(1, sim.Meter.Address);
                     }
@@ -164,7 +164,7 @@ namespace Tests
                         C<ComboBoxEdit>(form, "SecondPropertySelector").SelectedIndex = 1;
                         C<ComboBoxEdit>(form, "F2").SelectedIndex = 2;
                         C<ComboBoxEdit>(form, "S2").SelectedIndex = 5;
-                        Gui.Click(form, "b_WriteUART2_Click", "b_WriteUART2");
+                        Gui.Click(form, "b_WriteUART2");
                         Assert.Contains("Параметры канала №2 изменены", Gui.Log(form));
                         Assert.Equal(0x65, sim.Meter.Eeprom[2]);
                     }
@@ -188,7 +188,7 @@ namespace Tests
                             if (d != null) d.SN.Value = sim.Meter.Serial;
                             return d != null ? DialogResult.OK : DialogResult.Cancel;
                         };
-                        Gui.Click(form, "m_DoubleAdress_Click", "m_DoubleAdress");
+                        Gui.Click(form, "m_DoubleAdress");
                         Assert.EndsWith("Операция с вторичной адресацией выполнена", Gui.Log(form));
                         Assert.Equal(253, sim.Meter.SecondaryAddress);
                         Assert.Equal(253, C<SpinEdit>(form, "se_DefAdr").Value);
@@ -199,7 +199,7 @@ namespace Tests
                         Assert.True(closing.Cancel);
 
                         Gui.OnDialog = f => DialogResult.OK;
-                        Gui.Click(form, "m_DoubleAdress_Click", "m_DoubleAdress");
+                        Gui.Click(form, "m_DoubleAdress");
                         Assert.Equal(0, sim.Meter.SecondaryAddress);
                         Assert.Equal(1, C<SpinEdit>(form, "se_DefAdr").Value);
                         Assert.EndsWith("Операция с вторичной адресацией выполнена", Gui.Log(form));
@@ -226,7 +226,7 @@ namespace Tests
                             Gui.Call(f, "b_Start_Click", null, EventArgs.Empty);
                             return f.DialogResult;
                         };
-                        Gui.Click(form, "m_Bin2MB_Click", "m_Bin2MB");
+                        Gui.Click(form, "m_Bin2MB");
                         Assert.Equal(0x45, sim.Meter.Eeprom[3]);
                     }
                     Assert.Empty(Gui.Errors);
@@ -248,18 +248,18 @@ namespace Tests
                         C<XtraTabControl>(form, "tc_Connect").SelectedTabPage = C<XtraTabPage>(form, "P_COM");
                         C<ComboBoxEdit>(form, "TAcc").SelectedIndex = 1;
                         C<TextEdit>(form, "Pass").Text = "02020202";
-                        Gui.Click(form, "b_Connect_Click", "b_Connect");
+                        Gui.Click(form, "b_Connect");
                         Assert.True(form.Connected, Gui.Log(form));
                         C<ComboBoxEdit>(form, "SecondPropertySelector").SelectedIndex = 0;
                         C<ComboBoxEdit>(form, "F2").SelectedIndex = 0;
                         C<ComboBoxEdit>(form, "S2").SelectedIndex = 5;
-                        Gui.Click(form, "b_WriteUART2_Click", "b_WriteUART2");
+                        Gui.Click(form, "b_WriteUART2");
 
-                        Gui.Click(form, "b_Bin2_2_MB_Click", "b_Bin2_2_MB");
+                        Gui.Click(form, "b_Bin2_2_MB");
                         Assert.Contains("установлен в ModBus", Gui.Log(form));
                         Assert.True(line.Sim.Meter.ModbusOn(Meter.SerialChannel));
 
-                        Gui.Click(form, "b_MB_2_Bin2_Click", "b_MB_2_Bin2");
+                        Gui.Click(form, "b_MB_2_Bin2");
                         Assert.EndsWith("Протокол в ТЕКУЩЕМ канале установлен в BIN2", Gui.Log(form));
                         Assert.False(line.Sim.Meter.ModbusOn(Meter.SerialChannel));
                     }
@@ -276,24 +276,24 @@ namespace Tests
                 {
                     var type = C<ComboBoxEdit>(form, "c_TypeDev");
                     type.Visible = false;
-                    Gui.Click(form, "m_DevTypeShow_Click", "m_DevTypeShow");
+                    Gui.Click(form, "m_DevTypeShow");
                     Assert.True(type.Visible);
                     type.SelectedIndex = 1;
                     Assert.True(C<XtraTabPage>(form, "Page_DCC").PageVisible);
                     Assert.False(C<XtraTabPage>(form, "Page_Memory").PageVisible);
 
                     File.Delete("~temp_ds.xml");
-                    Gui.Click(form, "m_SaveDS_Click", "m_SaveDS");
+                    Gui.Click(form, "m_SaveDS");
                     Assert.True(File.Exists("~temp_ds.xml"));
                     File.Delete("~temp_ds.xml");
 
-                    Gui.Click(form, "testToolStripMenuItem_Click", "testToolStripMenuItem");
+                    Gui.Click(form, "testToolStripMenuItem");
                     Assert.Equal(": 01020304 F024940A FEB3B2FB", Gui.Messages[Gui.Messages.Count - 1]);
 
-                    Gui.Click(form, "m_Log2Buf_Click", "m_Log2Buf");
+                    Gui.Click(form, "m_Log2Buf");
                     Assert.Equal("Копирование лога: Содержимое лога скопировано в буфер обмена", Gui.Messages[Gui.Messages.Count - 1]);
                     Assert.Equal(Gui.Log(form).Replace("\n", "\r\n") + "\r\n", Clipboard.GetText());
-                    Gui.Click(form, "m_ClearLog_Click", "m_ClearLog");
+                    Gui.Click(form, "m_ClearLog");
                     Assert.Equal("", Gui.Log(form));
                 }
                 Assert.Empty(Gui.Errors);

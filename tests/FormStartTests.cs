@@ -38,7 +38,7 @@ namespace Tests
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
                         Assert.Equal("1", Gui.Get<Control>(form, "b_Connect").Tag);
                         Assert.Equal(1, sim.Meter.Session);
-                        Gui.Click(form, "b_Connect_Click", "b_Connect");
+                        Gui.Click(form, "b_Connect");
                         Assert.False(form.Connected);
                         Assert.Equal("0", Gui.Get<Control>(form, "b_Connect").Tag);
                         Assert.False(Gui.Get<Argo.IOStream>(form, "IoStream").IsOpen);

@@ -136,10 +136,52 @@ namespace Tests
             return m.Invoke(o, args);
         }
 
-        /// <summary>Calls the handler with the named control as sender, as a click on it would.</summary>
-        public static void Click(FMain form, string handler, string control = null)
+        /// <summary>
+        /// Presses the named control of the form or dialog as a user would: selects the tab pages that hold it, outer
+        /// page first, fails when it is hidden or disabled, and raises its Click with PerformClick.
+        /// </summary>
+        public static void Click(Control owner, string control)
         {
-            Call(form, handler, control == null ? null : Get<object>(form, control), EventArgs.Empty);
+            object c = Get<object>(owner, control);
+            if (c is ToolStripItem item)
+            {
+                for (ToolStripItem i = item; i != null; i = i.OwnerItem)
+                    if (!i.Available || !i.Enabled)
+                        throw new InvalidOperationException(control + ": menu item " + i.Name + " is hidden or disabled");
+                item.PerformClick();
+                return;
+            }
+            Control ctl = Show(owner, control);
+            ((IButtonControl)ctl).PerformClick();
+        }
+
+        /// <summary>Moves the focus into the named control, as a click into it would; its pages are selected first.</summary>
+        public static void Focus(Control owner, string control)
+        {
+            if (!Show(owner, control).Focus())
+                throw new InvalidOperationException(control + " takes no focus");
+        }
+
+        /// <summary>Selects the tab pages that hold the named control, outer page first; fails when it stays hidden or disabled.</summary>
+        private static Control Show(Control owner, string control)
+        {
+            var ctl = Get<Control>(owner, control);
+            var pages = new List<TabPage>();
+            for (Control p = ctl; p != null; p = p.Parent)
+                if (p is TabPage page)
+                {
+                    if (page is DevExpress.XtraTab.XtraTabPage x && !x.PageVisible)
+                        throw new InvalidOperationException(control + ": page " + page.Name + " is hidden");
+                    pages.Insert(0, page);
+                }
+            foreach (TabPage page in pages)
+                if (page.Parent is DevExpress.XtraTab.XtraTabControl tc)
+                    tc.SelectedTabPage = (DevExpress.XtraTab.XtraTabPage)page;
+                else
+                    ((TabControl)page.Parent).SelectedTab = page;
+            if (!ctl.Visible || !ctl.Enabled)
+                throw new InvalidOperationException(control + " is hidden or disabled");
+            return ctl;
         }
 
         /// <summary>The configurator as Program.Main starts it, shown.</summary>
@@ -173,7 +215,7 @@ namespace Tests
                 acc.Properties.Items.Add("Разработчик");
             acc.SelectedIndex = level;
             Get<DevExpress.XtraEditors.TextEdit>(form, "Pass").Text = password;
-            Click(form, "b_Connect_Click", "b_Connect");
+            Click(form, "b_Connect");
             return form.Connected;
         }
 

@@ -51,11 +51,11 @@ namespace Tests
         static void NewFrame(FMain f, string sect, string tx, bool send = false)
         {
             Node(f, sect, -1);
-            Gui.Click(f, "b_AddFrame_Click");
+            Gui.Click(f, "b_AddFrame");
             Gui.Get<TextBox>(f, "TxTextBox").Text = tx;
             foreach (string c in new[] { "Fr_SendOnWrite", "Fr_SendFirstCicle", "Fr_SendLastCicle" })
                 Gui.Get<CheckBox>(f, c).Checked = send;
-            Gui.Click(f, "b_SaveFrame_Click");
+            Gui.Click(f, "b_SaveFrame");
         }
 
         /// <summary>Выбирает раздел дерева фреймов (i &lt; 0) или его i-й фрейм.</summary>
@@ -92,9 +92,9 @@ namespace Tests
         {
             string file = Temp(".bin");
             Gui.Files.Enqueue(file);
-            Gui.Click(f, "mm_WriteToFile_Click");
+            Gui.Click(f, "mm_WriteToFile");
             Gui.Files.Enqueue(file);
-            Gui.Click(f, "mm_ReadFromFile_Click");
+            Gui.Click(f, "mm_ReadFromFile");
             File.Delete(file);
             Assert.True(Gui.Log(f).EndsWith("Чтение конфигурации из файла - OK"), Gui.Log(f));
         }
@@ -118,13 +118,13 @@ namespace Tests
                     for (int t = 1; t <= 3; t++)
                         T(form, "Tariffing").Rows.Add(1, t, 6 + t, 30, 2);
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_Save_Template_Click");
+                    Gui.Click(form, "b_Save_Template");
 
                     SetMd(form, 1, 1, 1, 1, 1, 1, 1, 1);
                     T(form, "Sesons").Clear(); T(form, "Tariffing").Clear();
                     Spin(form, "tarif_Count").Value = 3;
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_Load_Template_Click");
+                    Gui.Click(form, "b_Load_Template");
 
                     var a = Image(form).Bl_A;
                     Assert.Equal(new[] { 2, 1, 1, 1, 1, 1, 3, 2 }, Md(a));
@@ -147,9 +147,11 @@ namespace Tests
                 {
                     Spin(form, "tarif_Count").Value = 2;
                     SetMd(form, 1, 3, 3, 3, 3, 3, 5, 1);
-                    Gui.Click(form, "gb_DayArray_Leave");      // типы 1, 3, 5 становятся 1, 2, 3
+                    Gui.Focus(form, "md8");
+                    Gui.Focus(form, "tarif_Count");              // типы 1, 3, 5 становятся 1, 2, 3
+                    Gui.Focus(form, "md8");
                     Spin(form, "md8").Value = 4;                 // новый тип дня
-                    Gui.Call(form, "md1_Leave", Spin(form, "md8"), EventArgs.Empty);
+                    Gui.Focus(form, "tarif_Count");
 
                     Gui.OnDialog = dlg =>
                     {
@@ -160,7 +162,7 @@ namespace Tests
                         T(form, "SpecialDay").Rows[0].ItemArray = new object[] { 3, 8, 2 };
                         return DialogResult.OK;
                     };
-                    Gui.Click(form, "b_ListChang_Click");
+                    Gui.Click(form, "b_ListChang");
 
                     Gui.OnDialog = dlg =>
                     {
@@ -179,7 +181,7 @@ namespace Tests
                         }
                         return DialogResult.OK;
                     };
-                    Gui.Click(form, "b_Tarif_Click");
+                    Gui.Click(form, "b_Tarif");
 
                     var a = Image(form).Bl_A;
                     Assert.Equal(new[] { 1, 2, 2, 2, 2, 2, 3, 4 }, Md(a));
@@ -204,15 +206,15 @@ namespace Tests
                         Gui.Get<ComboBox>(dlg, "c_Type_Schedule").SelectedIndex = 3;    // по дням года
                         return DialogResult.OK;
                     };
-                    Gui.Click(form, "b_ChangeDOUT_Click");
+                    Gui.Click(form, "b_ChangeDOUT");
                     Gui.Get<ComboBoxEdit>(form, "c_month").SelectedIndex = 1;
-                    Gui.Click(form, "b_Day1_Click", "b_Day29");                     // 29 февраля, день 60
-                    for (int i = 0; i < 3; i++) Gui.Click(form, "b_AddRecShedulDay_Click");
+                    Gui.Click(form, "b_Day29");                     // 29 февраля, день 60
+                    for (int i = 0; i < 3; i++) Gui.Click(form, "b_AddRecShedulDay");
                     Assert.Equal("Ввод нового переключения: Нельзя задать больше переключений, чем указано (2)", Gui.Messages.Last());
                     var dout = T(form, "DOUT");
                     dout.Rows[0].ItemArray = new object[] { 60, 6, 15, true, false, false };
                     dout.Rows[1].ItemArray = new object[] { 60, 20, 0, false, false, true };
-                    Gui.Click(form, "b_Copy_Click");
+                    Gui.Click(form, "b_Copy");
 
                     var b = Image(form).Bl_B;
                     Assert.Equal(new byte[] { 2, 3 }, new[] { b.Count_switch, b.Type_Schedule });
@@ -236,36 +238,36 @@ namespace Tests
                     var events = Gui.Get<CheckedListBoxControl>(form, "JournalBits1List");
                     for (int i = 0; i < 2; i++)
                     {
-                        Gui.Click(form, "b_BD_Add_Click");
+                        Gui.Click(form, "b_BD_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = i;
                         Spin(form, "se_AdrBD").Value = 0x4000 + i;
                         if (i == 1) par.Items[0].CheckState = CheckState.Checked;
-                        Gui.Click(form, i == 0 ? "menu_SelectAll_Click" : "menu_InvertSelect_Click");
-                        Gui.Click(form, "c_BD_Selector_Enter");
+                        Gui.Click(form, i == 0 ? "menu_SelectAll" : "menu_InvertSelect");
+                        Gui.Focus(form, "c_BD_Selector");
 
-                        Gui.Click(form, "b_Jur_Add_Click");
+                        Gui.Click(form, "b_Jur_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_Jur_Selector").SelectedIndex = i;
                         Spin(form, "JournalAddressSpin").Value = 0x6000 + i;
                         events.Items[i].CheckState = CheckState.Checked;
-                        Gui.Click(form, "c_Jur_Selector_Enter");
+                        Gui.Focus(form, "c_Jur_Selector");
                     }
                     Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = 0;
                     Assert.Equal(0x4000, Spin(form, "se_AdrBD").Value);
-                    Gui.Click(form, "b_BD_Del_Click");
+                    Gui.Click(form, "b_BD_Del");
                     Gui.Get<ComboBoxEdit>(form, "c_Jur_Selector").SelectedIndex = 0;
-                    Gui.Click(form, "b_Jur_Del_Click");
+                    Gui.Click(form, "b_Jur_Del");
 
                     Gui.Get<DevExpress.XtraTab.XtraTabControl>(form, "Tab_Arc").SelectedTabPage = Gui.Get<DevExpress.XtraTab.XtraTabPage>(form, "Page_DLMS_Jur");
                     for (int i = 0; i < 2; i++)
                     {
-                        Gui.Click(form, "b_Jur2_Add_Click");
+                        Gui.Click(form, "b_Jur2_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
                         Spin(form, "se_TypeEvent_Jur2").Value = 5 + i;
                         Spin(form, "se_AdrJur2").Value = 0x7000 + i;
-                        Gui.Click(form, "c_Jur2_Selector_Enter");
+                        Gui.Focus(form, "c_Jur2_Selector");
                     }
                     Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 0;
-                    Gui.Click(form, "b_Jur2_Del_Click");
+                    Gui.Click(form, "b_Jur2_Del");
 
                     var e = Image(form).Bl_E;
                     Assert.Equal(0x4001u, e.LBD.Single().Adr);
@@ -289,15 +291,15 @@ namespace Tests
                     foreach (string tx in new[] { "AA", "BB", "CC" }) NewFrame(form, "Connect", tx);
                     NewFrame(form, "IniCom", "DD");
                     Node(form, "Connect", 1);
-                    Gui.Click(form, "b_FUp_Click");                      // BB AA CC
+                    Gui.Click(form, "MoveUpButton");                      // BB AA CC
                     Node(form, "Connect", 1);
-                    Gui.Click(form, "b_FDown_Click");                    // BB CC AA
-                    Gui.Click(form, "b_Ref_Click");
+                    Gui.Click(form, "b_FDown");                    // BB CC AA
+                    Gui.Click(form, "b_Ref");
                     Node(form, "Connect", 2);
                     Gui.Get<NumericUpDown>(form, "Fr_TimeOut").Value = 1500;
-                    Gui.Click(form, "b_SaveFrame_Click");
+                    Gui.Click(form, "b_SaveFrame");
                     Node(form, "IniCom", 0);
-                    Gui.Click(form, "b_DelFrame_Click");
+                    Gui.Click(form, "b_DelFrame");
                     Assert.Equal("4: Таймаут=0 Пауза=0 Попыток=0 Запрос=0102 Ответ=", Gui.Get<TreeView>(form, "FR_Tree").Nodes["Send"].Nodes[0].Text);
 
                     var b = Image(form).Bl_F;
@@ -321,10 +323,10 @@ namespace Tests
                     NewFrame(form, "Send", "0102", true);
                     NewFrame(form, "Connect", "AA");
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_SaveDistr_Click");
+                    Gui.Click(form, "b_SaveDistr");
                     NewFrame(form, "Connect", "BB");
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_LoadDistr_Click");
+                    Gui.Click(form, "b_LoadDistr");
                     Assert.Single(Gui.Get<TreeView>(form, "FR_Tree").Nodes["Connect"].Nodes);
                     Assert.Equal("AA 0102", Frames(Image(form).Bl_F));
                 }
@@ -361,7 +363,7 @@ namespace Tests
                         return DialogResult.OK;
                     };
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_ImportShablon_Click");
+                    Gui.Click(form, "b_ImportShablon");
                     Assert.Equal("%APN% %SPEED%", names);
                     Assert.Equal(new[] { "AT+IPR=115200$0D", "AT+CSTT=\"internet\"$0D" },
                         Image(form).Bl_F.LFrame.Select(x => Argo.Utils.Hex_ASCII_Encoding.HEX2ASCII(x.TX)));
@@ -387,7 +389,7 @@ namespace Tests
                     Gui.Get<TextEdit>(form, "s800_IP").Text = "127.0.0.1";
                     Spin(form, "s800_Port").Value = 5000;
                     Spin(form, "s800_DevId").Value = 42;
-                    Gui.Click(form, "s800_GenFrames_Click");
+                    Gui.Click(form, "s800_GenFrames");
                     Assert.Equal(2, Gui.Messages.Count);
 
                     var b = Image(form).Bl_F;
@@ -417,7 +419,7 @@ namespace Tests
                     dout.Rows.Add(1, 12, 30, false, true, true);
                     dout.Rows.Add(1, 18, 45, false, false, false);
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_SaveSchedule_Click");
+                    Gui.Click(form, "b_SaveSchedule");
                     Assert.Equal("01.01.2016;12:30;0;1;1", File.ReadAllLines(file)[1]);
 
                     Gui.OnDialog = dlg =>
@@ -427,11 +429,11 @@ namespace Tests
                         return DialogResult.OK;
                     };
                     Gui.Files.Enqueue(bad);
-                    Gui.Click(form, "b_Load_CSV_Click");
+                    Gui.Click(form, "b_Load_CSV");
                     Assert.Equal(3, dout.Rows.Count);                  // файл с ошибкой не загружен
                     dout.Clear();
                     Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_Load_CSV_Click");
+                    Gui.Click(form, "b_Load_CSV");
 
                     var b = Image(form).Bl_B;
                     Assert.Equal(3, b.Count_switch);
@@ -452,8 +454,8 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     DlmsPlan(form);
-                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
-                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays_Click");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays");
                     SaveAndLoadImage(form);
 
                     Assert.Equal("Calendar 1", Gui.Get<TextEdit>(form, "CalActName").Text);
@@ -477,20 +479,20 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     DlmsPlan(form);
-                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
-                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays_Click");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_SDays");
                     var before = Files(Image(form).Bl_G);
                     Gui.Files.Enqueue(cal);
-                    Gui.Click(form, "b_ActExp_Click");
+                    Gui.Click(form, "b_ActExp");
                     Gui.Files.Enqueue(days);
-                    Gui.Click(form, "b_SDaysExp_Click");
-                    Gui.Click(form, "b_SDaysExp_Click");               // отмена
+                    Gui.Click(form, "b_SDaysExp");
+                    Gui.Click(form, "b_SDaysExp");               // отмена
                     Assert.True(Gui.Log(form).EndsWith("Запись списка специальных дней в файл - отмена"), Gui.Log(form));
 
                     Gui.Files.Enqueue(cal);
-                    Gui.Click(form, "bActImp_Click");
+                    Gui.Click(form, "bActImp");
                     Gui.Files.Enqueue(days);
-                    Gui.Click(form, "b_SDaysImp_Click");
+                    Gui.Click(form, "b_SDaysImp");
                     var after = Files(Image(form).Bl_G);
                     Assert.Equal(before, after);
                     Assert.True(before[3].Length > 100 && before[8].Length > 20, before[3] + " " + before[8]);
@@ -509,7 +511,7 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     DlmsPlan(form);
-                    Gui.Click(form, "b_CopyFromEEToDLMS_Act_Click");
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act");
                     SaveAndLoadImage(form);
                     var files = Gui.Get<ComboBoxEdit>(form, "cb_FileName");
                     Gui.Get<DataGridView>(form, "g_ActWeek").Rows.Clear();
@@ -519,11 +521,11 @@ namespace Tests
                     var objOut = Gui.Get<ListBoxControl>(form, "ObjOut");
                     objOut.Items.Clear();
                     files.SelectedIndex = 0;
-                    Gui.Click(form, "m_bodyfile2clipboard_Click");
+                    Gui.Click(form, "m_bodyfile2clipboard");
                     Assert.Equal("Копирование лога: Содержимое лога скопировано в буфер обмена", Gui.Messages.Last());
                     Assert.Equal("Calendar 1\r\n", Clipboard.GetText());
 
-                    Gui.Click(form, "m_DefVal_Click");
+                    Gui.Click(form, "m_DefVal");
                     var g = Image(form).Bl_G;
                     Assert.Equal(new[] { 34, 400, 300, 3600, 34, 400, 300, 3600, 256, 5 }, g.MemArea.Select(m => (int)m.Area_Size));
                 }
@@ -575,9 +577,9 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     var cl = Gui.Get<CheckedListBoxControl>(form, "CL_Indicator");
-                    Gui.Click(form, "b_SelAll_Click");
+                    Gui.Click(form, "b_SelAll");
                     cl.Items[1].CheckState = CheckState.Unchecked;
-                    Gui.Click(form, "b_Invert_Click");
+                    Gui.Click(form, "b_Invert");
                     Assert.Equal(1u << 1, Image(form).Bl_D.Indicator);
                 }
             });
@@ -607,7 +609,7 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     Developer(form);
-                    Gui.Click(form, "b_BD_Add_Click");       // база не выбрана, ее строки нет
+                    Gui.Click(form, "b_BD_Add");       // база не выбрана, ее строки нет
                     Assert.Empty((byte[])Gui.Call(form, "Compil_E"));
                     Assert.Equal(": Найдено несоответствие количества записей по базам", Gui.Messages.Last());
                 }

@@ -35,13 +35,6 @@ namespace Tests
             return Gui.Get<T>(form, name);
         }
 
-        /// <summary>Нажатие кнопки, как пользователем: только доступной.</summary>
-        private static void Press(FMain form, string handler, string button)
-        {
-            Assert.True(C<SimpleButton>(form, button).Enabled, button + ": " + Gui.Log(form));
-            Gui.Click(form, handler, button);
-        }
-
         private static DataTable Table(FMain form, string name)
         {
             return Gui.Get<DataSet>(form, "Data").Tables[name];
@@ -54,7 +47,7 @@ namespace Tests
             byte[] days = Enumerable.Range(0, 8 * 40).SelectMany(i => new[] { (byte)(i % 40 * 24 / 40 | (i % 3 == 0 ? 0x80 : 0)), (byte)(i % 40) }).ToArray();
             WithMeter(m => { m.ScheduleHeader = 0x40 | 40; m.ScheduleDays = (byte[])days.Clone(); }, (form, m) =>
             {
-                Gui.Click(form, "b_LoadScheduleFromDevice_Click", "b_LoadScheduleFromDevice");
+                Gui.Click(form, "b_LoadScheduleFromDevice");
                 DataTable t = Table(form, "DOUT");
                 Assert.Equal(8 * 40, t.Rows.Count);
                 Assert.Equal(1, C<ComboBoxEdit>(form, "c_Type_Schedule").SelectedIndex);
@@ -64,7 +57,7 @@ namespace Tests
 
                 r["OnOff_IO2"] = true;
                 C<SpinEdit>(form, "e_maxtypeday").Value = 5;
-                Gui.Click(form, "b_SaveSchedule2Device_Click", "b_SaveSchedule2Device");
+                Gui.Click(form, "b_SaveSchedule2Device");
                 days[2 * (4 * 40 + 39)] |= 0x40;
                 Assert.Equal(days, m.ScheduleDays);
                 Assert.Contains("Конфигурация скопирована в резервную область памяти", Gui.Log(form));
@@ -76,9 +69,9 @@ namespace Tests
         {
             WithMeter(m => { }, (form, m) =>
             {
-                Gui.Click(form, "b_ReleOff_Click", "b_ReleOff");
+                Gui.Click(form, "b_ReleOff");
                 Assert.False(m.Relay, Gui.Log(form));
-                Gui.Click(form, "b_ReleOn_Click", "b_ReleOn");
+                Gui.Click(form, "b_ReleOn");
                 Assert.True(m.Relay, Gui.Log(form));
             });
         }
@@ -89,7 +82,7 @@ namespace Tests
             // Часы стенд-ина — 19:00: по расписанию (06:00 все выкл., 18:30 IO1 и реле вкл.) IO1 включена.
             WithMeter(m => { m.ClockOffset = DateTime.Today.AddHours(19) - DateTime.Now; m.RelInBox = true; }, (form, m) =>
             {
-                Gui.Click(form, "b_ReadAUNOSate_Click", "b_ReadASUNOSate");
+                Gui.Click(form, "b_ReadASUNOSate");
                 Assert.Equal(0, C<RadioGroup>(form, "r_RegASUNO").SelectedIndex);
                 Assert.True(C<CheckEdit>(form, "ch_Control_L1").Checked && C<CheckEdit>(form, "ch_Control_L2").Checked);
                 Assert.False(C<CheckEdit>(form, "ch_State_L1").Checked);
@@ -98,9 +91,9 @@ namespace Tests
                 Assert.Equal(new[] { "6:0", "18:30" }, Table(form, "DOUTToday").Rows.Cast<DataRow>().Select(r => r["HH"] + ":" + r["MM"]));
 
                 C<RadioGroup>(form, "r_RegASUNO").SelectedIndex = 1;
-                Press(form, "b_WriteAUNOSate_Click", "b_WriteAUNOSate");
+                Gui.Click(form, "b_WriteAUNOSate");
                 Assert.True(m.AsunoMode, Gui.Log(form));
-                Gui.Click(form, "b_ReadAUNOSate_Click", "b_ReadASUNOSate");
+                Gui.Click(form, "b_ReadASUNOSate");
                 Assert.True(C<CheckEdit>(form, "ch_State_L1").Checked);
                 Assert.False(C<CheckEdit>(form, "ch_State_L2").Checked);
                 Assert.Equal(1, C<RadioGroup>(form, "r_RegASUNO").SelectedIndex);
@@ -112,7 +105,7 @@ namespace Tests
         {
             WithMeter(m => m.Eeprom[121] = 0x1F, (form, m) =>
             {
-                Gui.Click(form, "b_ReadAUNOSate_Click", "b_ReadASUNOSate");
+                Gui.Click(form, "b_ReadASUNOSate");
                 Assert.Contains("Внимание.: В устройстве нет дискретных выходов, управляемых АСУНО.", Gui.Messages);
                 Assert.Equal("0", C<SimpleButton>(form, "b_ReadASUNOSate").Tag);
             });
@@ -123,27 +116,27 @@ namespace Tests
         {
             WithMeter(m => m.Eeprom[121] = 0, (form, m) =>
             {
-                Gui.Click(form, "b_ReadLinesIOState_Click", "b_ReadLinesIOState");
+                Gui.Click(form, "b_ReadLinesIOState");
                 Assert.True(C<CheckEdit>(form, "ch_LIO3").Checked, Gui.Log(form));
                 Assert.Equal(0, C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex);
 
                 C<CheckEdit>(form, "ch_LIO2").Checked = true;
-                Press(form, "b_Change_IO2_Click", "b_Change_IO2");
+                Gui.Click(form, "b_Change_IO2");
                 C<CheckEdit>(form, "ch_LIO3").Checked = false;
-                Press(form, "b_Change_IO3_Click", "b_Change_IO3");
+                Gui.Click(form, "b_Change_IO3");
                 C<CheckEdit>(form, "ch_LOut").Checked = true;
-                Press(form, "b_Change_LOut_Click", "b_Change_LOut");
+                Gui.Click(form, "b_Change_LOut");
                 C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex = 1;
-                Press(form, "b_Change_IO1_Click", "b_Change_IO1");
+                Gui.Click(form, "b_Change_IO1");
                 C<CheckEdit>(form, "LineIo4CheckBox").Checked = true;
-                Press(form, "b_Change_IO4_Click", "b_Change_IO4");
+                Gui.Click(form, "b_Change_IO4");
                 Assert.Equal(0x02 | 0x08 | 0x10 | 0x20 | 0x40, m.FlagsRegister);
 
                 foreach (string c in new[] { "ch_LIO2", "ch_LOut", "LineIo4CheckBox" })
                     C<CheckEdit>(form, c).Checked = false;
                 C<CheckEdit>(form, "ch_LIO3").Checked = true;
                 C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex = 0;
-                Gui.Click(form, "b_ReadLinesIOState_Click", "b_ReadLinesIOState");
+                Gui.Click(form, "b_ReadLinesIOState");
                 Assert.Equal(1, C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex);
                 Assert.Equal(new[] { true, false, true, true }, new[] { "ch_LIO2", "ch_LIO3", "ch_LOut", "LineIo4CheckBox" }.Select(c => C<CheckEdit>(form, c).Checked));
             });
@@ -154,11 +147,11 @@ namespace Tests
         {
             WithMeter(m => { }, (form, m) =>
             {
-                Gui.Click(form, "b_ReadStamps_Click", "b_ReadStamps");
+                Gui.Click(form, "b_ReadStamps");
                 Assert.Equal(new[] { 1, 1, 0 }, new[] { "rg_Stamp0", "rg_Stamp1", "rg_Stamp2" }.Select(c => C<RadioGroup>(form, c).SelectedIndex));
                 C<CheckEdit>(form, "St0_ini").Checked = true;
-                Press(form, "b_WriteStamps_Click", "b_WriteStamps");
-                Gui.Click(form, "b_ReadStamps_Click", "b_ReadStamps");
+                Gui.Click(form, "b_WriteStamps");
+                Gui.Click(form, "b_ReadStamps");
                 Assert.Equal(new[] { 0, 1, 0 }, new[] { "rg_Stamp0", "rg_Stamp1", "rg_Stamp2" }.Select(c => C<RadioGroup>(form, c).SelectedIndex));
             });
         }

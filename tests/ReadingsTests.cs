@@ -72,11 +72,11 @@ namespace Tests
             Table(form, "Jurnals").Rows.Add(0, new string('1', 16), 8192L, new string('0', 16), 8);
             string file = Path.Combine(Path.GetTempPath(), "archives-" + Guid.NewGuid().ToString("N") + ".bin");
             Gui.Files.Enqueue(file);
-            Gui.Click(form, "mm_WriteToFile_Click");
+            Gui.Click(form, "mm_WriteToFile");
             var sim = new MeterServer(0, new MeterOptions { ImageFile = file });
             sim.Start();
             Gui.Files.Enqueue(file);
-            Gui.Click(form, "mm_ReadFromFile_Click");
+            Gui.Click(form, "mm_ReadFromFile");
             File.Delete(file);
             return sim;
         }
@@ -84,9 +84,8 @@ namespace Tests
         /// <summary>Объект архива на странице чтения: rg_ReadSelector (0 база, 1 журнал) и первый объект списка.</summary>
         private static void SelectObject(FMain form, int src)
         {
-            var rg = C<RadioGroup>(form, "rg_ReadSelector");
-            rg.SelectedIndex = src;
-            Gui.Click(form, "rg_ReadSelector_SelectedIndexChanged");
+            Page(form, "tc_Main", "Page_BDReader");
+            C<RadioGroup>(form, "rg_ReadSelector").SelectedIndex = src;
             C<ListBoxControl>(form, "list_objects").SelectedIndex = 0;
         }
 
@@ -98,7 +97,7 @@ namespace Tests
             C<CheckEdit>(form, "ch_DefIndex").Checked = start < 0;
             if (start >= 0)
                 C<SpinEdit>(form, "se_SpecInd").Value = start;
-            Gui.Click(form, "b_ReadBD_Click", "b_ReadBD");
+            Gui.Click(form, "b_ReadBD");
         }
 
         [Fact]
@@ -110,25 +109,25 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                        Gui.Click(form, "b_SelAllCV_Click");
+                        Gui.Click(form, "b_SelAllCV");
 
                         // Периодически: второе нажатие (через 1,3 с) останавливает опрос.
                         C<CheckEdit>(form, "ch_Period").Checked = true;
                         var stop = new System.Windows.Forms.Timer { Interval = 1300 };
-                        stop.Tick += (s, e) => { stop.Stop(); Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal"); };
+                        stop.Tick += (s, e) => { stop.Stop(); Gui.Click(form, "b_ReadCurVal"); };
                         stop.Start();
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal");
+                        Gui.Click(form, "b_ReadCurVal");
                         Assert.True(Count(form, "Показания прочитаны") >= 2, Gui.Log(form));
                         Assert.Equal(34, Table(form, "CurVal").Rows.Count);
                         C<CheckEdit>(form, "ch_Period").Checked = false;
 
                         // Снимок: энергия, добавленная после фиксации, видна в текущих значениях, но не в снимке.
                         const string t1 = "Активная энергия (прямое направление, тариф 1)";
-                        Gui.Click(form, "b_FixCurVal_Click", "b_FixCurVal");
+                        Gui.Click(form, "b_FixCurVal");
                         sim.Meter.Energy[0, 0] += 1000000;
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadFix");
+                        Gui.Click(form, "b_ReadFix");
                         double fixedE = double.Parse(Vals(form, "CurVal", t1).Single());
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal");
+                        Gui.Click(form, "b_ReadCurVal");
                         double e1 = double.Parse(Vals(form, "CurVal", t1).Single());
                         Assert.InRange(e1 - fixedE, 1000, 1001);
 
@@ -136,7 +135,7 @@ namespace Tests
                         Assert.Contains("Часы не установлены", ClickCell(form, "V_CurVal", "colVal", "Статус счетчика (полный)", "V_CurVal_RowCellClick"));
 
                         Page(form, "tc_CV", "Page_CurPKE");
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal");
+                        Gui.Click(form, "b_ReadCurVal");
                         Meter.Load l = sim.Meter.MeterLoad(sim.Meter.Now);
                         Assert.InRange((double)C<SpinEdit>(form, "s_PKE1").Value, Math.Abs(l.U - 230) / 2.3 - 0.05, Math.Abs(l.U - 230) / 2.3 + 0.05);
                         Assert.InRange((double)C<SpinEdit>(form, "s_PKE2").Value, Math.Abs(l.F - 50) - 0.01, Math.Abs(l.F - 50) + 0.01);
@@ -158,11 +157,11 @@ namespace Tests
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 2, "03030303"), Gui.Log(form));
                         Page(form, "tc_CV", "Page_RawVal");
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal");
+                        Gui.Click(form, "b_ReadCurVal");
                         Assert.InRange(C<SpinEdit>(form, "cR1").Value, 2200000, 2400000);   // U × 10000
 
                         Page(form, "tc_CV", "Page_Status");
-                        Gui.Click(form, "b_ReadCurVal_Click", "b_ReadCurVal");
+                        Gui.Click(form, "b_ReadCurVal");
                         Assert.NotEqual(0u, uint.Parse(C<TextEdit>(form, "t_Status_10").Text) & 1u << 22);
                         Assert.Equal("7", C<TextEdit>(form, "t_ADE_Count").Text);
                         Assert.Equal("изменение CRC регистров", C<TextEdit>(form, "t_ADE_Last").Text);
@@ -188,7 +187,7 @@ namespace Tests
                         var com = C<ComboBoxEdit>(form, "COMModBus");
                         com.Properties.Items.Add(line.Tty);
                         com.SelectedIndex = com.Properties.Items.Count - 1;
-                        Gui.Click(form, "b_ReadModBus_Click", "b_ReadModBus");
+                        Gui.Click(form, "b_ReadModBus");
                         Assert.True(Gui.Log(form).Contains("Значения считаны"), Gui.Log(form));
                         Assert.InRange(double.Parse(Vals(form, "CurVal", "Напряжение").Single()), 220, 240);
                         Assert.Equal(line.Sim.Meter.Serial.ToString(), Vals(form, "CurVal", " Серийный номер счетчика").Single());
@@ -230,9 +229,9 @@ namespace Tests
                     Assert.Equal(DateTime.ParseExact(dt[0], "yyyy.MM.dd HH:mm:ss", null).AddMinutes(-9).ToString("yyyy.MM.dd HH:mm:ss"), dt[1]);
 
                     var v = C<GridView>(form, "V_BDView");
-                    Gui.Click(form, "b_2Last_Click", "b_2Last");
+                    Gui.Click(form, "b_2Last");
                     Assert.Equal(2, (int)v.GetDataRow(0)["Ind_Rec"]);
-                    Gui.Click(form, "b_2First_Click", "b_2First");
+                    Gui.Click(form, "b_2First");
                     Assert.True(Enumerable.Range(0, v.RowCount).All(i => (int)v.GetDataRow(i)["Ind_Rec"] == 1));
                     Assert.Contains("Часы не установлены", ClickCell(form, "V_BDView", "colVal1", "Статус счетчика (полный)", "V_BDView_RowCellClick"));
 
@@ -240,7 +239,7 @@ namespace Tests
                     int h = Enumerable.Range(0, v.RowCount).First(i => v.GetDataRow(i)["Name"].ToString() == "Напряжение");
                     DataGridView grid = Gui.Get<DataGridView>(v.GridControl, "Grid");
                     grid.CurrentCell = grid.Rows[h].Cells[0];
-                    Gui.Click(form, "m_Copy2Clip_Click", "m_Copy2Clip");
+                    Gui.Click(form, "m_Copy2Clip");
                     string hex = v.GetDataRow(h)["HexVal"].ToString();
                     Assert.Equal(4, hex.Length);
                     Assert.Contains("Копирование Hex значения: Значение " + hex + " скопировано в буфер обмена", Gui.Messages);
@@ -285,7 +284,7 @@ namespace Tests
                     Read(form, 1, false);
                     Assert.Equal("Включение питания (начало)", Vals(form, "BDView", "Расшифровка кода").Single());
 
-                    Gui.Click(form, "b_ClearBD_Click", "b_ClearBD");
+                    Gui.Click(form, "b_ClearBD");
                     Assert.Contains("Внимание!!!: Вы хотите очистить текущую базу. Все данные в ней будут потеряны! Продолжить?", Gui.Messages);
                     Read(form, 1, false);
                     Assert.Equal(0, Table(form, "BDView").Rows.Count);
@@ -316,7 +315,7 @@ namespace Tests
                             .Select(r => r.Cells[0].Value + " " + r.Cells[1].Value));
                         return DialogResult.OK;
                     };
-                    Gui.Click(form, "b_FindRec_Click", "b_FindRec");
+                    Gui.Click(form, "b_FindRec");
                     Assert.Equal(3, found.Count);
                     int first = int.Parse(found[0].Split(' ')[0]);
                     Assert.Equal(Enumerable.Range(0, 3).Select(k => (first + k) % 10 + " " + m.AddMinutes(k - 4).ToString("yyyy.MM.dd HH:mm:ss")), found);

@@ -75,7 +75,7 @@ namespace Tests
                     using (var form = Developer(sim))
                     {
                         OpenUpdatePage(form);
-                        Gui.Click(form, "b_CheckReserv_Click", "b_CheckReserv");
+                        Gui.Click(form, "b_CheckReserv");
                         Assert.Contains("Проверка...: В ПО поддерживается резервная конфигурация", Gui.Messages);
                         Assert.Contains("Устройство выведено из загрузчика", Results(form));
                         Assert.False(sim.Meter.LoaderMode);
@@ -96,16 +96,16 @@ namespace Tests
                     {
                         OpenUpdatePage(form);
                         Gui.Files.Enqueue(fw);
-                        Gui.Click(form, "bOpenFW_Click", "bOpenFW");
+                        Gui.Click(form, "bOpenFW");
                         Assert.Equal("3", Gui.Get<TextBox>(form, "tbBlocksCount").Text);
                         Assert.Equal("32.13A", Gui.Get<TextBox>(form, "tbVersion").Text);
-                        Gui.Click(form, "b_CurVersPO_Click", "b_CurVersPO");
+                        Gui.Click(form, "b_CurVersPO");
                         Assert.Equal("32.12A", Gui.Get<TextBox>(form, "tbCurVersion").Text);
 
-                        Gui.Click(form, "bStartFirmware_Click", "bStartFirmware");
+                        Gui.Click(form, "bStartFirmware");
                         Assert.True(Results(form).EndsWith("Обновление успешно завершено."), Results(form));
                         Assert.True(sim.Meter.LoaderMode);
-                        Gui.Click(form, "b_EndLoader_Click", "b_EndLoader");
+                        Gui.Click(form, "b_EndLoader");
                         Assert.Equal("32.13A", sim.Meter.Version);
                         Assert.Equal(image, sim.Meter.Firmware);
 
@@ -118,10 +118,10 @@ namespace Tests
                             Assert.Equal(0, sim.Meter.Handle(f).Code);
                         }
                         Gui.Get<NumericUpDown>(form, "numIndFW").Value = 1;
-                        Gui.Click(form, "bStartFirmware_Click", "bStartFirmware");
+                        Gui.Click(form, "bStartFirmware");
                         Assert.True(Results(form).EndsWith("Обновление успешно завершено."), Results(form));
                         Assert.DoesNotContain("Очистка", Results(form));
-                        Gui.Click(form, "b_EndLoader_Click", "b_EndLoader");
+                        Gui.Click(form, "b_EndLoader");
                         Assert.Equal("32.14A", sim.Meter.Version);
                     }
                     Assert.Empty(Gui.Errors);
@@ -138,7 +138,7 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     Gui.Files.Enqueue(path);
-                    Gui.Click(form, "bOpenFW_Click", "bOpenFW");
+                    Gui.Click(form, "bOpenFW");
                     Assert.Equal("Файл '" + path + "' не может быть загружен.", Results(form));
                     Assert.Equal("", Gui.Get<TextBox>(form, "tbBlocksCount").Text);
                 }
@@ -159,7 +159,7 @@ namespace Tests
                             new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(null));
                         Gui.Get<NumericUpDown>(form, "n_AdrBegin").Value = 100;
                         Gui.Get<NumericUpDown>(form, "n_ByteCount").Value = 700;
-                        Gui.Click(form, "b_ReadSaveMem_Click", "b_ReadSaveMem");
+                        Gui.Click(form, "b_ReadSaveMem");
                         Assert.Equal(sim.Meter.Eeprom.Skip(100).Take(700).ToArray(), File.ReadAllBytes(dump));
                     }
                     Assert.Empty(Gui.Errors);
@@ -176,21 +176,21 @@ namespace Tests
                     using (var form = Developer(sim))
                     {
                         Gui.Get<XtraTabControl>(form, "tc_Main").SelectedTabPage = Gui.Get<XtraTabPage>(form, "Page_Calibr");
-                        Gui.Click(form, "b_ReadA_Click", "b_ReadA");
-                        Gui.Click(form, "b_ReadB_Click", "b_ReadB");
+                        Gui.Click(form, "b_ReadA");
+                        Gui.Click(form, "b_ReadB");
                         Assert.Equal(-12m, Gui.Get<SpinEdit>(form, "cA6").Value);
                         Assert.Equal(1m, Gui.Get<SpinEdit>(form, "cB9").Value);
 
-                        Gui.Click(form, "b_ReadRTC_Click", "b_ReadRTC");
+                        Gui.Click(form, "b_ReadRTC");
                         Assert.Equal(127m, Gui.Get<SpinEdit>(form, "RTC_Ass").Value);
                         Gui.Get<SpinEdit>(form, "RTC_CalibrValue").Value = -40;
-                        Gui.Click(form, "b_WriteRTC_Click", "b_WriteRTC");
+                        Gui.Click(form, "b_WriteRTC");
                         Assert.Equal(new byte[] { 127, 255, 0, 0xD8, 0xFF }, sim.Meter.RtcCal);
 
-                        Gui.Click(form, "b_ReadFlagsCalibr_Click", "b_ReadFlagsCalibr");
+                        Gui.Click(form, "b_ReadFlagsCalibr");
                         Assert.True(Gui.Get<CheckEdit>(form, "Flag_RTC").Checked);
                         Gui.Get<CheckEdit>(form, "Flag_B").Checked = false;
-                        Gui.Click(form, "b_WriteFlagsCalibr_Click", "b_WriteFlagsCalibr");
+                        Gui.Click(form, "b_WriteFlagsCalibr");
                         Assert.Equal(5, sim.Meter.CalFlags);
 
                         Assert.True(Gui.Get<Control>(form, "b_CalibrOff").Visible);
@@ -212,19 +212,19 @@ namespace Tests
                     using (var form = Developer(sim))
                     {
                         Gui.Files.Enqueue(cal);
-                        Gui.Click(form, "b_SaveCalibr_Click", "b_SaveCalibr");
+                        Gui.Click(form, "b_SaveCalibr");
                         string xml = File.ReadAllText(cal);
                         Assert.Contains("cA6=\"-12\"", xml);
                         Assert.Contains("RTC_PREDIV_A=\"127\"", xml);
                         Assert.Contains("Flag_RTC=\"1\"", xml);
 
                         Gui.Get<TextEdit>(form, "HEX_RTC").Text = "341201";
-                        Gui.Click(form, "b_HEX_RTC_Click", "b_HEX_RTC");
+                        Gui.Click(form, "b_HEX_RTC");
                         Assert.Equal(4660m, Gui.Get<SpinEdit>(form, "RTC").Value);
                         Gui.Get<SpinEdit>(form, "cA6").Value = 0;
                         Gui.Get<SpinEdit>(form, "RTC_Ass").Value = 0;
                         Gui.Files.Enqueue(cal);
-                        Gui.Click(form, "b_LoadCalibr_Click", "b_LoadCalibr");
+                        Gui.Click(form, "b_LoadCalibr");
                         Assert.Equal(-12m, Gui.Get<SpinEdit>(form, "cA6").Value);
                         Assert.Equal(127m, Gui.Get<SpinEdit>(form, "RTC_Ass").Value);
                         Assert.Contains(Gui.Messages, m => m.StartsWith("Чтение из файла: Считывание параметров калибровки прошло успешно"));
@@ -243,12 +243,12 @@ namespace Tests
                     {
                         Gui.Get<SpinEdit>(form, "CalibValue2").Value = 4321;
                         Gui.Get<SpinEdit>(form, "CalibValue14").Value = 70000;
-                        Gui.Click(form, "b_WritePro_Click", "b_WritePro");
+                        Gui.Click(form, "b_WritePro");
                         Assert.Equal(4321, BitConverter.ToUInt16(sim.Meter.ProgramCal, 2));
                         Assert.Equal(70000u, BitConverter.ToUInt32(sim.Meter.ProgramCal, 36));
 
                         Gui.Get<SpinEdit>(form, "CalibValue2").Value = 0;
-                        Gui.Click(form, "b_ReadPro_Click", "b_ReadPro");
+                        Gui.Click(form, "b_ReadPro");
                         Assert.Equal(4321m, Gui.Get<SpinEdit>(form, "CalibValue2").Value);
                         Assert.True(Gui.Log(form).Contains("Программные калибровки прочитаны"), Gui.Log(form));
                     }
@@ -269,7 +269,7 @@ namespace Tests
                         using (var form = Developer(sim))
                         {
                             Gui.OnDialog = f => f is F_PowerRW ? DialogResult.OK : DialogResult.Cancel;
-                            Gui.Click(form, "m_PowerRW_Click", "m_PowerRW");
+                            Gui.Click(form, "m_PowerRW");
                             string[] lines = File.ReadAllLines(file);
                             Assert.Equal(16, lines.Length);
                             Assert.Equal(((uint)sim.Meter.Energy[2, 1]).ToString(), lines[9]);
@@ -277,7 +277,7 @@ namespace Tests
                             lines[9] = "777";
                             File.WriteAllLines(file, lines);
                             Gui.OnDialog = f => f is F_PowerRW ? DialogResult.Yes : DialogResult.Cancel;
-                            Gui.Click(form, "m_PowerRW_Click", "m_PowerRW");
+                            Gui.Click(form, "m_PowerRW");
                             Assert.Contains("Запись параметров: Данные записаны", Gui.Messages);
                             Assert.Equal(777, sim.Meter.Energy[2, 1]);
                         }
@@ -322,7 +322,7 @@ namespace Tests
                             }
                             return DialogResult.None;
                         };
-                        Gui.Click(form, "m_TestDevice_Click", "m_TestDevice");
+                        Gui.Click(form, "m_TestDevice");
                         Assert.Equal(8, grid.Rows.Count);
                         Assert.Equal("300", grid.Rows[0].Cells[1].Value);
                         Assert.Equal("EPROM-Ok FRAM-Ok", grid.Rows[6].Cells[1].Value);
