@@ -182,6 +182,7 @@ namespace Tests
                     {
                         C<XtraTabControl>(form, "tc_Connect").SelectedTabPage = C<XtraTabPage>(form, "P_IP");
                         C<SpinEdit>(form, "s_IPPort").Value = sim.Port;
+                        Gui.Level(form, 1);
                         Gui.OnDialog = f =>
                         {
                             var d = f as F_DoubleAdres;
@@ -236,11 +237,13 @@ namespace Tests
         [Fact]
         public void J9_Bin2ToModbusAndBack_OverSerialLine()
         {
-            using (var line = new SerialLine())
+            using (var line = new SerialLine(true))
                 Gui.Run(() =>
                 {
+                    line.Sim.Meter.Eeprom[Meter.SerialChannel] = 0x05;   // UART2: Bin2, 8N1, 9600
                     using (var form = Gui.Start())
                     {
+                        C<ComboBoxEdit>(form, "c_TypeDev").SelectedIndex = 1;   // переключение протокола канала — на странице ССЧ
                         var com = C<ComboBoxEdit>(form, "c_COM");
                         com.Properties.Items.Add(line.Tty);
                         com.SelectedIndex = com.Properties.Items.Count - 1;
@@ -250,11 +253,6 @@ namespace Tests
                         C<TextEdit>(form, "Pass").Text = "02020202";
                         Gui.Click(form, "b_Connect");
                         Assert.True(form.Connected, Gui.Log(form));
-                        C<ComboBoxEdit>(form, "SecondPropertySelector").SelectedIndex = 0;
-                        C<ComboBoxEdit>(form, "F2").SelectedIndex = 0;
-                        C<ComboBoxEdit>(form, "S2").SelectedIndex = 5;
-                        Gui.Click(form, "b_WriteUART2");
-
                         Gui.Click(form, "b_Bin2_2_MB");
                         Assert.Contains("установлен в ModBus", Gui.Log(form));
                         Assert.True(line.Sim.Meter.ModbusOn(Meter.SerialChannel));
@@ -274,6 +272,7 @@ namespace Tests
             {
                 using (var form = Gui.Start())
                 {
+                    Gui.Level(form, 1);
                     var type = C<ComboBoxEdit>(form, "c_TypeDev");
                     type.Visible = false;
                     Gui.Click(form, "m_DevTypeShow");

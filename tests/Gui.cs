@@ -148,24 +148,30 @@ namespace Tests
                 for (ToolStripItem i = item; i != null; i = i.OwnerItem)
                     if (!i.Available || !i.Enabled)
                         throw new InvalidOperationException(control + ": menu item " + i.Name + " is hidden or disabled");
+                ToolStripItem top = item;
+                while (top.OwnerItem != null)
+                    top = top.OwnerItem;
+                if (top.Owner is ContextMenuStrip menu)
+                    Show(Controls(owner).First(x => x.ContextMenuStrip == menu));
                 item.PerformClick();
                 return;
             }
-            Control ctl = Show(owner, control);
-            ((IButtonControl)ctl).PerformClick();
+            ((IButtonControl)Show(Get<Control>(owner, control))).PerformClick();
         }
 
         /// <summary>Moves the focus into the named control, as a click into it would; its pages are selected first.</summary>
         public static void Focus(Control owner, string control)
         {
-            if (!Show(owner, control).Focus())
+            Control ctl = Show(Get<Control>(owner, control));
+            ctl.Select();
+            if (ctl.FindForm().ActiveControl != ctl)
                 throw new InvalidOperationException(control + " takes no focus");
         }
 
-        /// <summary>Selects the tab pages that hold the named control, outer page first; fails when it stays hidden or disabled.</summary>
-        private static Control Show(Control owner, string control)
+        /// <summary>Selects the tab pages that hold the control, outer page first; fails when it stays hidden or disabled.</summary>
+        private static Control Show(Control ctl)
         {
-            var ctl = Get<Control>(owner, control);
+            string control = ctl.Name;
             var pages = new List<TabPage>();
             for (Control p = ctl; p != null; p = p.Parent)
                 if (p is TabPage page)
@@ -210,13 +216,19 @@ namespace Tests
             for (int i = 0; i < 4; i++)
                 Get<DevExpress.XtraEditors.SpinEdit>(form, ip[i]).Value = parts[i];
             Get<DevExpress.XtraEditors.SpinEdit>(form, "s_IPPort").Value = port;
+            Level(form, level);
+            Get<DevExpress.XtraEditors.TextEdit>(form, "Pass").Text = password;
+            Click(form, "b_Connect");
+            return form.Connected;
+        }
+
+        /// <summary>Selects the access level; the developer's (2) is added by the test itself.</summary>
+        public static void Level(FMain form, int level)
+        {
             var acc = Get<DevExpress.XtraEditors.ComboBoxEdit>(form, "TAcc");
             if (level == 2 && acc.Properties.Items.Count < 3)
                 acc.Properties.Items.Add("Разработчик");
             acc.SelectedIndex = level;
-            Get<DevExpress.XtraEditors.TextEdit>(form, "Pass").Text = password;
-            Click(form, "b_Connect");
-            return form.Connected;
         }
 
         /// <summary>The lines of the configurator's log.</summary>

@@ -33,13 +33,6 @@ namespace Tests
         }
 
         /// <summary>Уровень разработчика тест выбирает сам (без подключаемого модуля его нет в списке).</summary>
-        static void Developer(FMain f)
-        {
-            var acc = Gui.Get<ComboBoxEdit>(f, "TAcc");
-            acc.Properties.Items.Add("Разработчик");
-            acc.SelectedIndex = 2;
-        }
-
         /// <summary>Рассылка включена, ее страница открыта (дерево фреймов получает выбор узла только показанным).</summary>
         static void Distribution(FMain f)
         {
@@ -73,6 +66,7 @@ namespace Tests
         /// <summary>Тарифный план для календарей DLMS: два сезона, выходные — тип дня 2, праздник и особый день.</summary>
         static void DlmsPlan(FMain f)
         {
+            Gui.Level(f, 1);
             Spin(f, "DLMS_Volum").Value = 3000;
             Gui.Get<TextEdit>(f, "CalActName").Text = "Calendar 1";
             SetMd(f, 2, 1, 1, 1, 1, 1, 2, 1);
@@ -233,13 +227,14 @@ namespace Tests
             {
                 using (var form = Gui.Start())
                 {
-                    Developer(form);
+                    Gui.Level(form, 2);
                     var par = Gui.Get<CheckedListBoxControl>(form, "CL_BDParams");
                     var events = Gui.Get<CheckedListBoxControl>(form, "JournalBits1List");
                     for (int i = 0; i < 2; i++)
                     {
                         Gui.Click(form, "b_BD_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = i;
+                        Gui.Focus(form, "se_AdrBD");
                         Spin(form, "se_AdrBD").Value = 0x4000 + i;
                         if (i == 1) par.Items[0].CheckState = CheckState.Checked;
                         Gui.Click(form, i == 0 ? "menu_SelectAll" : "menu_InvertSelect");
@@ -247,6 +242,7 @@ namespace Tests
 
                         Gui.Click(form, "b_Jur_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_Jur_Selector").SelectedIndex = i;
+                        Gui.Focus(form, "JournalAddressSpin");
                         Spin(form, "JournalAddressSpin").Value = 0x6000 + i;
                         events.Items[i].CheckState = CheckState.Checked;
                         Gui.Focus(form, "c_Jur_Selector");
@@ -262,6 +258,7 @@ namespace Tests
                     {
                         Gui.Click(form, "b_Jur2_Add");
                         Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
+                        Gui.Focus(form, "se_TypeEvent_Jur2");
                         Spin(form, "se_TypeEvent_Jur2").Value = 5 + i;
                         Spin(form, "se_AdrJur2").Value = 0x7000 + i;
                         Gui.Focus(form, "c_Jur2_Selector");
@@ -383,6 +380,7 @@ namespace Tests
                     Distribution(form);
                     NewFrame(form, "Send", "0102", true);
                     NewFrame(form, "IniCom", "DD");
+                    Gui.Get<CheckEdit>(form, "Simcom800").Checked = true;
                     Gui.Get<TextEdit>(form, "s800_Name").Text = "internet";
                     Gui.Get<TextEdit>(form, "s800_Login").Text = "u";
                     Gui.Get<TextEdit>(form, "s800_Pass").Text = "p";
@@ -511,6 +509,7 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     DlmsPlan(form);
+                    Gui.Level(form, 2);
                     Gui.Click(form, "b_CopyFromEEToDLMS_Act");
                     SaveAndLoadImage(form);
                     var files = Gui.Get<ComboBoxEdit>(form, "cb_FileName");
@@ -608,7 +607,7 @@ namespace Tests
             {
                 using (var form = Gui.Start())
                 {
-                    Developer(form);
+                    Gui.Level(form, 2);
                     Gui.Click(form, "b_BD_Add");       // база не выбрана, ее строки нет
                     Assert.Empty((byte[])Gui.Call(form, "Compil_E"));
                     Assert.Equal(": Найдено несоответствие количества записей по базам", Gui.Messages.Last());

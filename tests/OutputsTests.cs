@@ -12,8 +12,8 @@ namespace Tests
     [Collection("Gui")]
     public class OutputsTests
     {
-        /// <summary>Подключается администратором к стенд-ину и выполняет действия с окном.</summary>
-        private static void WithMeter(Action<Meter> setup, Action<FMain, Meter> test)
+        /// <summary>Подключается к стенд-ину администратором (или на уровне level) и выполняет действия с окном.</summary>
+        private static void WithMeter(Action<Meter> setup, Action<FMain, Meter> test, int level = 1)
         {
             using (var sim = Gui.Meter())
             {
@@ -22,7 +22,7 @@ namespace Tests
                 {
                     using (var form = Gui.Start())
                     {
-                        Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
+                        Assert.True(Gui.Connect(form, sim.Port, level, level == 2 ? "03030303" : "02020202"), Gui.Log(form));
                         test(form, sim.Meter);
                     }
                     Assert.Empty(Gui.Errors);
@@ -153,7 +153,7 @@ namespace Tests
                 Gui.Click(form, "b_WriteStamps");
                 Gui.Click(form, "b_ReadStamps");
                 Assert.Equal(new[] { 0, 1, 0 }, new[] { "rg_Stamp0", "rg_Stamp1", "rg_Stamp2" }.Select(c => C<RadioGroup>(form, c).SelectedIndex));
-            });
+            }, 2);   // страница пломб у счетчика — уровня разработчика
         }
     }
 }

@@ -137,6 +137,7 @@ namespace Tests
             {
                 using (var form = Gui.Start())
                 {
+                    Gui.Level(form, 2);
                     Gui.Files.Enqueue(path);
                     Gui.Click(form, "bOpenFW");
                     Assert.Equal("Файл '" + path + "' не может быть загружен.", Results(form));
