@@ -224,7 +224,7 @@ namespace Tests
                             if (!(f is F_Bin2MB))
                                 return DialogResult.Cancel;
                             Gui.Get<ComboBox>(f, "c_Chanel").SelectedIndex = 2;
-                            Gui.Call(f, "b_Start_Click", null, EventArgs.Empty);
+                            Gui.Click(f, "b_Start");
                             return f.DialogResult;
                         };
                         Gui.Click(form, "m_Bin2MB");

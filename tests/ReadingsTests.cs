@@ -310,7 +310,7 @@ namespace Tests
                     {
                         Gui.Get<DateTimePicker>(f, "dt_From").Value = m.AddMinutes(-4);
                         Gui.Get<DateTimePicker>(f, "dt_To").Value = m.AddMinutes(-2);
-                        Gui.Call(f, "b_Find_Click", null, EventArgs.Empty);
+                        Gui.Click(f, "b_Find");
                         found.AddRange(Gui.Get<DataGridView>(f, "G_Found").Rows.Cast<DataGridViewRow>()
                             .Select(r => r.Cells[0].Value + " " + r.Cells[1].Value));
                         return DialogResult.OK;

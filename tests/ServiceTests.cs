@@ -307,14 +307,14 @@ namespace Tests
                             {
                                 case 0:
                                     len.Value = 60000;
-                                    Gui.Call(f, "b_Start_Click", null, EventArgs.Empty);
+                                    Gui.Click(f, "b_Start");
                                     break;
                                 case 1:
                                     Assert.True(sim.Meter.TestRunning);
-                                    Gui.Call(f, "b_Cancel_Click", null, EventArgs.Empty);
+                                    Gui.Click(f, "b_Cancel");
                                     Assert.False(sim.Meter.TestRunning);
                                     len.Value = 300;
-                                    Gui.Call(f, "b_Start_Click", null, EventArgs.Empty);
+                                    Gui.Click(f, "b_Start");
                                     break;
                                 default:
                                     if (grid.Rows.Count > 0 || watch.Elapsed.TotalSeconds > 20)
