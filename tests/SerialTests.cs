@@ -76,5 +76,23 @@ namespace Tests
                 io.Close();
             }
         }
+
+        [Fact]
+        public void IOStream_Com_8E1_ConnectsTwice()
+        {
+            IOStream io = new IOStream(ConnectionType.COM, _tty, 9600, 1000, 1000, "8E1");
+            try
+            {
+                SmartOn s = new SmartOn { AccType = SmartOn.AccessType.Пользователь, DefPass = "01010101" };
+                string msg;
+                Assert.True(s.OpenConnect(io, out msg), msg);
+                io.Close();
+                Assert.True(s.OpenConnect(io, out msg), msg);
+            }
+            finally
+            {
+                io.Close();
+            }
+        }
     }
 }
