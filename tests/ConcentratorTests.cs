@@ -324,5 +324,23 @@ namespace Tests
                     }
                 });
         }
+
+        [Fact]
+        public void WriteKeepsTheAddress_WhenAskedTo()
+        {
+            using (var sim = Gui.Meter(dcc: true))
+                Gui.Run(() =>
+                {
+                    using (var form = Start(sim.Port))
+                    {
+                        Fill(form);
+                        C<SpinEdit>(form, "dcNetAdr").Value = 7;
+                        C<CheckEdit>(form, "dc_NotChangeNetAdr").Checked = true;
+                        Gui.Click(form, "b_Write2Device");
+                        Assert.Equal(1, sim.Meter.Eeprom[0]);
+                    }
+                    Assert.Empty(Gui.Errors);
+                });
+        }
     }
 }

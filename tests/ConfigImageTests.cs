@@ -65,8 +65,8 @@ namespace Tests
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
                         Spin(form, "ValueSpin02").Value = 2.5m;   // блок C, страница ПКЭ
                         Spin(form, "Dx04").Value = 7;             // блок D, страница индикатора
-                        byte[] map = (byte[])Gui.Call(form, "CompilMap", false);
                         Gui.Click(form, "b_Write2Device");
+                        byte[] map = (byte[])Gui.Call(form, "CompilMap", false);   // с размерами памяти, прочитанными при записи
                         Assert.Contains("Клонирование конфигурации ОК", Gui.Log(form));
                         Assert.Equal(map, sim.Meter.Cfg.Take(map.Length));
                         Assert.False(form.Connected);
@@ -94,10 +94,10 @@ namespace Tests
                         Spin(form, "Lim_Power").Value = 321;
                         Gui.Click(form, "mm_WriteToFile");   // диалог отменен
                         Assert.EndsWith("Запись конфигурации в файл - отмена", Gui.Log(form));
+                        Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
+                        Gui.Click(form, "b_Write2Device");   // перечитывает размеры памяти
                         Gui.Files.Enqueue(path);
                         Gui.Click(form, "mm_WriteToFile");
-                        Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Gui.Click(form, "b_Write2Device");
                         Assert.Equal(sim.Meter.Eeprom.Take(sim.Meter.ImageLength), File.ReadAllBytes(path));
 
                         Spin(form, "Lim_Power").Value = 0;
@@ -199,6 +199,23 @@ namespace Tests
                 }
                 Assert.Empty(Gui.Errors);
             });
+        }
+
+        [Fact]
+        public void ReserveWriteOfWholeChunks()
+        {
+            using (var sim = Gui.Meter())
+                Gui.Run(() =>
+                {
+                    using (var form = Gui.Start())
+                    {
+                        Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
+                        Spin(form, "SCHED_Volum").Value = 164;   // 2 + 596 + 2 = 600 байтов, два куска по 300
+                        Gui.Click(form, "m_WriteMapToReserv");
+                        Assert.EndsWith("Запись резервной конфигурации ОК", Gui.Log(form));
+                    }
+                    Assert.Empty(Gui.Errors);
+                });
         }
     }
 }

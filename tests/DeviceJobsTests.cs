@@ -299,5 +299,22 @@ namespace Tests
                 Assert.Empty(Gui.Errors);
             });
         }
+
+        [Fact]
+        public void UpdatePOMenuOpensItsPage()
+        {
+            using (var sim = Gui.Meter())
+                Gui.Run(() =>
+                {
+                    using (var form = Gui.Start())
+                    {
+                        Assert.True(Gui.Connect(form, sim.Port, 2, "03030303"), Gui.Log(form));
+                        Gui.Click(form, "m_UpdatePO");   // страница просит отключиться: ответ «Да»
+                        Assert.Same(C<XtraTabPage>(form, "Page_UpdatePO"), C<XtraTabControl>(form, "tc_Main").SelectedTabPage);
+                        Assert.False(form.Connected);
+                    }
+                    Assert.Empty(Gui.Errors);
+                });
+        }
     }
 }

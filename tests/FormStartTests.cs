@@ -1,6 +1,9 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using DevExpress.XtraEditors;
 using DevExpress.XtraTab;
+using LanvoBex;
 using Xunit;
 
 namespace Tests
@@ -60,6 +63,38 @@ namespace Tests
                         Assert.Null(sim.Meter.Session);
                     }
                 });
+        }
+
+        [Fact]
+        public void OperatorConnectsWithoutErrors()
+        {
+            using (var sim = Gui.Meter())
+                Gui.Run(() =>
+                {
+                    using (var form = Gui.Start())
+                    {
+                        Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                        Assert.DoesNotContain("Ошибка", Gui.Log(form));
+                    }
+                });
+        }
+
+        [Fact]
+        public void ComFormatComesBackFromProIni()
+        {
+            Gui.Run(() =>
+            {
+                var form = Gui.Start();
+                Gui.Get<ComboBoxEdit>(form, "c_FormCom").SelectedIndex = 2;   // 8E1
+                form.Close();   // FormClosed пишет pro.ini
+                using (var again = new FMain(new string[0]))   // новый старт, pro.ini остается
+                {
+                    again.Show();
+                    Assert.Equal(2, Gui.Get<ComboBoxEdit>(again, "c_FormCom").SelectedIndex);
+                }
+                File.Delete(Path.Combine(Application.StartupPath, "pro.ini"));
+                Assert.Empty(Gui.Errors);
+            });
         }
     }
 }

@@ -244,7 +244,7 @@ namespace LanvoBex
                     PrintStatus("Запись резервной конфигурации в устройство - ошибка!!!", true);
                     return false;
                 }
-            } while (data.Length >= BufferSize * k);
+            } while (data.Length > BufferSize * k);
             IoStream.Close();
             return true;
         }

@@ -473,9 +473,9 @@ namespace LanvoBex
             if (!OpenCon()) return;
             byte[] Map;
             if (c_TypeDev.SelectedIndex == 0)
-                Map = CompilMap();
+                Map = CompilMap(true);
             else
-                Map = DCC_CompilMap();
+                Map = DCC_CompilMap(true);
 
             if (Map.Length == 0)
             {
@@ -598,6 +598,7 @@ namespace LanvoBex
                 if (i > -1) c_COM.SelectedIndex = i;
             }
             c_Speed.SelectedIndex = (int)DefaultBaudRateID;
+            c_FormCom.SelectedIndex = FormatCOM;
             if (CheckIP(IP))
             {
                 string s = IP;

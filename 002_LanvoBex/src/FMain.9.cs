@@ -246,6 +246,7 @@ namespace LanvoBex
 
         private void m_UpdatePO_Click(object sender, EventArgs e)
         {
+            tc_Main.SelectedTabPage = Page_UpdatePO;
         }
 
         private void bOpenFW_Click(object sender, EventArgs e)
@@ -680,7 +681,7 @@ namespace LanvoBex
             TypeDevice = GetDeviceType();
             Bin2 ans = GetAnswer(CreateNewCom(Commands.ReadDefUART));
             if (AnalAnswer(ans, "Опрос канала связи", 1)) DefUART = ans.Data[0];
-            if (c_TypeDev.SelectedIndex == 0)
+            if (c_TypeDev.SelectedIndex == 0 && TAcc.SelectedIndex > 0)
             {
                 // Бит 16 состояния конфигурации: предусмотрена резервная конфигурация.
                 ans = GetAnswer(CreateNewCom(Commands.ReadStatusMap));
