@@ -127,6 +127,26 @@ namespace Tests
         }
 
         [Fact]
+        public void Configuration_WrittenByTheMenu_WithTheFocusOnThePage()
+        {
+            using (var sim = Gui.Meter(dcc: true))
+                Gui.Run(() =>
+                {
+                    using (var form = Start(sim.Port))
+                    {
+                        Fill(form);
+                        Gui.Focus(form, "dc_PointName");
+                        Gui.Click(form, "mm_WriteToDevice");
+                        Assert.False(form.Connected);
+                        Assert.Equal(0x65, sim.Meter.Eeprom[2]);
+                        var tabs = C<TabControl>(form, "tc_Main").TabPages;
+                        Assert.True(tabs.Contains(C<TabPage>(form, "Page_Data")) && tabs.Contains(C<TabPage>(form, "Page_DCC")));
+                    }
+                    Assert.Empty(Gui.Errors);
+                });
+        }
+
+        [Fact]
         public void ConfigurationFile_HoldsTheImage_AndLoads()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");

@@ -139,6 +139,31 @@ namespace Tests
         }
 
         [Fact]
+        public void TariffTemplateLoaded_AfterTheDayTypesChanged()
+        {
+            string file = Temp(".xml");
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Spin(form, "tarif_Count").Value = 2;
+                    SetMd(form, 2, 1, 1, 1, 1, 1, 3, 2);
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_Save_Template");
+
+                    SetMd(form, 1, 1, 1, 1, 1, 1, 1, 1);
+                    Spin(form, "md8").Focus();                   // Gui.Focus не принимает фокус внутреннего поля SpinEdit
+                    Gui.Focus(form, "b_Load_Template");          // один тип дня: MaxValue md1..md8 = 2
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_Load_Template");
+                    Assert.Equal(new[] { 2, 1, 1, 1, 1, 1, 3, 2 }, Md(Image(form).Bl_A));
+                }
+                Assert.Empty(Gui.Errors);
+            });
+            File.Delete(file);
+        }
+
+        [Fact]
         public void TariffPlanEditedInDialogs()
         {
             Gui.Run(() =>

@@ -294,6 +294,24 @@ namespace Tests
         }
 
         [Fact]
+        public void J24_FirstObjectRead_WithoutClickingTheList()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                using (var sim = ArchiveMeter(form))
+                {
+                    Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                    Page(form, "tc_Main", "Page_BDReader");
+                    C<RadioGroup>(form, "rg_ReadSelector").SelectedIndex = 1;
+                    Read(form, 1, false);
+                    Assert.Equal("Включение питания (начало)", Vals(form, "BDView", "Расшифровка кода").Single());
+                    Assert.Empty(Gui.Errors);
+                }
+            });
+        }
+
+        [Fact]
         public void J25_FindRecords_ByDateInterval()
         {
             Gui.Run(() =>

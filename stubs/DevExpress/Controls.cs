@@ -92,8 +92,13 @@ namespace DevExpress.XtraEditors
         }
     }
 
+    /// <summary>List box; while it has items one of them is selected, the first after a fill, as in DevExpress.</summary>
     public class ListBoxControl : ListBox, ISupportInitialize
     {
+        public new ListBoxItemCollection Items => (ListBoxItemCollection)base.Items;
+
+        protected override ObjectCollection CreateItemCollection() => new ListBoxItemCollection(this);
+
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }

@@ -96,6 +96,21 @@ namespace DevExpress.XtraEditors.Controls
             Owner?.ChangeItems(l => l[index] = newValue);
     }
 
+    /// <summary>Items of a ListBoxControl, the list box's own; an item added to a list with none selected is selected.</summary>
+    public class ListBoxItemCollection : ListBox.ObjectCollection
+    {
+        readonly ListBox owner;
+
+        internal ListBoxItemCollection(ListBox owner) : base(owner) { this.owner = owner; }
+
+        public new int Add(object item)
+        {
+            int i = base.Add(item);
+            if (owner.SelectedIndex < 0) owner.SelectedIndex = 0;
+            return i;
+        }
+    }
+
     public class CheckedListBoxItem
     {
         CheckState checkState;

@@ -182,22 +182,21 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>
-    /// Spin editor on a NumericUpDown. Value is any decimal within Properties.MinValue..MaxValue (0..0 means
-    /// no limit); a value out of range is clamped. ReadOnly, or a hidden Properties.Buttons[0], stops the spin.
+    /// Spin editor on a NumericUpDown. Value is any decimal and a value set in code is kept as set;
+    /// Properties.MinValue..MaxValue (0..0 means no limit) limit what the user types or spins. ReadOnly, or a
+    /// hidden Properties.Buttons[0], stops the spin.
     /// </summary>
     public class SpinEdit : NumericUpDown
     {
         public SpinEdit()
         {
-            Properties = new RepositoryItemSpinEdit();
             Minimum = decimal.MinValue;
             Maximum = decimal.MaxValue;
             Properties.Changed += ApplyProperties;
         }
 
-        public RepositoryItemSpinEdit Properties { get; }
-
-        public new decimal Value { get => base.Value; set => base.Value = Clamp(value); }
+        /// <summary>Made before the NumericUpDown, whose constructor already validates its text.</summary>
+        public RepositoryItemSpinEdit Properties { get; } = new RepositoryItemSpinEdit();
 
         public object EditValue { get => Value; set => Value = value == null ? 0 : Convert.ToDecimal(value); }
 
@@ -208,18 +207,13 @@ namespace DevExpress.XtraEditors
         decimal Clamp(decimal v)
         {
             RepositoryItemSpinEdit p = Properties;
-            if (p.IsLoading || (p.MinValue == 0 && p.MaxValue == 0)) return v;
+            if (p.MinValue == 0 && p.MaxValue == 0) return v;
             return Math.Max(p.MinValue, Math.Min(p.MaxValue, v));
         }
 
         void ApplyProperties()
         {
-            RepositoryItemSpinEdit p = Properties;
-            bool unlimited = p.MinValue == 0 && p.MaxValue == 0;
-            Minimum = decimal.MinValue;
-            Maximum = unlimited ? decimal.MaxValue : p.MaxValue;
-            Minimum = unlimited ? decimal.MinValue : p.MinValue;
-            Increment = p.Increment;
+            Increment = Properties.Increment;
             foreach (Control c in Controls)
                 if (!(c is TextBoxBase)) c.Visible = SpinVisible;
         }
@@ -234,7 +228,17 @@ namespace DevExpress.XtraEditors
             decimal v;
             try { v = base.Value + step; }
             catch (OverflowException) { v = step > 0 ? decimal.MaxValue : decimal.MinValue; }
-            Value = v;
+            Value = Clamp(v);
+        }
+
+        /// <summary>Text the user typed becomes the value, limited as a spin is.</summary>
+        protected override void ValidateEditText()
+        {
+            decimal v = 0;
+            bool typed = UserEdit && decimal.TryParse(Text, out v);
+            UserEdit = false;
+            if (typed) Value = Clamp(v);
+            UpdateEditText();
         }
 
         protected override void OnValueChanged(EventArgs e)

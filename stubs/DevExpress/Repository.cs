@@ -17,8 +17,6 @@ namespace DevExpress.XtraEditors.Repository
         int initCount;
         internal event Action Changed;
 
-        internal bool IsLoading => initCount > 0;
-
         internal void OnChanged()
         {
             if (initCount == 0) Changed?.Invoke();

@@ -91,7 +91,12 @@ namespace DevExpress.XtraTab
                     }
                     base.TabPages.Insert(at, page);
                 }
-                else if (!page.PageVisible && shown) base.TabPages.Remove(page);
+                else if (!page.PageVisible && shown)
+                {
+                    // The focus leaves the page first: Mono's TabControl fails removing a page with the active control.
+                    if (page.Contains(GetContainerControl()?.ActiveControl)) Focus();
+                    base.TabPages.Remove(page);
+                }
 
                 if (keep != null && base.TabPages.Contains(keep)) { if (SelectedTab != keep) SelectedTab = keep; }
                 else if (SelectedTab == null && base.TabPages.Count > 0) SelectedIndex = 0;
