@@ -629,5 +629,40 @@ namespace Tests
                 }
             });
         }
+
+        [Fact]
+        public void ModemFrameTimeoutsStoredIn100Ms()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Distribution(form);
+                    Gui.Get<CheckEdit>(form, "Simcom800").Checked = true;
+                    Gui.Click(form, "s800_GenFrames");
+                    Assert.StartsWith("8: Таймаут=65000 Пауза=100 ", Gui.Get<TreeView>(form, "FR_Tree").Nodes["IniCom"].Nodes[7].Text);
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
+
+        [Fact]
+        public void CalendarFileShownWithoutDoublingDays()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                {
+                    Developer(form);
+                    DlmsPlan(form);
+                    Gui.Click(form, "b_CopyFromEEToDLMS_Act");
+                    SaveAndLoadImage(form);
+                    int days = T(form, "Days").Rows.Count;
+                    Gui.Get<ComboBoxEdit>(form, "cb_FileName").SelectedIndex = 3;
+                    Assert.Equal(days, T(form, "Days").Rows.Count);
+                }
+                Assert.Empty(Gui.Errors);
+            });
+        }
     }
 }

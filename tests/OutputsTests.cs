@@ -155,5 +155,27 @@ namespace Tests
                 Assert.Equal(new[] { 0, 1, 0 }, new[] { "rg_Stamp0", "rg_Stamp1", "rg_Stamp2" }.Select(c => C<RadioGroup>(form, c).SelectedIndex));
             });
         }
+
+        [Fact]
+        public void ScheduleWithMissingDaysIsNotWritten()
+        {
+            WithMeter(m => { }, (form, m) =>
+            {
+                Gui.OnDialog = dlg =>
+                {
+                    Gui.Get<SpinEdit>(dlg, "Count_switch").Value = 1;
+                    Gui.Get<System.Windows.Forms.ComboBox>(dlg, "c_Type_Schedule").SelectedIndex = 2;    // по дням месяца
+                    return System.Windows.Forms.DialogResult.OK;
+                };
+                Gui.Click(form, "b_ChangeDOUT");
+                for (int d = 1; d <= 7; d++)
+                    Table(form, "DOUT").Rows.Add(d, 6, 0, true, false, false);
+                byte[] days = m.ScheduleDays;
+                Gui.Click(form, "b_SaveSchedule2Device");
+                Assert.Contains(Gui.Messages, s => s.Contains("заполнены не по всем дням (31день)"));
+                Assert.Equal(days, m.ScheduleDays);
+                Assert.False(C<Argo.IOStream>(form, "IoStream").IsOpen);
+            });
+        }
     }
 }

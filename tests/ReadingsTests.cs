@@ -323,5 +323,70 @@ namespace Tests
                 }
             });
         }
+
+        [Fact]
+        public void J22_PowerWhileExportingOverModbus()
+        {
+            using (var line = new SerialLine())
+            {
+                Meter m = line.Sim.Meter;
+                m.Eeprom[Meter.SerialChannel] = 0x45;
+                m.ClockOffset += TimeSpan.FromSeconds(5400 - (m.Now - new DateTime(2000, 1, 1)).TotalSeconds % 7200);   // отдача в сеть
+                Gui.Run(() =>
+                {
+                    using (var form = Gui.Start())
+                    {
+                        Page(form, "tc_CV", "Page_ModBus");
+                        var com = C<ComboBoxEdit>(form, "COMModBus");
+                        com.Properties.Items.Add(line.Tty);
+                        com.SelectedIndex = com.Properties.Items.Count - 1;
+                        Gui.Click(form, "b_ReadModBus");
+                        double p = -m.MeterLoad(m.Now).P / 1000;
+                        Assert.InRange(double.Parse(Vals(form, "CurVal", "Активная мощность").Single()), p - 0.05, p + 0.05);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void J20_MagnetAndSealsItemIsTheSealState()
+        {
+            using (var sim = Gui.Meter())
+                Gui.Run(() =>
+                {
+                    using (var form = Gui.Start())
+                    {
+                        sim.Meter.Seals = 0x05;
+                        Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                        Gui.Click(form, "b_SelAllCV");
+                        Gui.Click(form, "b_ReadCurVal");
+                        Assert.Equal("5", Vals(form, "CurVal", "Состояние датчика магн. поля и эл. пломб").Single());
+                    }
+                });
+        }
+
+        [Fact]
+        public void J23_CopyHexOfALaterRecord()
+        {
+            Gui.Run(() =>
+            {
+                using (var form = Gui.Start())
+                using (var sim = ArchiveMeter(form))
+                {
+                    Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                    sim.Meter.ClockOffset += TimeSpan.FromMinutes(5);
+                    SelectObject(form, 0);
+                    Read(form, 3, false);
+                    Gui.Click(form, "b_2Last");
+                    var v = C<GridView>(form, "V_BDView");
+                    int h = Enumerable.Range(0, v.RowCount).First(i => v.GetDataRow(i)["Name"].ToString() == "Напряжение");
+                    DataGridView grid = Gui.Get<DataGridView>(v.GridControl, "Grid");
+                    grid.CurrentCell = grid.Rows[h].Cells[0];
+                    Clipboard.SetText("-");
+                    Gui.Click(form, "m_Copy2Clip");
+                    Assert.Equal(v.GetDataRow(h)["HexVal"].ToString(), Clipboard.GetText());
+                }
+            });
+        }
     }
 }

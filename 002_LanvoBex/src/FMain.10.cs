@@ -754,7 +754,7 @@ namespace LanvoBex
             if (!OpenCon()) return;
 
             byte[] bytes2 = Compil_B();
-            if (bytes2.Length == 0) return;
+            if (bytes2.Length == 2 && Count_switch.Value != 0) { IoStream.Close(); return; }
 
             // Byte 0 is the schedule header and goes first in every packet; the last byte and the
             // header are removed from the body before it is split into packets.

@@ -601,8 +601,8 @@ namespace LanvoBex
             row["PowerKey1"] = _pk1;
             row["PowerKey2"] = _pk2;
             row["ICO_LastFrameVar"] = _lf;
-            row["TimeOut"] = _to;
-            row["Pause"] = _pause;
+            row["TimeOut"] = (ushort)(_to / 100);
+            row["Pause"] = (ushort)(_pause / 100);
 
 
             // The Trycount byte packs three fields, high bits first: 2 bits from _mbi, 1 bit for

@@ -631,6 +631,9 @@ namespace LanvoBex
                     N = _body[1];
                     adr = 2;
                     dgv.Rows.Clear();
+                    foreach (DataRow r in Data.Days)
+                        if (r["TypeCal"].ToString() == _ind.ToString()) r.Delete();
+                    Data.Days.AcceptChanges();
 
                     byte ind = 0;
                     for (int i = 0; i < N; i++)

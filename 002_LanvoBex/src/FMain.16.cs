@@ -468,7 +468,7 @@ namespace LanvoBex
 
         private void m_Copy2Clip_Click(object sender, EventArgs e)
         {
-            DataRow drow = V_BDView.GetDataRow(V_BDView.GetFocusedDataSourceRowIndex());
+            DataRow drow = V_BDView.GetDataRow(V_BDView.FocusedRowHandle);
             if (drow == null) return;
             if (drow["HexVal"].ToString() != "")
             {

@@ -227,7 +227,7 @@ namespace MeterSim
                 case 27: return U16(l.F * 1000);
                 case 28: return I16(l.S);
                 case 29: return new[] { (byte)Tariff(t) };
-                case 30: return new[] { (byte)(sbyte)Math.Round(l.Temp) };
+                case 30: return new[] { Seals };
                 case 31: return new byte[1];
                 default: return new[] { FlagsRegister };
             }

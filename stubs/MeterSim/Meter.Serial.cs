@@ -133,9 +133,9 @@ namespace MeterSim
                 case 258: return Reg(U16(l.In * 1000));
                 case 259: return Reg(U16(l.F * 100));          // f, 0,01 Гц
                 case 260: return Reg(U16(Math.Abs(Math.Cos(l.Phi)) * 1000));
-                case 261: return Reg(Item(25, l, t));          // P, Q, S: Вт, вар, ВА
-                case 262: return Reg(Item(26, l, t));
-                case 263: return Reg(Item(28, l, t));
+                case 261: return Reg(U16(Math.Abs(l.P)));      // |P|, |Q|, S: Вт, вар, ВА, без знака
+                case 262: return Reg(U16(Math.Abs(l.Q)));
+                case 263: return Reg(U16(l.S));
                 case 336: case 337: return Word(Serial, a == 336);
                 case 338: case 339: return Word(Status(l), a == 338);
                 case 340: return FlagsRegister;
