@@ -146,8 +146,8 @@ namespace Tests
                     Gui.Click(form, "b_Save_Template");
 
                     SetMd(form, 1, 1, 1, 1, 1, 1, 1, 1);
-                    Spin(form, "md8").Focus();                   // Gui.Focus не принимает фокус внутреннего поля SpinEdit
-                    Gui.Focus(form, "b_Load_Template");          // один тип дня: MaxValue md1..md8 = 2
+                    Gui.Focus(form, "md8");
+                    Gui.Focus(form, "tarif_Count");              // один тип дня: MaxValue md1..md8 = 2
                     Gui.Files.Enqueue(file);
                     Gui.Click(form, "b_Load_Template");
                     Assert.Equal(new[] { 2, 1, 1, 1, 1, 1, 3, 2 }, Md(Image(form).Bl_A));
@@ -677,7 +677,7 @@ namespace Tests
             {
                 using (var form = Gui.Start())
                 {
-                    Developer(form);
+                    Gui.Level(form, 2);
                     DlmsPlan(form);
                     Gui.Click(form, "b_CopyFromEEToDLMS_Act");
                     SaveAndLoadImage(form);

@@ -128,6 +128,7 @@ namespace Tests
                 Gui.Click(form, "b_Change_LOut");
                 C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex = 1;
                 Gui.Click(form, "b_Change_IO1");
+                Assert.EndsWith("Направление линии InOut - ВЫВОД. Состояние ВЫКЛЮЧЕНО.", Gui.Log(form));
                 C<CheckEdit>(form, "LineIo4CheckBox").Checked = true;
                 Gui.Click(form, "b_Change_IO4");
                 Assert.Equal(0x02 | 0x08 | 0x10 | 0x20 | 0x40, m.FlagsRegister);
