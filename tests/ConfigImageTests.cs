@@ -132,8 +132,10 @@ namespace Tests
                         Assert.Equal("98304/18000h", Text(form, "v_eeprom").Text);
                         Gui.Click(form, "b_ReCalc");
                         Assert.Equal(98304L - 2000, data.Tables["BD"].Rows[0]["Adr"]);
-                        Gui.Click(form, "b_MemRefredh");
                         Assert.All(data.Tables["Obj_In_Mem"].Rows.Cast<DataRow>(), r => Assert.True((bool)r["IsRight"]));
+                        data.Tables["BD"].Rows[0]["Adr"] = 0L;   // база снова на адресе 0: карта памяти обновляется кнопкой
+                        Gui.Click(form, "b_MemRefredh");
+                        Assert.Contains(data.Tables["Obj_In_Mem"].Rows.Cast<DataRow>(), r => !(bool)r["IsRight"]);
                     }
                     Assert.Empty(Gui.Errors);
                 });

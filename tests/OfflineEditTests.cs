@@ -514,6 +514,7 @@ namespace Tests
 
                     Gui.Files.Enqueue(cal);
                     Gui.Click(form, "bActImp");
+                    Gui.Get<DataGridView>(form, "G_SpDays").Rows.Clear();
                     Gui.Files.Enqueue(days);
                     Gui.Click(form, "b_SDaysImp");
                     var after = Files(Image(form).Bl_G);

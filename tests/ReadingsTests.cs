@@ -109,6 +109,7 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                        C<CheckedListBoxControl>(form, "CL_CV").Items[0].CheckState = CheckState.Unchecked;
                         Gui.Click(form, "b_SelAllCV");
 
                         // Периодически: второе нажатие (через 1,3 с) останавливает опрос.
@@ -121,8 +122,10 @@ namespace Tests
                         Assert.Equal(34, Table(form, "CurVal").Rows.Count);
                         C<CheckEdit>(form, "ch_Period").Checked = false;
 
-                        // Снимок: энергия, добавленная после фиксации, видна в текущих значениях, но не в снимке.
+                        // Снимок: энергия, добавленная после фиксации, видна в текущих значениях, но не в снимке;
+                        // добавленная до нее — в обоих.
                         const string t1 = "Активная энергия (прямое направление, тариф 1)";
+                        sim.Meter.Energy[0, 0] += 1000000;
                         Gui.Click(form, "b_FixCurVal");
                         sim.Meter.Energy[0, 0] += 1000000;
                         Gui.Click(form, "b_ReadFix");
