@@ -18,6 +18,7 @@ namespace Tests
     {
         private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private static Control _marshal;
+        private static bool _opening;
 
         /// <summary>Texts of the message boxes shown, as "caption: text".</summary>
         public static readonly List<string> Messages = new List<string>();
@@ -83,13 +84,19 @@ namespace Tests
                 }
                 else if (f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
                 {
+                    if (_opening)
+                        continue;
                     if (Files.Count == 0)
                     {
                         f.DialogResult = DialogResult.Cancel;
                         continue;
                     }
                     Controls(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = Files.Dequeue();
-                    Controls(f).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+                    Button open = Controls(f).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
+                    // Pressed after this tick: a timer does not tick inside its own handler, and the message box
+                    // the dialog may open (file not found) is answered by a later tick.
+                    _opening = true;
+                    f.BeginInvoke((MethodInvoker)(() => { try { open.PerformClick(); } finally { _opening = false; } }));
                 }
                 else
                     f.DialogResult = OnDialog == null ? DialogResult.Cancel : OnDialog(f);

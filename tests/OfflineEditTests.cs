@@ -373,7 +373,8 @@ namespace Tests
                 using (var form = Gui.Start())
                 {
                     Distribution(form);
-                    NewFrame(form, "Connect", "AA");
+                    NewFrame(form, "Connect", "AA");                 // шаблон заменяет его
+                    Assert.Single(T(form, "Frames").Rows);
                     string names = null;
                     Gui.OnDialog = dlg =>
                     {
@@ -620,6 +621,7 @@ namespace Tests
                     Distribution(form);
                     NewFrame(form, "Send", "01", true);
                     NewFrame(form, "Send", "02", true);
+                    Assert.Equal(2, T(form, "Frames").Rows.Count);
                     Assert.Empty((byte[])Gui.Call(form, "Compil_F"));
                     Assert.Equal("Ошибка: Внимание! Не указан фрейм (или их указано больше одного), который включает блок записи.", Gui.Messages.Single());
                 }
