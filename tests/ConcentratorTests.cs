@@ -109,8 +109,11 @@ namespace Tests
                     using (var form = Start(sim.Port))
                     {
                         Fill(form);
-                        Gui.Click(form, "b_Write2Device");
+                        Gui.Focus(form, "dc_PointName");          // отключение после записи скрывает и показывает страницы
+                        Gui.Click(form, "mm_WriteToDevice");
                         Assert.False(form.Connected);
+                        var tabs = C<TabControl>(form, "tc_Main").TabPages;
+                        Assert.True(tabs.Contains(C<TabPage>(form, "Page_Data")) && tabs.Contains(C<TabPage>(form, "Page_DCC")));
                         byte[] img = sim.Meter.Eeprom;
                         Assert.Equal(Meter.Crc8(img, 0, 455), img[455]);
                         Assert.Equal(0x65, img[2]);
@@ -121,26 +124,6 @@ namespace Tests
                         Gui.Click(form, "b_ReadFromDevice");
                         AssertFilled(form);
                         Assert.Equal(500, C<SpinEdit>(form, "dc_RecCount").Value);
-                    }
-                    Assert.Empty(Gui.Errors);
-                });
-        }
-
-        [Fact]
-        public void Configuration_WrittenByTheMenu_WithTheFocusOnThePage()
-        {
-            using (var sim = Gui.Meter(dcc: true))
-                Gui.Run(() =>
-                {
-                    using (var form = Start(sim.Port))
-                    {
-                        Fill(form);
-                        Gui.Focus(form, "dc_PointName");
-                        Gui.Click(form, "mm_WriteToDevice");
-                        Assert.False(form.Connected);
-                        Assert.Equal(0x65, sim.Meter.Eeprom[2]);
-                        var tabs = C<TabControl>(form, "tc_Main").TabPages;
-                        Assert.True(tabs.Contains(C<TabPage>(form, "Page_Data")) && tabs.Contains(C<TabPage>(form, "Page_DCC")));
                     }
                     Assert.Empty(Gui.Errors);
                 });

@@ -151,6 +151,7 @@ namespace Tests
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
                         Assert.True(Gui.Get<ToolStripMenuItem>(form, "m_Reserv").Enabled);
+                        Spin(form, "SCHED_Volum").Value = 164;   // образ 600 байтов: два полных куска по 300
                         foreach (string item in new[] { "m_WriteMapToReserv", "m_CheckReserv", "m_CompareMapWorkReserv", "m_RecoveryFromRezerv",
                             "m_CompareMapWorkReserv", "m_StatusMap", "m_CleanReserv", "m_CheckReserv", "m_ClonMapToReserv", "m_CheckReserv" })
                             Gui.Click(form, item);
@@ -201,23 +202,6 @@ namespace Tests
                 }
                 Assert.Empty(Gui.Errors);
             });
-        }
-
-        [Fact]
-        public void ReserveWriteOfWholeChunks()
-        {
-            using (var sim = Gui.Meter())
-                Gui.Run(() =>
-                {
-                    using (var form = Gui.Start())
-                    {
-                        Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        Spin(form, "SCHED_Volum").Value = 164;   // 2 + 596 + 2 = 600 байтов, два куска по 300
-                        Gui.Click(form, "m_WriteMapToReserv");
-                        Assert.EndsWith("Запись резервной конфигурации ОК", Gui.Log(form));
-                    }
-                    Assert.Empty(Gui.Errors);
-                });
         }
     }
 }

@@ -45,6 +45,8 @@ namespace Tests
                         Assert.False(form.Connected);
                         Assert.Equal("0", Gui.Get<Control>(form, "b_Connect").Tag);
                         Assert.False(Gui.Get<Argo.IOStream>(form, "IoStream").IsOpen);
+                        Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                        Assert.DoesNotContain("Ошибка", Gui.Log(form));   // состояние конфигурации оператору не нужно
                     }
                     Assert.Empty(Gui.Errors);
                 });
@@ -61,20 +63,6 @@ namespace Tests
                         Assert.False(Gui.Connect(form, sim.Port, 0, "02020202"));
                         Assert.True(Gui.Log(form).Contains("Пароль неверный"), Gui.Log(form));
                         Assert.Null(sim.Meter.Session);
-                    }
-                });
-        }
-
-        [Fact]
-        public void OperatorConnectsWithoutErrors()
-        {
-            using (var sim = Gui.Meter())
-                Gui.Run(() =>
-                {
-                    using (var form = Gui.Start())
-                    {
-                        Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                        Assert.DoesNotContain("Ошибка", Gui.Log(form));
                     }
                 });
         }

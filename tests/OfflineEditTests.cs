@@ -115,6 +115,8 @@ namespace Tests
                     Gui.Click(form, "b_Save_Template");
 
                     SetMd(form, 1, 1, 1, 1, 1, 1, 1, 1);
+                    Gui.Focus(form, "md8");
+                    Gui.Focus(form, "tarif_Count");   // один тип дня: MaxValue md1..md8 = 2, а шаблон ставит и 3
                     T(form, "Sesons").Clear(); T(form, "Tariffing").Clear();
                     Spin(form, "tarif_Count").Value = 3;
                     Gui.Files.Enqueue(file);
@@ -126,31 +128,6 @@ namespace Tests
                     Assert.Equal("5.9", a.LHoliday[0].M + "." + a.LHoliday[0].D);
                     Assert.Equal("1:7:30:2,2:8:30:2,3:9:30:2", string.Join(",", a.LTariffing.Select(s => s.TypeDay + ":" + s.HH + ":" + s.MM + ":" + s.Tarif)));
                     Assert.True(Gui.Log(form).Contains("Чтение тарифного расписания из файла - OK"), Gui.Log(form));
-                }
-                Assert.Empty(Gui.Errors);
-            });
-            File.Delete(file);
-        }
-
-        [Fact]
-        public void TariffTemplateLoaded_AfterTheDayTypesChanged()
-        {
-            string file = Temp(".xml");
-            Gui.Run(() =>
-            {
-                using (var form = Gui.Start())
-                {
-                    Spin(form, "tarif_Count").Value = 2;
-                    SetMd(form, 2, 1, 1, 1, 1, 1, 3, 2);
-                    Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_Save_Template");
-
-                    SetMd(form, 1, 1, 1, 1, 1, 1, 1, 1);
-                    Gui.Focus(form, "md8");
-                    Gui.Focus(form, "tarif_Count");              // один тип дня: MaxValue md1..md8 = 2
-                    Gui.Files.Enqueue(file);
-                    Gui.Click(form, "b_Load_Template");
-                    Assert.Equal(new[] { 2, 1, 1, 1, 1, 1, 3, 2 }, Md(Image(form).Bl_A));
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -422,6 +399,7 @@ namespace Tests
                     Assert.Equal("TEST$0D$0A", tx[1]);
                     Assert.Equal("AT+CSTT=\"internet\",\"u\",\"p\"$0D", tx[5]);
                     Assert.Equal("AT+CIPSTART=\"TCP\",\"127.0.0.1\",5000$0D", tx[8]);
+                    Assert.Equal(new[] { 650, 1 }, new int[] { b.LFrame[8].TimeOut, b.LFrame[8].Pause });   // 65 с и 100 мс, в единицах 100 мс
                     Assert.Equal("DEVID:42$0D$0A", tx[15]);
                     Assert.Equal(new byte[] { 1, 9, 15, 0xFF }, new[] { b.ILastFrame_ICO_Var1, b.ILastFrame_ICO_Var2, b.ILastFrame_ICO_Var3, b.ILastFrame_ICO_Var4 });
                 }
@@ -544,6 +522,9 @@ namespace Tests
                     files.SelectedIndex = 2;
                     Assert.Equal("WeekForS1 11 11 11 11 11 12 12|WeekForS2 21 21 21 21 21 22 22", Grid(form, "g_ActWeek"));
                     Assert.Equal(2, Spin(form, "F_ind").Value);
+                    int days = T(form, "Days").Rows.Count;
+                    files.SelectedIndex = 3;                     // календарь: его действия дня не удваиваются
+                    Assert.Equal(days, T(form, "Days").Rows.Count);
                     var objOut = Gui.Get<ListBoxControl>(form, "ObjOut");
                     objOut.Items.Clear();
                     files.SelectedIndex = 0;
@@ -654,41 +635,6 @@ namespace Tests
                     Assert.Empty((byte[])Gui.Call(form, "SetPasworg", new string('A', 34)));
                     Assert.Equal("Внимание!!!: В статических параметрах DLMS задан пароль длиннее 16 байт", Gui.Messages.Single());
                 }
-            });
-        }
-
-        [Fact]
-        public void ModemFrameTimeoutsStoredIn100Ms()
-        {
-            Gui.Run(() =>
-            {
-                using (var form = Gui.Start())
-                {
-                    Distribution(form);
-                    Gui.Get<CheckEdit>(form, "Simcom800").Checked = true;
-                    Gui.Click(form, "s800_GenFrames");
-                    Assert.StartsWith("8: Таймаут=65000 Пауза=100 ", Gui.Get<TreeView>(form, "FR_Tree").Nodes["IniCom"].Nodes[7].Text);
-                }
-                Assert.Empty(Gui.Errors);
-            });
-        }
-
-        [Fact]
-        public void CalendarFileShownWithoutDoublingDays()
-        {
-            Gui.Run(() =>
-            {
-                using (var form = Gui.Start())
-                {
-                    Gui.Level(form, 2);
-                    DlmsPlan(form);
-                    Gui.Click(form, "b_CopyFromEEToDLMS_Act");
-                    SaveAndLoadImage(form);
-                    int days = T(form, "Days").Rows.Count;
-                    Gui.Get<ComboBoxEdit>(form, "cb_FileName").SelectedIndex = 3;
-                    Assert.Equal(days, T(form, "Days").Rows.Count);
-                }
-                Assert.Empty(Gui.Errors);
             });
         }
     }

@@ -81,12 +81,11 @@ namespace Tests
             return sim;
         }
 
-        /// <summary>Объект архива на странице чтения: rg_ReadSelector (0 база, 1 журнал) и первый объект списка.</summary>
+        /// <summary>Вид объектов архива на странице чтения: rg_ReadSelector (0 база, 1 журнал); первый объект списка выбран без щелчка.</summary>
         private static void SelectObject(FMain form, int src)
         {
             Page(form, "tc_Main", "Page_BDReader");
             C<RadioGroup>(form, "rg_ReadSelector").SelectedIndex = src;
-            C<ListBoxControl>(form, "list_objects").SelectedIndex = 0;
         }
 
         /// <summary>Чтение записей (b_ReadBD): count записей с текущей (start &lt; 0) или с индекса start.</summary>
@@ -120,6 +119,7 @@ namespace Tests
                         Gui.Click(form, "b_ReadCurVal");
                         Assert.True(Count(form, "Показания прочитаны") >= 2, Gui.Log(form));
                         Assert.Equal(34, Table(form, "CurVal").Rows.Count);
+                        Assert.Equal(sim.Meter.Seals.ToString(), Vals(form, "CurVal", "Состояние датчика магн. поля и эл. пломб").Single());
                         C<CheckEdit>(form, "ch_Period").Checked = false;
 
                         // Снимок: энергия, добавленная после фиксации, видна в текущих значениях, но не в снимке;
@@ -181,7 +181,9 @@ namespace Tests
         {
             using (var line = new SerialLine())
             {
-                line.Sim.Meter.Eeprom[Meter.SerialChannel] = 0x45;   // UART2: Modbus
+                Meter m = line.Sim.Meter;
+                m.Eeprom[Meter.SerialChannel] = 0x45;   // UART2: Modbus
+                m.ClockOffset += TimeSpan.FromSeconds(5400 - (m.Now - new DateTime(2000, 1, 1)).TotalSeconds % 7200);   // отдача в сеть
                 Gui.Run(() =>
                 {
                     using (var form = Gui.Start())
@@ -193,8 +195,10 @@ namespace Tests
                         Gui.Click(form, "b_ReadModBus");
                         Assert.True(Gui.Log(form).Contains("Значения считаны"), Gui.Log(form));
                         Assert.InRange(double.Parse(Vals(form, "CurVal", "Напряжение").Single()), 220, 240);
-                        Assert.Equal(line.Sim.Meter.Serial.ToString(), Vals(form, "CurVal", " Серийный номер счетчика").Single());
-                        Assert.Equal(line.Sim.Meter.FlagsRegister.ToString(), Vals(form, "CurVal", " Регистр флагов(младший байт)").Single());
+                        Assert.Equal(m.Serial.ToString(), Vals(form, "CurVal", " Серийный номер счетчика").Single());
+                        Assert.Equal(m.FlagsRegister.ToString(), Vals(form, "CurVal", " Регистр флагов(младший байт)").Single());
+                        double p = -m.MeterLoad(m.Now).P / 1000;   // мощность без знака
+                        Assert.InRange(double.Parse(Vals(form, "CurVal", "Активная мощность").Single()), p - 0.05, p + 0.05);
                     }
                 });
             }
@@ -234,11 +238,7 @@ namespace Tests
                     var v = C<GridView>(form, "V_BDView");
                     Gui.Click(form, "b_2Last");
                     Assert.Equal(2, (int)v.GetDataRow(0)["Ind_Rec"]);
-                    Gui.Click(form, "b_2First");
-                    Assert.True(Enumerable.Range(0, v.RowCount).All(i => (int)v.GetDataRow(i)["Ind_Rec"] == 1));
-                    Assert.Contains("Часы не установлены", ClickCell(form, "V_BDView", "colVal1", "Статус счетчика (полный)", "V_BDView_RowCellClick"));
-
-                    // Копирование HEX значения строки напряжения.
+                    // Копирование HEX значения строки напряжения записи 2.
                     int h = Enumerable.Range(0, v.RowCount).First(i => v.GetDataRow(i)["Name"].ToString() == "Напряжение");
                     DataGridView grid = Gui.Get<DataGridView>(v.GridControl, "Grid");
                     grid.CurrentCell = grid.Rows[h].Cells[0];
@@ -247,6 +247,10 @@ namespace Tests
                     Assert.Equal(4, hex.Length);
                     Assert.Contains("Копирование Hex значения: Значение " + hex + " скопировано в буфер обмена", Gui.Messages);
                     Assert.Equal(hex, Clipboard.GetText());
+                    Gui.Click(form, "b_2First");
+                    Assert.True(Enumerable.Range(0, v.RowCount).All(i => (int)v.GetDataRow(i)["Ind_Rec"] == 1));
+                    Assert.Contains("Часы не установлены", ClickCell(form, "V_BDView", "colVal1", "Статус счетчика (полный)", "V_BDView_RowCellClick"));
+
                     Assert.Empty(Gui.Errors);
                 }
             });
@@ -297,24 +301,6 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_FirstObjectRead_WithoutClickingTheList()
-        {
-            Gui.Run(() =>
-            {
-                using (var form = Gui.Start())
-                using (var sim = ArchiveMeter(form))
-                {
-                    Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                    Page(form, "tc_Main", "Page_BDReader");
-                    C<RadioGroup>(form, "rg_ReadSelector").SelectedIndex = 1;
-                    Read(form, 1, false);
-                    Assert.Equal("Включение питания (начало)", Vals(form, "BDView", "Расшифровка кода").Single());
-                    Assert.Empty(Gui.Errors);
-                }
-            });
-        }
-
-        [Fact]
         public void J25_FindRecords_ByDateInterval()
         {
             Gui.Run(() =>
@@ -341,71 +327,6 @@ namespace Tests
                     int first = int.Parse(found[0].Split(' ')[0]);
                     Assert.Equal(Enumerable.Range(0, 3).Select(k => (first + k) % 10 + " " + m.AddMinutes(k - 4).ToString("yyyy.MM.dd HH:mm:ss")), found);
                     Assert.Contains("Поиск записей: найдено 3", Gui.Log(form));
-                }
-            });
-        }
-
-        [Fact]
-        public void J22_PowerWhileExportingOverModbus()
-        {
-            using (var line = new SerialLine())
-            {
-                Meter m = line.Sim.Meter;
-                m.Eeprom[Meter.SerialChannel] = 0x45;
-                m.ClockOffset += TimeSpan.FromSeconds(5400 - (m.Now - new DateTime(2000, 1, 1)).TotalSeconds % 7200);   // отдача в сеть
-                Gui.Run(() =>
-                {
-                    using (var form = Gui.Start())
-                    {
-                        Page(form, "tc_CV", "Page_ModBus");
-                        var com = C<ComboBoxEdit>(form, "COMModBus");
-                        com.Properties.Items.Add(line.Tty);
-                        com.SelectedIndex = com.Properties.Items.Count - 1;
-                        Gui.Click(form, "b_ReadModBus");
-                        double p = -m.MeterLoad(m.Now).P / 1000;
-                        Assert.InRange(double.Parse(Vals(form, "CurVal", "Активная мощность").Single()), p - 0.05, p + 0.05);
-                    }
-                });
-            }
-        }
-
-        [Fact]
-        public void J20_MagnetAndSealsItemIsTheSealState()
-        {
-            using (var sim = Gui.Meter())
-                Gui.Run(() =>
-                {
-                    using (var form = Gui.Start())
-                    {
-                        sim.Meter.Seals = 0x05;
-                        Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                        Gui.Click(form, "b_SelAllCV");
-                        Gui.Click(form, "b_ReadCurVal");
-                        Assert.Equal("5", Vals(form, "CurVal", "Состояние датчика магн. поля и эл. пломб").Single());
-                    }
-                });
-        }
-
-        [Fact]
-        public void J23_CopyHexOfALaterRecord()
-        {
-            Gui.Run(() =>
-            {
-                using (var form = Gui.Start())
-                using (var sim = ArchiveMeter(form))
-                {
-                    Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
-                    sim.Meter.ClockOffset += TimeSpan.FromMinutes(5);
-                    SelectObject(form, 0);
-                    Read(form, 3, false);
-                    Gui.Click(form, "b_2Last");
-                    var v = C<GridView>(form, "V_BDView");
-                    int h = Enumerable.Range(0, v.RowCount).First(i => v.GetDataRow(i)["Name"].ToString() == "Напряжение");
-                    DataGridView grid = Gui.Get<DataGridView>(v.GridControl, "Grid");
-                    grid.CurrentCell = grid.Rows[h].Cells[0];
-                    Clipboard.SetText("-");
-                    Gui.Click(form, "m_Copy2Clip");
-                    Assert.Equal(v.GetDataRow(h)["HexVal"].ToString(), Clipboard.GetText());
                 }
             });
         }
