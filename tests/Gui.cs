@@ -18,7 +18,7 @@ namespace Tests
     {
         private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private static Control _marshal;
-        private static bool _opening;
+        private static readonly HashSet<Form> _answering = new HashSet<Form>();
 
         /// <summary>Texts of the message boxes shown, as "caption: text".</summary>
         public static readonly List<string> Messages = new List<string>();
@@ -73,34 +73,36 @@ namespace Tests
 
         private static void AnswerModal()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !_answering.Contains(f)).ToArray())
             {
-                if (f.GetType().Name == "MessageBoxForm")
-                {
-                    Messages.Add(f.Text + ": " + Get<string>(f, "msgbox_text"));
-                    var buttons = Get<MessageBoxButtons>(f, "msgbox_buttons");
-                    bool yesNo = buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel;
-                    f.DialogResult = Answer ? (yesNo ? DialogResult.Yes : DialogResult.OK) : (yesNo ? DialogResult.No : DialogResult.Cancel);
-                }
-                else if (f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
-                {
-                    if (_opening)
-                        continue;
-                    if (Files.Count == 0)
-                    {
-                        f.DialogResult = DialogResult.Cancel;
-                        continue;
-                    }
-                    Controls(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = Files.Dequeue();
-                    Button open = Controls(f).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
-                    // Pressed after this tick: a timer does not tick inside its own handler, and the message box
-                    // the dialog may open (file not found) is answered by a later tick.
-                    _opening = true;
-                    f.BeginInvoke((MethodInvoker)(() => { try { open.PerformClick(); } finally { _opening = false; } }));
-                }
-                else
-                    f.DialogResult = OnDialog == null ? DialogResult.Cancel : OnDialog(f);
+                // Answered after this tick: a timer does not tick inside its own handler, and a message box that
+                // the answer opens (file not found, a dialog's own message) is answered by a later tick.
+                _answering.Add(f);
+                _marshal.BeginInvoke((MethodInvoker)(() => { try { AnswerModal(f); } finally { _answering.Remove(f); } }));
             }
+        }
+
+        private static void AnswerModal(Form f)
+        {
+            if (f.GetType().Name == "MessageBoxForm")
+            {
+                Messages.Add(f.Text + ": " + Get<string>(f, "msgbox_text"));
+                var buttons = Get<MessageBoxButtons>(f, "msgbox_buttons");
+                bool yesNo = buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel;
+                f.DialogResult = Answer ? (yesNo ? DialogResult.Yes : DialogResult.OK) : (yesNo ? DialogResult.No : DialogResult.Cancel);
+            }
+            else if (f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
+            {
+                if (Files.Count == 0)
+                {
+                    f.DialogResult = DialogResult.Cancel;
+                    return;
+                }
+                Controls(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = Files.Dequeue();
+                Controls(f).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            }
+            else
+                f.DialogResult = OnDialog == null ? DialogResult.Cancel : OnDialog(f);
         }
 
         public static IEnumerable<Control> Controls(Control c)

@@ -321,13 +321,6 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public GridColumn FocusedColumn => Grid?.CurrentCell?.OwningColumn?.Tag as GridColumn;
 
-        /// <summary>Index in the bound table of the focused row; -1 if none.</summary>
-        public int GetFocusedDataSourceRowIndex()
-        {
-            DataRow row = GetDataRow(FocusedRowHandle);
-            return row == null ? -1 : row.Table.Rows.IndexOf(row);
-        }
-
         internal void Bind()
         {
             DataGridView grid = Grid;

@@ -10,10 +10,10 @@ namespace MeterSim
 {
     public partial class Meter
     {
-        /// <summary>Мгновенные значения нагрузки: U В, I и In А, P Вт, Q вар, S ВА, F Гц, Phi рад, Temp °C.</summary>
+        /// <summary>Мгновенные значения нагрузки: U В, I и In А, P Вт, Q вар, S ВА, F Гц, Phi рад.</summary>
         public struct Load
         {
-            public double U, I, In, P, Q, S, F, Phi, Temp;
+            public double U, I, In, P, Q, S, F, Phi;
         }
 
         /// <summary>Энергии счетчика, Вт·ч (вар·ч): [вид A+, A-, R+, R-; тариф T1..T4].</summary>
@@ -51,7 +51,6 @@ namespace MeterSim
             l.P = l.S * Math.Cos(l.Phi);
             l.Q = l.S * Math.Sin(l.Phi);
             l.F = 50 + 0.04 * Math.Sin(2 * Math.PI * t / 300);
-            l.Temp = 24 + 3 * Math.Sin(2 * Math.PI * t / 86400);
             return l;
         }
 
