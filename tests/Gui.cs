@@ -102,7 +102,11 @@ namespace Tests
                 Controls(f).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
             }
             else
-                f.DialogResult = OnDialog == null ? DialogResult.Cancel : OnDialog(f);
+            {
+                DialogResult result = DialogResult.Cancel;
+                try { if (OnDialog != null) result = OnDialog(f); }
+                finally { f.DialogResult = result; }   // a failed answer closes the dialog too
+            }
         }
 
         public static IEnumerable<Control> Controls(Control c)

@@ -59,7 +59,7 @@ namespace Tests
         /// <summary>
         /// Конфигурация по умолчанию с базой №1 (запись в минуту, кольцо из 10: статус, A+, U, P; 19 байтов) по адресу 4096
         /// и журналом №1 (8 записей, все общие события) по адресу 8192: форма компилирует ее в файл (J12), стенд-ин
-        /// стартует с этим образом, форма загружает файл обратно.
+        /// стартует с этим образом.
         /// </summary>
         private static MeterServer ArchiveMeter(FMain form)
         {
@@ -75,8 +75,6 @@ namespace Tests
             Gui.Click(form, "mm_WriteToFile");
             var sim = new MeterServer(0, new MeterOptions { ImageFile = file });
             sim.Start();
-            Gui.Files.Enqueue(file);
-            Gui.Click(form, "mm_ReadFromFile");
             File.Delete(file);
             return sim;
         }
@@ -309,6 +307,7 @@ namespace Tests
                 using (var sim = ArchiveMeter(form))
                 {
                     Assert.True(Gui.Connect(form, sim.Port, 0, "01010101"), Gui.Log(form));
+                    Gui.Click(form, "b_ReadFromDevice");   // поиск идет по карте памяти прочитанной конфигурации
                     sim.Meter.ClockOffset += TimeSpan.FromMinutes(8);
                     SelectObject(form, 0);
                     DateTime now = sim.Meter.Now, m = now.Date.AddHours(now.Hour).AddMinutes(now.Minute);
