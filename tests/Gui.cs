@@ -158,18 +158,19 @@ namespace Tests
             object c = Get<object>(owner, control);
             if (c is ToolStripItem item)
             {
+                ToolStripItem top = item;
                 for (ToolStripItem i = item; i != null; i = i.OwnerItem)
+                {
                     if (!i.Available || !i.Enabled)
                         throw new InvalidOperationException(control + ": menu item " + i.Name + " is hidden or disabled");
-                ToolStripItem top = item;
-                while (top.OwnerItem != null)
-                    top = top.OwnerItem;
+                    top = i;
+                }
                 if (top.Owner is ContextMenuStrip menu)
                     Show(Controls(owner).First(x => x.ContextMenuStrip == menu));
                 item.PerformClick();
                 return;
             }
-            ((IButtonControl)Show(Get<Control>(owner, control))).PerformClick();
+            ((IButtonControl)Show((Control)c)).PerformClick();
         }
 
         /// <summary>Moves the focus into the named control, as a click into it would; its pages are selected first.</summary>
@@ -184,13 +185,12 @@ namespace Tests
         /// <summary>Selects the tab pages that hold the control, outer page first; fails when it stays hidden or disabled.</summary>
         private static Control Show(Control ctl)
         {
-            string control = ctl.Name;
             var pages = new List<TabPage>();
             for (Control p = ctl; p != null; p = p.Parent)
                 if (p is TabPage page)
                 {
                     if (page is DevExpress.XtraTab.XtraTabPage x && !x.PageVisible)
-                        throw new InvalidOperationException(control + ": page " + page.Name + " is hidden");
+                        throw new InvalidOperationException(ctl.Name + ": page " + page.Name + " is hidden");
                     pages.Insert(0, page);
                 }
             foreach (TabPage page in pages)
@@ -199,7 +199,7 @@ namespace Tests
                 else
                     ((TabControl)page.Parent).SelectedTab = page;
             if (!ctl.Visible || !ctl.Enabled)
-                throw new InvalidOperationException(control + " is hidden or disabled");
+                throw new InvalidOperationException(ctl.Name + " is hidden or disabled");
             return ctl;
         }
 

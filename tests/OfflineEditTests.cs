@@ -166,12 +166,12 @@ namespace Tests
                         {
                             Gui.Call(dlg, "V_SD_RowCellClick", null, new DevExpress.XtraGrid.Views.Grid.RowCellClickEventArgs(
                                 new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0), i, null));
-                            Gui.Get<Button>(dlg, "b_Add").PerformClick();
+                            Gui.Click(dlg, "b_Add");
                             if (i == 0)
                             {
-                                Gui.Get<Button>(dlg, "b_Del").PerformClick();
-                                Gui.Get<Button>(dlg, "b_Add").PerformClick();
-                                Gui.Get<Button>(dlg, "b_Add").PerformClick();
+                                Gui.Click(dlg, "b_Del");
+                                Gui.Click(dlg, "b_Add");
+                                Gui.Click(dlg, "b_Add");
                                 T(form, "Tariffing").Rows[1].ItemArray = new object[] { 1, 1, 7, 30, 2 };
                             }
                         }
@@ -557,7 +557,7 @@ namespace Tests
                         Gui.Get<ComboBox>(dlg, "c_Month").SelectedIndex = 10;      // ноябрь
                         Gui.Get<RadioButton>(dlg, "r_Day").Checked = true;
                         Gui.Get<NumericUpDown>(dlg, "e_Day").Value = 5;
-                        Gui.Get<Button>(dlg, "b_Ok").PerformClick();
+                        Gui.Click(dlg, "b_Ok");
                         return DialogResult.OK;
                     };
                     Gui.Call(form, "be_Leto_ButtonClick", Gui.Get<object>(form, "be_Zima"), null);
@@ -565,7 +565,7 @@ namespace Tests
                     Assert.Equal("Ноябрь, 5", Gui.Get<ButtonEdit>(form, "be_Zima").Text);
 
                     // Дата концентратора: диалог открывается с датой перехода на летнее время.
-                    Gui.OnDialog = dlg => { shownMonth = Gui.Get<ComboBox>(dlg, "c_Month").SelectedIndex + 1; Gui.Get<Button>(dlg, "b_Ok").PerformClick(); return DialogResult.OK; };
+                    Gui.OnDialog = dlg => { shownMonth = Gui.Get<ComboBox>(dlg, "c_Month").SelectedIndex + 1; Gui.Click(dlg, "b_Ok"); return DialogResult.OK; };
                     Gui.Call(form, "be_Leto_ButtonClick", Gui.Get<object>(form, "dcbe_Leto"), null);
                     Assert.Equal(3, shownMonth);
 

@@ -63,31 +63,15 @@ namespace Tests
         [Fact]
         public void IOStream_Com_OpenConnect()
         {
-            IOStream io = new IOStream(ConnectionType.COM, _tty, 9600, 1000, 1000, "8N1");
+            IOStream io = new IOStream(ConnectionType.COM, _tty, 9600, 1000, 1000, "8E1");   // с четностью: pty ее не хранит
             try
             {
                 SmartOn s = new SmartOn { AccType = SmartOn.AccessType.Пользователь, DefPass = "01010101" };
                 string msg;
                 Assert.True(s.OpenConnect(io, out msg), msg);
                 Assert.Equal(0, _sim.Meter.Session);
-            }
-            finally
-            {
                 io.Close();
-            }
-        }
-
-        [Fact]
-        public void IOStream_Com_8E1_ConnectsTwice()
-        {
-            IOStream io = new IOStream(ConnectionType.COM, _tty, 9600, 1000, 1000, "8E1");
-            try
-            {
-                SmartOn s = new SmartOn { AccType = SmartOn.AccessType.Пользователь, DefPass = "01010101" };
-                string msg;
-                Assert.True(s.OpenConnect(io, out msg), msg);
-                io.Close();
-                Assert.True(s.OpenConnect(io, out msg), msg);
+                Assert.True(s.OpenConnect(io, out msg), msg);   // повторное открытие порта в том же процессе
             }
             finally
             {

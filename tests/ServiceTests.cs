@@ -195,7 +195,7 @@ namespace Tests
                         Assert.Equal(5, sim.Meter.CalFlags);
 
                         Assert.True(Gui.Get<Control>(form, "b_CalibrOff").Visible);
-                        Gui.Get<SimpleButton>(form, "b_CalibrOff").PerformClick();
+                        Gui.Click(form, "b_CalibrOff");
                         Assert.Equal(0, sim.Meter.CalibrMode);
                         Assert.DoesNotContain("Ошибка", Gui.Log(form));
                     }
