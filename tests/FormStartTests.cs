@@ -24,6 +24,9 @@ namespace Tests
                     Assert.Equal("Page_Data", tabs.TabPages[0].Name);
                     Assert.Equal("Page_UpdatePO", tabs.TabPages[tabs.TabPages.Count - 1].Name);
                     Assert.Contains(form.MainMenuStrip.Items.Cast<ToolStripItem>(), i => i.Text == "Сервис");
+                    Gui.Get<ComboBoxEdit>(form, "c_TypeDev").SelectedIndex = 1;   // концентратор
+                    Gui.Level(form, -1);   // уровень доступа не выбран
+                    Assert.False(Gui.Get<XtraTabPage>(form, "Page_DCSecur").PageVisible);
                 }
                 Assert.Empty(Gui.Errors);
                 Assert.Empty(Gui.Messages);

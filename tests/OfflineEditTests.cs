@@ -267,12 +267,24 @@ namespace Tests
                     }
                     Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 0;
                     Gui.Click(form, "b_Jur2_Del");
+                    Gui.Click(form, "b_Jur2_Add");
+                    Gui.Click(form, "b_Jur2_Add");
+                    foreach (int i in new[] { 2, 1 })   // выбраны не по порядку: строка журнала 3 раньше строки журнала 2
+                    {
+                        Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
+                        Gui.Focus(form, "se_TypeEvent_Jur2");
+                        Spin(form, "se_TypeEvent_Jur2").Value = 10 + i;
+                        Spin(form, "se_AdrJur2").Value = 0x7010 + i;
+                        Gui.Focus(form, "c_Jur2_Selector");
+                    }
+                    Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 1;
+                    Gui.Click(form, "b_Jur2_Del");
 
                     var e = Image(form).Bl_E;
                     Assert.Equal(0x4001u, e.LBD.Single().Adr);
                     Assert.Equal("0" + new string('1', par.Items.Count - 1), e.LBD[0].BString.TrimEnd('0'));
                     Assert.Equal("24577 01", e.LJurnals.Single().Adr + " " + e.LJurnals[0].BS1.TrimEnd('0'));
-                    Assert.Equal(6, e.LJurnals2.Single().TypeEvent);
+                    Assert.Equal(new byte[] { 6, 12 }, e.LJurnals2.Select(j => j.TypeEvent));
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -401,6 +413,7 @@ namespace Tests
                     Assert.Equal("AT+CIPSTART=\"TCP\",\"127.0.0.1\",5000$0D", tx[8]);
                     Assert.Equal(new[] { 650, 1 }, new int[] { b.LFrame[8].TimeOut, b.LFrame[8].Pause });   // 65 с и 100 мс, в единицах 100 мс
                     Assert.Equal("DEVID:42$0D$0A", tx[15]);
+                    Assert.All(T(form, "Frames").Select("Sect = 'IniCom'"), r => Assert.Equal(r["TX"].ToString().Length / 2, (byte)r["LenTX"]));   // в байтах
                     Assert.Equal(new byte[] { 1, 9, 15, 0xFF }, new[] { b.ILastFrame_ICO_Var1, b.ILastFrame_ICO_Var2, b.ILastFrame_ICO_Var3, b.ILastFrame_ICO_Var4 });
                 }
                 Assert.Empty(Gui.Errors);

@@ -61,6 +61,10 @@ namespace Tests
                 days[2 * (4 * 40 + 39)] |= 0x40;
                 Assert.Equal(days, m.ScheduleDays);
                 Assert.Contains("Конфигурация скопирована в резервную область памяти", Gui.Log(form));
+
+                m.LoaderMode = true;   // прибор в загрузчике: заголовок расписания не читается
+                Gui.Click(form, "b_LoadScheduleFromDevice");
+                Assert.EndsWith("Чтение расписания. Неизвестная команда", Gui.Log(form));
             });
         }
 

@@ -54,11 +54,11 @@ namespace LanvoBex
             {
                 BitArray ba = new BitArray(answer.Data);
                 // EEPROM register 121 bits 5..7 mark which outputs the lighting control system
-                // drives; if none are set the dialog is shown and the method returns with the
-                // stream still open.
+                // drives; if none are set the dialog is shown and the method returns.
                 if (!(ba[5] | ba[6] | ba[7]))
                 {
                     MessageBox.Show("В устройстве нет дискретных выходов, управляемых АСУНО.", "Внимание.");
+                    IoStream.Close();
                     return;
                 }
             }
@@ -130,10 +130,11 @@ namespace LanvoBex
                 if (AnalAnswer(answer, "Чтение расписания на сегодня", 0))
                 {
                     // Each schedule entry is a 16-bit word, so an odd byte count means a truncated
-                    // table; the today grid is then left empty and the stream is not closed here.
+                    // table; the today grid is then left empty.
                     if (answer.Data.Length % 2 != 0)
                     {
                         PrintStatus("Ошибка в длине таблицы расписания", true);
+                        IoStream.Close();
                         return;
                     }
 
@@ -697,10 +698,11 @@ namespace LanvoBex
                     if (AnalAnswer(inp, "Чтение расписания"))
                     {
                         // A valid reply is one header byte plus whole 2-byte words, so its length
-                        // must be odd; an even length stops the read and leaves the stream open.
+                        // must be odd; an even length stops the read.
                         if (inp.Data.Length%2 == 0)
                         {
                             MessageBox.Show("Устройство вернуло ответ с ошибкой по размеру", "Ошибка");
+                            IoStream.Close();
                             return;                            
                         }
 
@@ -737,12 +739,14 @@ namespace LanvoBex
                             iDayPos++;
                         }
                     }
+                    else { IoStream.Close(); return; }
                     ord += cou;
                     // The last request is cut to the days left, so ord ends exactly at iCount and
                     // the loop stops.
                     if (iCount < ord + cou) cou = (ushort)(iCount - ord);
                 } while (iCount - ord > 0);
             }
+            else { IoStream.Close(); return; }
             IoStream.Close();
             PrintStatus("Чтение расписания - успешно");
         }
@@ -812,9 +816,9 @@ namespace LanvoBex
             PrintStatus("Запись расписания - успешно");
 
             // After a full write the configuration is copied to the backup area; a non-zero code
-            // only skips the status message.
+            // or no answer only skips the status message.
             Bin2 inp2 = GetAnswer(CreateNewCom(Commands.CloneReserv));
-            if (inp2.Code == 0)
+            if (inp2 != null && inp2.Code == 0)
                 PrintStatus("Конфигурация скопирована в резервную область памяти");
             IoStream.Close();
             // The 3 s pause keeps the UI from starting another exchange at once after the device

@@ -201,9 +201,10 @@ namespace LanvoBex
 
             if (!File.Exists(fileName)) { PrintStatus("Указанный файл не найден", false); return false; }
 
+            System.Xml.XmlTextReader reader = null;
             try
             {
-                System.Xml.XmlTextReader reader = new XmlTextReader(fileName);
+                reader = new XmlTextReader(fileName);
                 // Clearing the resolver stops external entities and DTD references from being
                 // fetched while the file is parsed.
                 reader.XmlResolver = null;
@@ -259,7 +260,7 @@ namespace LanvoBex
                 reader.Close();
                 return true;
             }
-            catch { return false; }
+            catch { if (reader != null) reader.Close(); return false; }
 
         }
 
@@ -616,12 +617,12 @@ namespace LanvoBex
 
             row["Endlim"] = _eo;
 
-            // LenTX and LenRX hold the length of the converted string, not half of it as AddFrames
-            // does. Casting to byte wraps any length over 255.
+            // LenTX and LenRX hold the length in bytes, half the hex text, as AddFrames stores it.
+            // Casting to byte wraps any length over 255.
             string tx = Hex_ASCII_Encoding.ASCII2HEX(_tx);
             string rx = Hex_ASCII_Encoding.ASCII2HEX(_rx);
-            row["LenTX"] = (byte)tx.Length;
-            row["LenRX"] = (byte)rx.Length;
+            row["LenTX"] = (byte)(tx.Length / 2);
+            row["LenRX"] = (byte)(rx.Length / 2);
 
             row["TX"] = tx;
             row["RX"] = rx;

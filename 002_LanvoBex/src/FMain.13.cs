@@ -192,7 +192,7 @@ namespace LanvoBex
             if (!OpenCon()) { MessageBox.Show("Устройство не подключено"); return false; }
             // The device needs at least 131 bytes of map, so a shorter one is refused before any
             // command is sent and the reserve area is left as it was.
-            if (Map.Length < 131) return false;
+            if (Map.Length < 131) { IoStream.Close(); return false; }
 
             // The frame is a 2-byte little-endian map length, then the map, then a Modbus CRC16
             // over both. For example, a 131-byte map becomes 2 + 131 + 2 = 135 bytes.
@@ -211,6 +211,7 @@ namespace LanvoBex
             if (!AnalAnswer(ANS, "Очистка области резервной конфигурации"))
             {
                 PrintStatus("Очистка области резервной конфигурации - ошибка!!!", true);
+                IoStream.Close();
                 return false;
             }
             PrintStatus("Очистка области резервной конфигурации - Ok");
@@ -236,12 +237,14 @@ namespace LanvoBex
                     if (!AnalAnswer(ANS, "Запись резервной конфигурации в устройство"))
                     {
                         PrintStatus("Запись резервной конфигурации в устройство - ошибка!!!", true);
+                        IoStream.Close();
                         return false;
                     }
                 }
                 catch
                 {
                     PrintStatus("Запись резервной конфигурации в устройство - ошибка!!!", true);
+                    IoStream.Close();
                     return false;
                 }
             } while (data.Length > BufferSize * k);
@@ -336,6 +339,7 @@ namespace LanvoBex
             else
             {
                 PrintStatus("Чтение статуса конфигурации - Ошибка", true);
+                IoStream.Close();
                 return;
             }
             IoStream.Close();
@@ -351,6 +355,7 @@ namespace LanvoBex
                 PrintStatus("Очистка области резервной конфигурации - ошибка!!!", true);
             }
             else PrintStatus("Очистка области резервной конфигурации - Ok");
+            IoStream.Close();
         }
 
         #endregion
@@ -396,7 +401,7 @@ namespace LanvoBex
             DatabaseCountSpin.Value = SmartMap.Bl_E.BD_Count;
             c_BD_Selector.SelectedIndex = -1;
 
-            Data.BD.Rows.RemoveAt(ind);
+            foreach (DataRow r in Data.BD.Select("Ind=" + ind)) Data.BD.Rows.Remove(r);
             Data.AcceptChanges();
 
             // Rows after the removed one move up by one in Ind, so Ind stays a 0-based run with no
@@ -459,7 +464,7 @@ namespace LanvoBex
             C_Jurnal.Value = SmartMap.Bl_E.J_Count;
             c_Jur_Selector.SelectedIndex = -1;
 
-            Data.Jurnals.Rows.RemoveAt(ind);
+            foreach (DataRow r in Data.Jurnals.Select("Ind=" + ind)) Data.Jurnals.Rows.Remove(r);
             Data.AcceptChanges();
 
             int x;

@@ -88,13 +88,14 @@ namespace LanvoBex
             C_Jurnal2.Value = SmartMap.Bl_E.J2_Count;
 
             // The selection is cleared before the row is removed. The selection-changed handler
-            // then returns at once instead of reading a row that is being deleted.
+            // then returns at once instead of reading a row that is being deleted. Rows are made
+            // in the order journals are first selected, so the row is found by its Ind.
             c_Jur2_Selector.SelectedIndex = -1;
-            Data.Jurnals2.Rows.RemoveAt(ind);
+            foreach (DataRow r in Data.Jurnals2.Select("Ind=" + ind)) Data.Jurnals2.Rows.Remove(r);
             Data.AcceptChanges();
             int curind;
-            // Rows after the deleted one move down by one, so Ind stays equal to the position
-            // again. With journals 0 to 3, deleting 1 turns Ind 2 and 3 into 1 and 2.
+            // Rows after the deleted one move down by one, so Ind stays equal to the journal's
+            // position again. With journals 0 to 3, deleting 1 turns Ind 2 and 3 into 1 and 2.
             foreach (DataRow item in Data.Jurnals2.Rows)
             {
                 curind = int.Parse(item["Ind"].ToString());
@@ -349,8 +350,9 @@ namespace LanvoBex
             catch
             {
                 // Any failure, such as a timeout, a short reply or an impossible date, stops the
-                // loop. Fields not yet reached keep whatever Value they had before.
+                // loop and goes on to the caller, which reports the values as not read.
                 MessageBox.Show("Нераспознанное значение");
+                throw;
             }
         }
         /// <summary>

@@ -272,7 +272,7 @@ namespace LanvoBex
                 a6 = BitConverter.ToInt32(x.Data, 20);
                 a7 = BitConverter.ToInt32(x.Data, 24);
             }
-            else return;
+            else { IoStream.Close(); return; }
 
             x = GetAnswer(CreateNewCom(Commands.ReadRawCurVal, new byte[] { (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
             if (AnalAnswer(x, "Опрос устройства", 25, true))
@@ -286,6 +286,7 @@ namespace LanvoBex
             }
             else
             {
+                IoStream.Close();
                 return;
             }
             // The same dialog is reused for the second stage, with a new nominal value of 10 in
@@ -293,9 +294,8 @@ namespace LanvoBex
             fc.DCC_CalibrNominal.Value = 10;
             fc.Text = "Калибровка канала №" + (r_DCCCalibrChanel.SelectedIndex + 1).ToString() + ". Этап 2";
             fc.ShowDialog();
-            if (fc.DialogResult != System.Windows.Forms.DialogResult.OK) return;
-
             IoStream.Close();
+            if (fc.DialogResult != System.Windows.Forms.DialogResult.OK) return;
 
         }
 
@@ -494,6 +494,7 @@ namespace LanvoBex
             if (String.IsNullOrEmpty(Smart.Version))
             {
                 listResult.Items.Add("Не получилось прочитать версию устройства.");
+                IoStream.Close();
                 return;
             }
 
@@ -518,6 +519,7 @@ namespace LanvoBex
                 if (!connected)
                 {
                     listResult.Items.Add("Не получилось подключиться к устройству.");
+                    IoStream.Close();
                     return;
                 }
 
@@ -530,6 +532,7 @@ namespace LanvoBex
                 if (!AnalAnswer(x, "Перевод в лоадер", -1, true))
                 {
                     listResult.Items.Add("Ошибка при установке режима обновления ПО.");
+                    IoStream.Close();
                     return;
                 }
             }
@@ -597,6 +600,7 @@ namespace LanvoBex
                 if (!File.Exists("~temp_prw.txt"))
                 {
                     MessageBox.Show("Не обнаружен файл с данными <~temp_prw.txt>", "Чтение данных");
+                    IoStream.Close();
                     return;
                 }
                 System.IO.StreamReader str = new System.IO.StreamReader("~temp_prw.txt");
@@ -624,7 +628,8 @@ namespace LanvoBex
                                 if (!AnalAnswer(answ, "Запись текущих значений", -1, true))
                                 {
                                     MessageBox.Show("При записи значения (тип=" + i.ToString() + " тариф=" + (j + 1).ToString() + ") возникла ошибка", "Запись параметров");
-                                    // Returning here leaves the file and the port open.
+                                    str.Close();
+                                    IoStream.Close();
                                     return;
                                 }
                                 // A short pause between writes paces the device.

@@ -271,13 +271,14 @@ namespace LanvoBex
                 try
                 {
                     var ans = GetAnswer(CreateNewCom(Commands.ReadEEPROM, com));
-                    if (!AnalAnswer(ans, "Чтение конфигурации из устройства", Len)) { return; }
+                    if (!AnalAnswer(ans, "Чтение конфигурации из устройства", Len)) { IoStream.Close(); return; }
                     
                     SmartMap = new Argo.Devices.SmartOn.Map(false);
                     _mbuf = ans.Data;
                     if (!SmartMap.Check_CRC(_mbuf, 0, 130))
                     {
                         PrintStatus("Не совпадают контрольные суммы в описателе конфигурации! Чтение прервано", true);
+                        IoStream.Close();
                         return;
                     }
                     PrBar.Minimum = 0;
@@ -402,13 +403,14 @@ namespace LanvoBex
                 try
                 {
                     var ans = GetAnswer(CreateNewCom(Commands.ReadEEPROM, com));
-                    if (!AnalAnswer(ans, "Чтение конфигурации из устройства", Len)) { return; }
+                    if (!AnalAnswer(ans, "Чтение конфигурации из устройства", Len)) { IoStream.Close(); return; }
                     DCCMap = new Argo.Devices.SmartOn.Map.DCC();
                     _mbuf = ans.Data;
                     Save2File("debug_map_DCC.bin", _mbuf);
                     if (!SmartMap.Check_CRC(_mbuf, 0, 455))
                     {
                         PrintStatus("Не совпадают контрольная сумма конфигурации!", true);
+                        IoStream.Close();
                         return;
                     }
                 }
@@ -480,6 +482,7 @@ namespace LanvoBex
             if (Map.Length == 0)
             {
                 MessageBox.Show("Конфигурация не сформирована.", "Компиляция конфигурации", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                IoStream.Close();
             }
             else
             {
@@ -548,6 +551,7 @@ namespace LanvoBex
                     if (!AnalAnswer(ans, "Запись конфигурации в устройство"))
                     {
                         PrintStatus("Запись конфигурации в устройство - ошибка!!!", true);
+                        PrBar.Visible = false;
                         return;
                     }
                     PrintStatus("Записано " + ss.ToString() + " байт из " + Map.Length.ToString());

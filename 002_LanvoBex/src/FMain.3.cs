@@ -699,7 +699,7 @@ namespace LanvoBex
                 try
                 {
                     fname = sdlgMain.FileName;
-                    FileStream fileStream = File.Open(fname, FileMode.Open);
+                    FileStream fileStream = File.Open(fname, FileMode.Open, FileAccess.Read);
                     BinaryReader mr = new BinaryReader(fileStream, Encoding.Default);
                     buf = new byte[mr.BaseStream.Length];
                     // The whole file is read into the buffer in one call, so its length must fit
@@ -710,7 +710,7 @@ namespace LanvoBex
                 }
                 catch
                 {
-                    PrintStatus("Чтение конфигурации из файла - ошибка!!! Возможно у файла стоит атрибут <только для чтения>.", true);
+                    PrintStatus("Чтение конфигурации из файла - ошибка!!!", true);
                     return;
                 }
             }

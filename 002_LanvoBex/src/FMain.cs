@@ -115,10 +115,9 @@ namespace LanvoBex
             L_DCCVarIsp.Visible = (c_TypeDev.SelectedIndex == 1);
             this.Text = "Конфигуратор электросчетчика " + c_TypeDev.Text;
 
-            // DefAcc copies the selected index, so with nothing selected the cast turns -1 into
-            // 255 and every "DefAcc > 0" check passes; the TAcc.SelectedIndex checks are not
-            // affected.
-            DefAcc = (byte)TAcc.SelectedIndex;
+            // DefAcc copies the selected index; with nothing selected it is the operator's 0, so
+            // no "DefAcc > 0" check passes without a level.
+            DefAcc = (byte)Math.Max(TAcc.SelectedIndex, 0);
             // b_Connect.Tag holds "1" while connected and "0" otherwise; a null Tag throws here.
             b_Write2Device.Enabled = mm_WriteToDevice.Enabled = (b_Connect.Tag.ToString() == "1") && (TAcc.SelectedIndex > 0);  //- запись
             b_ReadFromDevice.Enabled = mm_ReadFromDevice.Enabled = gr_AnyData.Enabled = (b_Connect.Tag.ToString() == "1");		//- чтение
