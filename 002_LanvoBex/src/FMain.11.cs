@@ -295,10 +295,10 @@ namespace LanvoBex
             // Switching to hex view fires the change handler, which converts the boxes to hex;
             // this must happen before TX/RX are read so the row always stores the hex form.
             if (rg_ASCII_Hex.SelectedIndex == 0) rg_ASCII_Hex.SelectedIndex = 1;
-            // Lengths are the character counts of the hex text cast to byte, so texts longer than
-            // 255 characters wrap.
-            dr["LenTX"] = (byte)TxTextBox.Text.Length;
-            dr["LenRX"] = (byte)RxTextBox.Text.Length;
+            // Lengths are the byte counts, half the hex text, cast to byte, so texts longer than
+            // 255 bytes wrap.
+            dr["LenTX"] = (byte)(TxTextBox.Text.Length / 2);
+            dr["LenRX"] = (byte)(RxTextBox.Text.Length / 2);
             dr["TX"] = TxTextBox.Text;
             dr["RX"] = RxTextBox.Text;
             dr["B_On"] = Fr_SendOnWrite.Checked;
