@@ -128,6 +128,11 @@ namespace Tests
                     Assert.Equal("5.9", a.LHoliday[0].M + "." + a.LHoliday[0].D);
                     Assert.Equal("1:7:30:2,2:8:30:2,3:9:30:2", string.Join(",", a.LTariffing.Select(s => s.TypeDay + ":" + s.HH + ":" + s.MM + ":" + s.Tarif)));
                     Assert.True(Gui.Log(form).Contains("Чтение тарифного расписания из файла - OK"), Gui.Log(form));
+
+                    File.WriteAllText(file, "<NewDataSet />");     // файл без таблицы DayArray
+                    Gui.Files.Enqueue(file);
+                    Gui.Click(form, "b_Load_Template");
+                    Assert.EndsWith("Чтение тарифного расписания из файла - ошибка разбора файла!", Gui.Log(form));
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -239,6 +244,7 @@ namespace Tests
                         Gui.Focus(form, "se_AdrBD");
                         Spin(form, "se_AdrBD").Value = 0x4000 + i;
                         if (i == 1) par.Items[0].CheckState = CheckState.Checked;
+                        if (i == 1) Gui.Get<ComboBoxEdit>(form, "c_BDType").SelectedIndex = 1;
                         Gui.Click(form, i == 0 ? "menu_SelectAll" : "menu_InvertSelect");
                         Gui.Focus(form, "c_BD_Selector");
 
@@ -249,6 +255,8 @@ namespace Tests
                         events.Items[i].CheckState = CheckState.Checked;
                         Gui.Focus(form, "c_Jur_Selector");
                     }
+                    Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = 1;
+                    Gui.Focus(form, "c_BD_Selector");                 // тип базы 2 сохраняется снова
                     Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = 0;
                     Assert.Equal(0x4000, Spin(form, "se_AdrBD").Value);
                     Gui.Click(form, "b_BD_Del");
@@ -273,6 +281,12 @@ namespace Tests
                     Assert.Equal("0" + new string('1', par.Items.Count - 1), e.LBD[0].BString.TrimEnd('0'));
                     Assert.Equal("24577 01", e.LJurnals.Single().Adr + " " + e.LJurnals[0].BS1.TrimEnd('0'));
                     Assert.Equal(6, e.LJurnals2.Single().TypeEvent);
+                    Assert.Equal(0xFF, e.LBD[0].Type_Per);              // вторая база непериодическая
+
+                    SaveAndLoadImage(form);
+                    Gui.Get<ComboBoxEdit>(form, "c_BD_Selector").SelectedIndex = 0;
+                    Gui.Focus(form, "c_BD_Selector");
+                    Assert.Equal(0xFF, Image(form).Bl_E.LBD.Single().Type_Per);
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -305,6 +319,17 @@ namespace Tests
                     Assert.Equal("BB CC AA 0102", Frames(b));
                     Assert.Equal(15, b.LFrame[2].TimeOut);
                     Assert.Equal(new byte[] { 2, 3, 3, 3 }, new[] { b.ILastFrameConnect, b.ILastFrameSend, b.ISendFrameOnWrite, b.ISendFrameLastCicleBrCast });
+
+                    for (int i = 0; i < 9; i++)                   // 8 концов вариантов, последний фрейм не из них
+                    {
+                        Node(form, "IniCom", -1);
+                        Gui.Click(form, "b_AddFrame");
+                        Gui.Get<TextBox>(form, "TxTextBox").Text = "EE";
+                        Gui.Get<CheckBox>(form, "Fr_LastFrameVar").Checked = i < 8;
+                        Gui.Click(form, "b_SaveFrame");
+                    }
+                    b = Image(form).Bl_F;
+                    Assert.Equal(new byte[] { 4, 11 }, new[] { b.ILastFrame_ICO_Var1, b.ILastFrame_ICO_Var8 });
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -467,6 +492,10 @@ namespace Tests
                     Assert.Equal("1 07 01 *|2 08 03 *", Grid(form, "G_SpDays"));
                     Assert.Equal("7:0:255 0.0.10.0.100.255 1 11 3|23:0:255 0.0.10.0.100.255 2 11 3", string.Join("|",
                         T(form, "Days").Select("DayId = '11'").Select(r => string.Join(" ", r.ItemArray))));
+
+                    Gui.Get<DataGridView>(form, "g_ActSeason").Rows[0].Cells[0].Value = "Лето";
+                    SaveAndLoadImage(form);
+                    Assert.StartsWith("Лето 01.04.* 00:00:* WeekForS1|Season2", Grid(form, "g_ActSeason"));
                 }
                 Assert.Empty(Gui.Errors);
             });
@@ -490,6 +519,9 @@ namespace Tests
                     Gui.Click(form, "b_SDaysExp");
                     Gui.Click(form, "b_SDaysExp");               // отмена
                     Assert.True(Gui.Log(form).EndsWith("Запись списка специальных дней в файл - отмена"), Gui.Log(form));
+                    Gui.Click(form, "bActImp");                  // отмена
+                    Gui.Click(form, "b_SDaysImp");               // отмена
+                    Assert.Equal(before, Files(Image(form).Bl_G));
 
                     Gui.Files.Enqueue(cal);
                     Gui.Click(form, "bActImp");

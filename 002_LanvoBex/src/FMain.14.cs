@@ -478,14 +478,6 @@ namespace LanvoBex
 				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; d = g_PassDays; s = "7";
 			}
 
-			// Очищаем предыдущее
-			a.Rows.Clear(); b.Rows.Clear(); c.Rows.Clear();
-
-			// Удаляем записи из основного датафрейма
-			foreach (DataRow r in Data.Days)
-				if (r["TypeCal"].ToString() == s) r.Delete();
-			Data.Days.AcceptChanges();
-
 			var f = new OpenFileDialog();
 			try
 			{
@@ -499,6 +491,15 @@ namespace LanvoBex
 					// named in the file.
 					doc.XmlResolver = null;
 					doc.Load(fileName);
+
+					// Очищаем предыдущее, когда файл выбран и прочитан
+					a.Rows.Clear(); b.Rows.Clear(); c.Rows.Clear();
+
+					// Удаляем записи из основного датафрейма
+					foreach (DataRow r in Data.Days)
+						if (r["TypeCal"].ToString() == s) r.Delete();
+					Data.Days.AcceptChanges();
+
 					XmlNode rootNode = doc.DocumentElement;
 					XmlNode curNode;
 					int curRow;
@@ -780,8 +781,6 @@ namespace LanvoBex
 		/// </summary>
 		private void b_SDaysImp_Click(object sender, EventArgs e)
 		{
-			// The grid is cleared before the dialog opens, so cancelling leaves it empty.
-			G_SpDays.Rows.Clear();
 			var f = new OpenFileDialog();
 			try
 			{
@@ -795,6 +794,9 @@ namespace LanvoBex
 					doc.Load(fileName);
 					XmlNode rootNode = doc.DocumentElement;
 					XmlNode curNode;
+					// The grid is cleared only once a file is chosen and read, so cancelling
+					// keeps it.
+					G_SpDays.Rows.Clear();
 					int curRow;
 					for (int i = 0; i < rootNode.ChildNodes.Count; i++)
 					{

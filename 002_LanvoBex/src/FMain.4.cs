@@ -251,14 +251,14 @@ namespace LanvoBex
                 private void V_DOUT_ValidatingEditor(object sender, DevExpress.XtraEditors.Controls.BaseContainerValidateEditorEventArgs e)
                 {
                     // On/off columns are not checked; every other edited value must parse as an
-                    // integer, or int.Parse throws.
+                    // integer, or it is marked invalid.
                     String Coll = (sender as  DevExpress.XtraGrid.Views.Base.ColumnView).FocusedColumn.Name;
                     if (Coll.IndexOf("colOnOff") > -1)
                         return;
-                    Int32 i = int.Parse(e.Value.ToString());
+                    Int32 i;
                     // Hours must stay in 0..23 and minutes in 0..59; other numeric columns accept
                     // any integer.
-                    if ((Coll == "colHH" && (i < 0 || i > 23)) || (Coll == "colMM" && (i < 0 || i > 59)))
+                    if (!int.TryParse(Convert.ToString(e.Value), out i) || (Coll == "colHH" && (i < 0 || i > 23)) || (Coll == "colMM" && (i < 0 || i > 59)))
                         e.Valid = false;
                     else
                         e.Valid = true;
@@ -532,7 +532,10 @@ namespace LanvoBex
                     }
                     else
                         gr = db_row[0];
-                    c_BDType.SelectedIndex = 0;
+                    if (!String.IsNullOrEmpty(gr["Type_BD"].ToString()))
+                        c_BDType.SelectedIndex = int.Parse(gr["Type_BD"].ToString());
+                    else
+                        c_BDType.SelectedIndex = 0;
                     if (!String.IsNullOrEmpty(gr["Adr"].ToString()))
                     {
                         try

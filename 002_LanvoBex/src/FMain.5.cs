@@ -276,9 +276,9 @@ namespace LanvoBex
                             }
                             else
                             {
-                                // The length prefix counts characters while the payload is UTF-8
-                                // bytes, so they differ for non-ASCII names.
-                                tmp1 = tmp1.Concat(new byte[] { 9, (byte)tmpseason.Length }).ToArray();
+                                // The length prefix counts the UTF-8 bytes of the name, as the
+                                // payload is written, also for non-ASCII names.
+                                tmp1 = tmp1.Concat(new byte[] { 9, (byte)Encoding.UTF8.GetByteCount(tmpseason) }).ToArray();
                                 tmp1 = tmp1.Concat(Encoding.UTF8.GetBytes(tmpseason)).ToArray();
                             }
                         }
@@ -310,7 +310,7 @@ namespace LanvoBex
                             }
                             else
                             {
-                                tmp2 = tmp2.Concat(new byte[] { 9, (byte)tmpseason.Length }).ToArray();
+                                tmp2 = tmp2.Concat(new byte[] { 9, (byte)Encoding.UTF8.GetByteCount(tmpseason) }).ToArray();
                                 tmp2 = tmp2.Concat(Encoding.UTF8.GetBytes(tmpseason)).ToArray();
                             }
 

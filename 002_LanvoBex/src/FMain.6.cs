@@ -148,8 +148,12 @@ namespace LanvoBex
 			}
 			else return;
 
-			// Assumes the file holds a DayArray table with at least one row; a file without it
-			// throws here, outside the try block.
+			// A file without a DayArray table holding a row is reported as an error.
+			if (_DS.Tables["DayArray"] == null || _DS.Tables["DayArray"].Rows.Count == 0)
+			{
+				PrintStatus("Чтение тарифного расписания из файла - ошибка разбора файла!", true);
+				return;
+			}
 			DataRow t = _DS.Tables["DayArray"].Rows[0];
 			if (t["Tar_count"].ToString() == "1")
 			{

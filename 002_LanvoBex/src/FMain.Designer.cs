@@ -367,7 +367,7 @@ namespace LanvoBex
                 int wer = Array.IndexOf(mod_arr, (byte)(m_ind - 1));
                 //Если есть нормальный элемент, 
                 //то не надо думать о последнем, т.к. программист не слабак
-                if (wer == -1 && ar.Count() < 9) mod_arr[ar.Count()] = (byte)(m_ind - 1);
+                if (wer == -1 && ar.Count() < 8) mod_arr[ar.Count()] = (byte)(m_ind - 1);
             }
             else
             {

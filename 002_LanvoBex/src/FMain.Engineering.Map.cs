@@ -452,6 +452,8 @@ namespace LanvoBex
                     dr["A6"] = SmartMap.Bl_E.LBD[i].AlgRecCreate6b;
                     dr["Adr"] = SmartMap.Bl_E.LBD[i].Adr;
                     dr["BString"] = SmartMap.Bl_E.LBD[i].BString;
+                    // Compil_E writes period 0xFF for a database of the second type.
+                    dr["Type_BD"] = SmartMap.Bl_E.LBD[i].Type_Per == 0xFF ? 1 : 0;
                     Data.BD.Rows.Add(dr);
                 }
                 Data.AcceptChanges();
