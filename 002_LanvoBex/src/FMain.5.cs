@@ -106,7 +106,7 @@ namespace LanvoBex
                 {
                     if (!dlmsTableGrid.Rows[i].IsNewRow)
                     {
-                        pass = dlmsTableGrid.Rows[i].Cells[1].Value.ToString().Trim();
+                        pass = Convert.ToString(dlmsTableGrid.Rows[i].Cells[1].Value).Trim();
                     }
                 }
             }

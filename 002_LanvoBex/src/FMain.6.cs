@@ -658,16 +658,16 @@ namespace LanvoBex
 			uint _temp_beg;
 			uint _temp_end;
 			// Each object is compared only with those before it; an overlap marks the later one.
-			// The outer loop stops at index 1, so object 0 is never range-checked against memory
-			// size.
-			for (int i = counter - 1; i > 0; i--)
+			// Every object, object 0 too, is range-checked against memory size.
+			for (int i = counter - 1; i >= 0; i--)
 			{
 				_temp_beg = _mas[i, 1];
 				_temp_end = _mas[i, 2];
 				for (int j = i - 1; j >= 0; j--)
 				{
 					if ((_temp_beg >= _mas[j, 1] && _temp_beg <= _mas[j, 2])
-						|| (_temp_end >= _mas[j, 1] && _temp_end <= _mas[j, 2]))
+						|| (_temp_end >= _mas[j, 1] && _temp_end <= _mas[j, 2])
+						|| (_temp_beg <= _mas[j, 1] && _temp_end >= _mas[j, 2]))
 					{
 						if (Array.IndexOf(_bad, _mas[i, 0]) == -1) _bad = _bad.Concat(new[] { _mas[i, 0] }).ToArray();
 					}
