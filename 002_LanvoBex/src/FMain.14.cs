@@ -612,14 +612,15 @@ namespace LanvoBex
 			// unchanged.
 			if (g_ActDayId.RowCount == 0) return;
 			if (g_ActDayId.CurrentRow.Cells[0].Value == null) return;
-			// DayId and TypeCal are compared as strings. DefaultView is shared by both calendar
-			// grids, so selecting in one grid refilters the other.
-			Data.Days.DefaultView.RowFilter =
+			// DayId and TypeCal are compared as strings. Each calendar grid gets its own view, so
+			// selecting in one grid leaves the other as it is.
+			DataView view = new DataView(Data.Days);
+			view.RowFilter =
 				string.Format("DayId = '{0}' and TypeCal = '{1}'",
 					g_ActDayId.CurrentRow.Cells[0].Value.ToString(),
 					@"3"
 				);
-			g_ActDays.DataSource = Data.Days.DefaultView;
+			g_ActDays.DataSource = view;
 		}
 
 		/// <summary>
@@ -654,12 +655,13 @@ namespace LanvoBex
 		{
 			if (g_PassDayId.RowCount == 0) return;
 			if (g_PassDayId.CurrentRow.Cells[0].Value == null) return;
-			Data.Days.DefaultView.RowFilter =
+			DataView view = new DataView(Data.Days);
+			view.RowFilter =
 				string.Format("DayId = '{0}' and TypeCal = '{1}'",
 					g_PassDayId.CurrentRow.Cells[0].Value.ToString(),
 					@"7"
 				);
-			g_PassDays.DataSource = Data.Days.DefaultView;
+			g_PassDays.DataSource = view;
 		}
 
 		/// <summary>
@@ -730,29 +732,29 @@ namespace LanvoBex
 					// Записи о специальных днях
 					XmlNode TDNode = doc.CreateElement("SpecDays");
 					// The grid's new-entry row is skipped. A row is written only if its four cells
-					// are not all blank, but a null cell throws before the check.
+					// are not all blank; an empty (null) cell counts as blank.
 					for (int i = 0; i < G_SpDays.Rows.Count; i++)
 					{
 						if (!G_SpDays.Rows[i].IsNewRow)
 						{
 							string s = "";
 							for (int j = 0; j < 4; j++)
-								s += G_SpDays.Rows[i].Cells[j].Value.ToString().Trim();
+								s += Convert.ToString(G_SpDays.Rows[i].Cells[j].Value).Trim();
 							if (s != "")
 							{
 								XmlNode AT = doc.CreateElement("Day");
 								XmlAttribute aXA;
 								aXA = doc.CreateAttribute("Id");
-								aXA.Value = G_SpDays.Rows[i].Cells[0].Value.ToString();
+								aXA.Value = Convert.ToString(G_SpDays.Rows[i].Cells[0].Value);
 								AT.Attributes.Append(aXA);
 								aXA = doc.CreateAttribute("DD");
-								aXA.Value = G_SpDays.Rows[i].Cells[1].Value.ToString();
+								aXA.Value = Convert.ToString(G_SpDays.Rows[i].Cells[1].Value);
 								AT.Attributes.Append(aXA);
 								aXA = doc.CreateAttribute("MM");
-								aXA.Value = G_SpDays.Rows[i].Cells[2].Value.ToString();
+								aXA.Value = Convert.ToString(G_SpDays.Rows[i].Cells[2].Value);
 								AT.Attributes.Append(aXA);
 								aXA = doc.CreateAttribute("YY");
-								aXA.Value = G_SpDays.Rows[i].Cells[3].Value.ToString();
+								aXA.Value = Convert.ToString(G_SpDays.Rows[i].Cells[3].Value);
 								AT.Attributes.Append(aXA);
 								TDNode.AppendChild(AT);
 							}

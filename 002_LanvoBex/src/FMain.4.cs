@@ -247,6 +247,7 @@ namespace LanvoBex
                         Count_switch.Value = xF_CDOUT.Count_switch.Value;
                         c_Type_Schedule.SelectedIndex = xF_CDOUT.c_Type_Schedule.SelectedIndex;
                     }
+                    xF_CDOUT.Dispose();
                 }
                 private void V_DOUT_ValidatingEditor(object sender, DevExpress.XtraEditors.Controls.BaseContainerValidateEditorEventArgs e)
                 {
@@ -394,6 +395,7 @@ namespace LanvoBex
                         F.colTarif.ColumnEdit = LookUpNTar;
 
                         F.ShowDialog();
+                        F.Dispose();
                         // After the dialog, the switch count becomes the largest number of tariff
                         // points within any one season/day-type group.
                         Switch_Tarif_Count.Value = (decimal)GetMaxSwitch();

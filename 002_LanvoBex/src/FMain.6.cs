@@ -33,8 +33,8 @@ namespace LanvoBex
 			_temp_point.Y += 10;
 			_F_DateEdit.Location = _temp_point;
 			_F_DateEdit.ShowDialog();
-			// The form is disposed only on cancel; on OK it stays alive for its _month and _day
-			// values to be read.
+			// On cancel the form is disposed at once; on OK it is disposed after its _month and
+			// _day values are read.
 			if (_F_DateEdit.DialogResult != DialogResult.OK)
 				_F_DateEdit.Dispose();
 
@@ -47,6 +47,7 @@ namespace LanvoBex
 						Plv_m.Value = _F_DateEdit._month.Value; Plv_d.Value = _F_DateEdit._day.Value;
 					}
 					else{Pzv_m.Value = _F_DateEdit._month.Value; Pzv_d.Value = _F_DateEdit._day.Value;}
+				_F_DateEdit.Dispose();
 			}
 		}
 		public static string GetMonthString(int m)
@@ -324,13 +325,14 @@ namespace LanvoBex
 			string path = Application.StartupPath + @"\pro.ini";
 			if (File.Exists(path))
 			{
+				XmlTextReader reader = null;
 				try
 				{
 					// Only the element named "element" is read. Attributes TypeConnect,
 					// DefaultBaudRateID, TimeOut, DefaultCom, FormatCOM, IP and Port are required,
 					// so a missing one throws and the method returns false with whatever was set
 					// so far; AccLevel, TO and BufferSize are optional.
-					XmlTextReader reader = new XmlTextReader(path);
+					reader = new XmlTextReader(path);
 					reader.XmlResolver = null;
 					while (reader.Read())
 					{
@@ -367,7 +369,7 @@ namespace LanvoBex
 					reader.Close();
 					return true;
 				}
-				catch { return false; }
+				catch { if (reader != null) reader.Close(); return false; }
 			}
 			else return false;
 		}
@@ -672,7 +674,7 @@ namespace LanvoBex
 						if (Array.IndexOf(_bad, _mas[i, 0]) == -1) _bad = _bad.Concat(new[] { _mas[i, 0] }).ToArray();
 					}
 				}
-				if ((_temp_beg >= _ASize) || (_temp_end > _ASize))
+				if ((_temp_beg >= _ASize) || (_temp_end >= _ASize))
 				{
 					if (Array.IndexOf(_bad, _mas[i, 0]) == -1) _bad = _bad.Concat(new[] { _mas[i, 0] }).ToArray();
 				}
