@@ -794,11 +794,11 @@ namespace LanvoBex
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
 					doc.Load(fileName);
-					XmlNode rootNode = doc.DocumentElement;
-					XmlNode curNode;
 					// The grid is cleared only once a file is chosen and read, so cancelling
 					// keeps it.
 					G_SpDays.Rows.Clear();
+					XmlNode rootNode = doc.DocumentElement;
+					XmlNode curNode;
 					int curRow;
 					for (int i = 0; i < rootNode.ChildNodes.Count; i++)
 					{
