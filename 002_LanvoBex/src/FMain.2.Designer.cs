@@ -156,11 +156,11 @@ namespace LanvoBex
                 {
                     Str = "";
                     if (!dlmsTableGrid.Rows[i].IsNewRow)
-                        for (int r = 0; r < 2; r++) Str += dlmsTableGrid.Rows[i].Cells[r].Value.ToString().Trim();
+                        for (int r = 0; r < 2; r++) Str += Convert.ToString(dlmsTableGrid.Rows[i].Cells[r].Value).Trim();
                     if (Str != "")
                     {
                         cn++;
-                        var a = dlmsTableGrid.Rows[i].Cells[0].Value.ToString();
+                        var a = Convert.ToString(dlmsTableGrid.Rows[i].Cells[0].Value);
                         var b = dlmsTableGrid.Rows[i].Cells[1].Value.ToString();
                         AddObj(counter++, a == "" ? 0 : uint.Parse(a), int.Parse(b), 0, 0, 3, cn - 1, "Область DLMS №" + cn.ToString(), "DLMS" + cn.ToString());
                         Adr += int.Parse(b);
