@@ -105,6 +105,11 @@ namespace Tests
         [Fact]
         public void Verification_SetAndUnset()
         {
+            M.Passwords[1] = "12345678";   // пароль администратора сменен: сеанса нет, вход отвергнут
+            SmartOn dev = new SmartOn { AccType = null };
+            Assert.False(dev.UnSetVerification(_io));
+            Assert.Null(dev.AccType);
+
             SmartOn s = Connected(2);
             Assert.Equal(SmartOn.CalibrType.Normal, s.GetCalibration(_io));
             Assert.True(s.SetVerification(_io, SmartOn.CalibrType.Reactive));
@@ -177,6 +182,10 @@ namespace Tests
             Assert.Null(M.Session);
             Assert.NotNull(s.ActualReadings(_io, ActualReadings.U));
             Assert.Equal(0, M.Session);
+
+            M.Passwords[0] = "12345678";   // сеанс истек, а повторный вход отвергнут: показаний нет
+            Thread.Sleep(1500);
+            Assert.Null(s.ActualReadings(_io, ActualReadings.U));
         }
     }
 }

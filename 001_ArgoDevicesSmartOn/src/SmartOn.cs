@@ -71,6 +71,10 @@ namespace Argo.Devices.SmartOn
         [NonSerialized]
         private Map _deviceMap;
 
+        // Set while UseSecondaryAddress runs InitMeter, whose version read may call it again.
+        [NonSerialized]
+        private bool _usingSecondary;
+
         public SmartOn()
         {
             NetAdress = 255;
@@ -326,10 +330,10 @@ namespace Argo.Devices.SmartOn
                 at.CryptoKey = this.DefPass;
                 at.DS = this.NetAdress;
                 at.Code = 0xA1;
-                at.Data = new byte[] { (byte)this.AccType.Value };
 
                 try
                 {
+                    at.Data = new byte[] { (byte)this.AccType.Value };
                     Bin2 b = IOS.Query_Execution(at) as Bin2;
                     if (b != null && b.Len > 0)
                     {
@@ -550,7 +554,7 @@ namespace Argo.Devices.SmartOn
                 DestAddress = (ulong)this.NetAdress
             };
             Bin2 answer = Query_Execution(io, query) as Bin2;
-            if (io.IsError == true || answer.Code > 0 || answer.Data.Length == 0)
+            if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length == 0)
             {
                 return null;
             }
@@ -572,7 +576,7 @@ namespace Argo.Devices.SmartOn
             System.Threading.Thread.Sleep(100);
             int c = (int)calibr;
             Bin2 answer = Query_Execution(io, query) as Bin2;
-            if (io.IsError == true || answer.Code > 0 || answer.Data.Length==0)
+            if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length==0)
             {
                 goto end;
             }
@@ -583,7 +587,7 @@ namespace Argo.Devices.SmartOn
             }
             query.Data = new byte[1] { (byte)c };
             answer = Query_Execution(io, query) as Bin2;
-            if (io.IsError == true || answer.Code > 0)
+            if (io.IsError == true || answer == null || answer.Code > 0)
             {
                 goto end;
             }
@@ -612,7 +616,7 @@ namespace Argo.Devices.SmartOn
                 DestAddress = (ulong)this.NetAdress
             };
             Bin2 answer = Query_Execution(io, query) as Bin2;
-            if (io.IsError == true || answer.Code > 0 || answer.Data.Length == 0)
+            if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length == 0)
             {
                 goto end;
             }
@@ -624,7 +628,7 @@ namespace Argo.Devices.SmartOn
             query.Data = new byte[1] { 0 };
             System.Threading.Thread.Sleep(100);
             answer = Query_Execution(io, query) as Bin2;
-            if (io.IsError == true || answer.Code > 0)
+            if (io.IsError == true || answer == null || answer.Code > 0)
             {
                 goto end;
             }
@@ -661,7 +665,7 @@ end:
                 Data = bar
             };
             Bin2 answ = Query_Execution(io, query) as Bin2;
-            if (answ.Code == 5)
+            if (answ != null && answ.Code == 5)
             {
                 int repeat = 3;
                 do
@@ -669,9 +673,9 @@ end:
                     callDebugMsg("Ошибка: " + answ.Code.ToString() + " выполняем повтор.");
                     System.Threading.Thread.Sleep(300);
                     answ = Query_Execution(io, query) as Bin2;
-                } while ((--repeat) > 0 && answ.Code != 0);
+                } while ((--repeat) > 0 && answ != null && answ.Code != 0);
             }
-            if (io.IsError == true || answ.Code > 0)
+            if (io.IsError == true || answ == null || answ.Code > 0)
             {
                 return values;
             }
@@ -822,6 +826,8 @@ end:
         #region Secondary Network
         public bool UseSecondaryAddress(IOStream io, uint serial, byte net = 253)
         {
+            if (_usingSecondary)
+                return false;
             bool wait_answer = true;
             Bin2 query;
             bool repeat = false;
@@ -854,9 +860,17 @@ end:
             }
             this.NetAdress = net;
             System.Threading.Thread.Sleep(100);
-            if (!InitMeter(io))
+            _usingSecondary = true;
+            try
             {
-                return false;
+                if (!InitMeter(io))
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                _usingSecondary = false;
             }
             return true;
         }
