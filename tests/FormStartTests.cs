@@ -38,6 +38,7 @@ namespace Tests
                 {
                     using (var form = Gui.Start())
                     {
+                        Gui.Get<ComboBoxEdit>(form, "c_FormCom").SelectedIndex = -1;   // формат COM-порта сети не нужен
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
                         Assert.Equal("1", Gui.Get<Control>(form, "b_Connect").Tag);
                         Assert.Equal(1, sim.Meter.Session);

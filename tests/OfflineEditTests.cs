@@ -441,6 +441,15 @@ namespace Tests
                     Assert.Equal(3, b.Count_switch);
                     Assert.Equal("6:0 False True False|12:30 True False True|18:45 False False False", string.Join("|", b.LDOUT.Select(x =>
                         x.HH + ":" + x.MM + " " + x.OnOff_IO1 + " " + x.OnOff_IO2 + " " + x.OnOff_Rel)));
+
+                    // Заголовок и пустая строка пропускаются; каналов предложено столько, сколько есть в каждой строке (2).
+                    File.WriteAllLines(bad, new[] { "Дата;Время;К1;К2;К3", "01.01.2016;5:00;1;0;1", "", "01.01.2016;8:15;0;1" });
+                    Gui.Files.Enqueue(bad);
+                    Gui.Click(form, "b_Load_CSV");
+                    b = Image(form).Bl_B;
+                    Assert.Equal(2, b.Count_switch);
+                    Assert.Equal("5:0 False True False|8:15 True False True", string.Join("|", b.LDOUT.Select(x =>
+                        x.HH + ":" + x.MM + " " + x.OnOff_IO1 + " " + x.OnOff_IO2 + " " + x.OnOff_Rel)));
                 }
                 Assert.Empty(Gui.Errors);
             });

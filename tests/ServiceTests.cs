@@ -315,6 +315,9 @@ namespace Tests
                                     Assert.False(sim.Meter.TestRunning);
                                     len.Value = 300;
                                     Gui.Click(f, "b_Start");
+                                    Assert.Equal(300u, sim.Meter.TestLength);
+                                    // Счетчик продлил тест: первый опрос застает его идущим, опрос повторяется.
+                                    sim.Meter.Handle(new Bin2 { Code = 0xD2, DS = 1, Data = BitConverter.GetBytes(900u) });
                                     break;
                                 default:
                                     if (grid.Rows.Count > 0 || watch.Elapsed.TotalSeconds > 20)
@@ -325,7 +328,7 @@ namespace Tests
                         };
                         Gui.Click(form, "m_TestDevice");
                         Assert.Equal(8, grid.Rows.Count);
-                        Assert.Equal("300", grid.Rows[0].Cells[1].Value);
+                        Assert.Equal("900", grid.Rows[0].Cells[1].Value);
                         Assert.Equal("EPROM-Ok FRAM-Ok", grid.Rows[6].Cells[1].Value);
                     }
                     Assert.Empty(Gui.Errors);

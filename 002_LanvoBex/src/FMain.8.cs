@@ -668,17 +668,18 @@ namespace LanvoBex
                     {
                         DateTime dt;
                         int parsfield;
-                        int event_count = 0;
+                        int event_count = -1;
 
                         foreach (string str in read)
                         {
                             fields = str.Split(separator);
-                            if (DateTime.TryParse(fields[0] + " " + fields[1], out dt))
+                            if (fields.Length > 1 && DateTime.TryParse(fields[0] + " " + fields[1], out dt))
                             {
-                                // event_count is the largest fields.Length - 2 seen so far. Every
-                                // channel column of the row is checked, and a value that is not a
-                                // number ends the import.
-                                if (fields.Length - 2 > event_count)
+                                // event_count is the smallest fields.Length - 2 seen so far, so a
+                                // channel chosen below exists in every dated row. Every channel
+                                // column of the row is checked, and a value that is not a number
+                                // ends the import.
+                                if (event_count < 0 || fields.Length - 2 < event_count)
                                     event_count = fields.Length - 2;
 
                                 for (int i = 2; i < fields.Length; i++)
@@ -693,11 +694,12 @@ namespace LanvoBex
                             }
                             else
                             {
-                                MessageBox.Show("В одной из записей файла обнаружена некорректная дата (" + fields[0] + " " + fields[1] + ")", "Ошибка разбора файла");
+                                MessageBox.Show("В одной из записей файла обнаружена некорректная дата (" + str + ")", "Ошибка разбора файла");
                             }
                         }
-                        // event_count starts at 0 and only grows, so this test never returns.
-                        if (event_count < 0)
+                        // No dated row, or a dated row without channels, leaves nothing to import,
+                        // and the schedule is kept.
+                        if (event_count < 1)
                             return;
 
                         int IO1, IO2, IOR;
@@ -764,9 +766,10 @@ namespace LanvoBex
                         read.ToList().ForEach(delegate (string str)
                         {
                             fields = str.Split(separator);
-                            // Rows with an unparsable date leave dt as DateTime.MinValue, whose
-                            // DayOfYear is 1, so they are imported as day 1.
-                            DateTime.TryParse(fields[0] + " " + fields[1], out dt);
+                            // Rows without a valid date were reported above and are skipped, as
+                            // are rows beyond the day limit.
+                            if (fields.Length < 2 || !DateTime.TryParse(fields[0] + " " + fields[1], out dt))
+                                return;
 
                             if (dt.DayOfYear > daycount)
                                 return;

@@ -570,9 +570,9 @@ namespace LanvoBex
                 IP = ip1.Value.ToString() + "." + ip2.Value.ToString() + "." + ip3.Value.ToString() + "." + ip4.Value.ToString();
                 IPPort = (int)s_IPPort.Value;
                 if (IoStream != null) IoStream.Close();
-                // The socket branch also reads c_FormCom, so it needs a selected item there too.
+                // The socket does not use the port format, so none need be selected.
                 IoStream = new Argo.IOStream(Argo.ConnectionType.Socket, IP, IPPort, (int)se_TO.Value, (int)se_TO.Value,
-                        c_FormCom.Properties.Items[c_FormCom.SelectedIndex].ToString());
+                        c_FormCom.SelectedItem?.ToString());
             }
             IoStream.ConstantlyListen = false;
 

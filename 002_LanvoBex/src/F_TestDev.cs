@@ -47,7 +47,7 @@ namespace LanvoBex
             Bin2 com = FM.CreateNewCom(FMain.Commands.TestDevice, new byte[] { 0xff });
             Bin2 ans = FM.GetAnswer(com);
             if (FM.AnalAnswer(ans, "Тестирование счетчика (отмена выполнения теста)")) FM.PrintStatus("Команда отмены тестов - OK");
-            else FM.PrintStatus("Команда отмены тестов - ошибка " + ans.Code.ToString(), true);
+            else FM.PrintStatus("Команда отмены тестов - ошибка " + ans?.Code, true);
         }
 
         private void TestTimer_Tick(object sender, EventArgs e)
@@ -84,7 +84,6 @@ namespace LanvoBex
             }
             finally
             {
-                TestTimer.Stop();
                 this.Cursor = Cursors.Default;
             }
         }
