@@ -84,6 +84,9 @@ namespace Tests
                         C<CheckEdit>(form, "VarIsp_Trans").Checked = false;
                         Gui.Click(form, "b_WriteVarIsp");
                         Assert.Equal(0x43, sim.Meter.ManufFlags);
+                        sim.Meter.LoaderMode = true;   // счетчик в загрузчике отвергает запись
+                        Gui.Click(form, "b_WriteVarIsp");
+                        Assert.EndsWith("Запись варианта исполнения. Неизвестная команда", Gui.Log(form));
                     }
                     Assert.Empty(Gui.Errors);
                 });

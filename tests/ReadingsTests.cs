@@ -168,6 +168,11 @@ namespace Tests
                         Assert.Equal("изменение CRC регистров", C<TextEdit>(form, "t_ADE_Last").Text);
                         DateTime r = sim.Meter.RestartTime;
                         Assert.Equal(r.ToShortDateString() + " " + r.ToLongTimeString(), C<TextEdit>(form, "t_DTRestart").Text);
+
+                        sim.Meter.Address = 99;   // счетчик не отвечает
+                        Page(form, "tc_CV", "Page_RawVal");
+                        Gui.Click(form, "b_ReadCurVal");
+                        Assert.EndsWith("Чтение <сырых> показаний. Нет ответа от устройства", Gui.Log(form));
                         Assert.Empty(Gui.Errors);
                     }
                 });

@@ -252,6 +252,9 @@ namespace Tests
                         Gui.Click(form, "b_ReadPro");
                         Assert.Equal(4321m, Gui.Get<SpinEdit>(form, "CalibValue2").Value);
                         Assert.True(Gui.Log(form).Contains("Программные калибровки прочитаны"), Gui.Log(form));
+                        sim.Meter.LoaderMode = true;   // счетчик в загрузчике отвергает запись
+                        Gui.Click(form, "b_WritePro");
+                        Assert.EndsWith("Запись программных калибровок. Неизвестная команда", Gui.Log(form));
                     }
                     Assert.Empty(Gui.Errors);
                 });

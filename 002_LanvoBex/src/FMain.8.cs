@@ -40,11 +40,10 @@ namespace LanvoBex
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue12.Value)).ToArray();
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue13.Value)).ToArray();
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue14.Value)).ToArray();
-            // The answer is not checked, so the success message is printed even if the device
-            // returned an error or nothing.
             Bin2 res = GetAnswer(CreateNewCom(Commands.CalibrInOut, arr), true);
 
-            PrintStatus("Программные калибровки записаны", false);
+            if (AnalAnswer(res, "Запись программных калибровок", -1))
+                PrintStatus("Программные калибровки записаны", false);
 
             IoStream.Close();
         }
@@ -55,11 +54,11 @@ namespace LanvoBex
 
             // A 44-byte answer lacks the second 4-byte field of the 48-byte layout, so every
             // offset after the first field shifts down by m = 4. The field at offset 4 of the long
-            // form is never read.
-            if (res.Len == 44 || res.Len == 48)
+            // form is never read. A missing answer goes on to AnalAnswer, which reports it.
+            if (res == null || res.Len == 44 || res.Len == 48)
             {
                 int m = 0;
-                if (res.Len == 44)
+                if (res != null && res.Len == 44)
                     m = 4;
 
                 if (AnalAnswer(res, "Чтение <сырых> показаний", -1))
@@ -155,7 +154,7 @@ namespace LanvoBex
 
         private void b_ClearBD_Click(object sender, EventArgs e)
         {
-            if (list_objects.Items.Count == 0)
+            if (list_objects.SelectedItem == null)
             {
                 MessageBox.Show("Не выбран объект", "Форматирование объекта");
                 return;
@@ -171,8 +170,7 @@ namespace LanvoBex
 
             string str = list_objects.SelectedItem.ToString();
             // The object number is parsed from the text after '№' and sent 0-based, so "№1"
-            // becomes 0. The value must be 1 to 256, or byte arithmetic fails or wraps. The check
-            // above tests only Count, so SelectedItem may still be null.
+            // becomes 0. The value must be 1 to 256, or byte arithmetic fails or wraps.
             byte NumObj = (byte)(byte.Parse(str.Substring(str.IndexOf('№') + 1)) - 1);
 
             // The first byte is the read-selector index, the second the object number.
@@ -488,7 +486,8 @@ namespace LanvoBex
 
             Bin2 res = GetAnswer(CreateNewCom(Commands.CalibrInOut, arr), true);
 
-            PrintStatus("Данные записаны", false);
+            if (AnalAnswer(res, "Запись варианта исполнения", -1))
+                PrintStatus("Данные записаны", false);
 
             IoStream.Close();
         }

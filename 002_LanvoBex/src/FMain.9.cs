@@ -448,9 +448,8 @@ namespace LanvoBex
                     // Действия при ошибках передачи блока
                     // 1. Восстановить параметры обмена на компьютере
                       Smart.NetAdress = old_adr;
-                    // A single successful version check sets j to 100 and ends the loop. A single
-                    // failed check returns at once, so the loop never runs more than one
-                    // iteration.
+                    // A single successful version check sets j to 100 and ends the loop. A failed
+                    // check is repeated; the tenth failure ends the run.
                     for (int j = 0; j < 10; j++) // Цикл завершить безуспешно
                     {
                         System.Threading.Thread.Sleep(50);
@@ -458,7 +457,7 @@ namespace LanvoBex
                         if (!AnalAnswer(ack, "Попытка восстановления связи"))
                         {
                             listResult.Items[listResult.Items.Count - 1] += (j+1) + " Попытка восстановления связи";
-                            return;
+                            if (j == 9) return;
                         }
                         else j = 100;// Есть связь можно передавать относительно удачно
                     }
@@ -496,7 +495,7 @@ namespace LanvoBex
             listResult.SelectedIndex = listResult.Items.Count - 1;
             if (!AnalAnswer(ack, "Контроль блоков на устройстве"))
             {
-                listResult.Items[listResult.Items.Count - 1] += "Ошибка. Код:"+ ack.Code;
+                listResult.Items[listResult.Items.Count - 1] += "Ошибка. Код:"+ ack?.Code;
                 listResult.SelectedIndex = listResult.Items.Count - 1;
             }
             else
