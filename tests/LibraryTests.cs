@@ -11,6 +11,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Задания библиотеки SmartOn против стенд-ина счетчика, запущенного в процессе на свободном порту.</summary>
+    /// <remarks>SmartOn.Restart вызывает Application.DoEvents, поэтому класс не идет параллельно с окнами (коллекция Gui).</remarks>
+    [Collection("Gui")]
     public class LibraryTests : IDisposable
     {
         private static readonly string[] Passwords = { "01010101", "02020202", "03030303" };
