@@ -11,6 +11,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Задания библиотеки SmartOn против стенд-ина счетчика, запущенного в процессе на свободном порту.</summary>
+    /// <remarks>SmartOn.Restart вызывает Application.DoEvents, поэтому класс не идет параллельно с окнами (коллекция Gui).</remarks>
+    [Collection("Gui")]
     public class LibraryTests : IDisposable
     {
         private static readonly string[] Passwords = { "01010101", "02020202", "03030303" };
@@ -105,6 +107,11 @@ namespace Tests
         [Fact]
         public void Verification_SetAndUnset()
         {
+            M.Passwords[1] = "12345678";   // пароль администратора сменен: сеанса нет, вход отвергнут
+            SmartOn dev = new SmartOn { AccType = null };
+            Assert.False(dev.UnSetVerification(_io));
+            Assert.Null(dev.AccType);
+
             SmartOn s = Connected(2);
             Assert.Equal(SmartOn.CalibrType.Normal, s.GetCalibration(_io));
             Assert.True(s.SetVerification(_io, SmartOn.CalibrType.Reactive));
@@ -177,6 +184,10 @@ namespace Tests
             Assert.Null(M.Session);
             Assert.NotNull(s.ActualReadings(_io, ActualReadings.U));
             Assert.Equal(0, M.Session);
+
+            M.Passwords[0] = "12345678";   // сеанс истек, а повторный вход отвергнут: показаний нет
+            Thread.Sleep(1500);
+            Assert.Null(s.ActualReadings(_io, ActualReadings.U));
         }
     }
 }

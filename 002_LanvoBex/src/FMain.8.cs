@@ -40,11 +40,10 @@ namespace LanvoBex
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue12.Value)).ToArray();
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue13.Value)).ToArray();
             arr = arr.Concat(BitConverter.GetBytes((uint)CalibValue14.Value)).ToArray();
-            // The answer is not checked, so the success message is printed even if the device
-            // returned an error or nothing.
             Bin2 res = GetAnswer(CreateNewCom(Commands.CalibrInOut, arr), true);
 
-            PrintStatus("Программные калибровки записаны", false);
+            if (AnalAnswer(res, "Запись программных калибровок", -1))
+                PrintStatus("Программные калибровки записаны", false);
 
             IoStream.Close();
         }
@@ -55,11 +54,11 @@ namespace LanvoBex
 
             // A 44-byte answer lacks the second 4-byte field of the 48-byte layout, so every
             // offset after the first field shifts down by m = 4. The field at offset 4 of the long
-            // form is never read.
-            if (res.Len == 44 || res.Len == 48)
+            // form is never read. A missing answer goes on to AnalAnswer, which reports it.
+            if (res == null || res.Len == 44 || res.Len == 48)
             {
                 int m = 0;
-                if (res.Len == 44)
+                if (res != null && res.Len == 44)
                     m = 4;
 
                 if (AnalAnswer(res, "Чтение <сырых> показаний", -1))
@@ -155,7 +154,7 @@ namespace LanvoBex
 
         private void b_ClearBD_Click(object sender, EventArgs e)
         {
-            if (list_objects.Items.Count == 0)
+            if (list_objects.SelectedItem == null)
             {
                 MessageBox.Show("Не выбран объект", "Форматирование объекта");
                 return;
@@ -171,8 +170,7 @@ namespace LanvoBex
 
             string str = list_objects.SelectedItem.ToString();
             // The object number is parsed from the text after '№' and sent 0-based, so "№1"
-            // becomes 0. The value must be 1 to 256, or byte arithmetic fails or wraps. The check
-            // above tests only Count, so SelectedItem may still be null.
+            // becomes 0. The value must be 1 to 256, or byte arithmetic fails or wraps.
             byte NumObj = (byte)(byte.Parse(str.Substring(str.IndexOf('№') + 1)) - 1);
 
             // The first byte is the read-selector index, the second the object number.
@@ -488,7 +486,8 @@ namespace LanvoBex
 
             Bin2 res = GetAnswer(CreateNewCom(Commands.CalibrInOut, arr), true);
 
-            PrintStatus("Данные записаны", false);
+            if (AnalAnswer(res, "Запись варианта исполнения", -1))
+                PrintStatus("Данные записаны", false);
 
             IoStream.Close();
         }
@@ -668,17 +667,18 @@ namespace LanvoBex
                     {
                         DateTime dt;
                         int parsfield;
-                        int event_count = 0;
+                        int event_count = -1;
 
                         foreach (string str in read)
                         {
                             fields = str.Split(separator);
-                            if (DateTime.TryParse(fields[0] + " " + fields[1], out dt))
+                            if (fields.Length > 1 && DateTime.TryParse(fields[0] + " " + fields[1], out dt))
                             {
-                                // event_count is the largest fields.Length - 2 seen so far. Every
-                                // channel column of the row is checked, and a value that is not a
-                                // number ends the import.
-                                if (fields.Length - 2 > event_count)
+                                // event_count is the smallest fields.Length - 2 seen so far, so a
+                                // channel chosen below exists in every dated row. Every channel
+                                // column of the row is checked, and a value that is not a number
+                                // ends the import.
+                                if (event_count < 0 || fields.Length - 2 < event_count)
                                     event_count = fields.Length - 2;
 
                                 for (int i = 2; i < fields.Length; i++)
@@ -693,11 +693,12 @@ namespace LanvoBex
                             }
                             else
                             {
-                                MessageBox.Show("В одной из записей файла обнаружена некорректная дата (" + fields[0] + " " + fields[1] + ")", "Ошибка разбора файла");
+                                MessageBox.Show("В одной из записей файла обнаружена некорректная дата (" + str + ")", "Ошибка разбора файла");
                             }
                         }
-                        // event_count starts at 0 and only grows, so this test never returns.
-                        if (event_count < 0)
+                        // No dated row, or a dated row without channels, leaves nothing to import,
+                        // and the schedule is kept.
+                        if (event_count < 1)
                             return;
 
                         int IO1, IO2, IOR;
@@ -764,9 +765,10 @@ namespace LanvoBex
                         read.ToList().ForEach(delegate (string str)
                         {
                             fields = str.Split(separator);
-                            // Rows with an unparsable date leave dt as DateTime.MinValue, whose
-                            // DayOfYear is 1, so they are imported as day 1.
-                            DateTime.TryParse(fields[0] + " " + fields[1], out dt);
+                            // Rows without a valid date were reported above and are skipped, as
+                            // are rows beyond the day limit.
+                            if (fields.Length < 2 || !DateTime.TryParse(fields[0] + " " + fields[1], out dt))
+                                return;
 
                             if (dt.DayOfYear > daycount)
                                 return;
