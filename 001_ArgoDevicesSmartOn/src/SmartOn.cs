@@ -861,16 +861,11 @@ end:
             this.NetAdress = net;
             System.Threading.Thread.Sleep(100);
             _usingSecondary = true;
-            try
+            bool init = InitMeter(io);
+            _usingSecondary = false;
+            if (!init)
             {
-                if (!InitMeter(io))
-                {
-                    return false;
-                }
-            }
-            finally
-            {
-                _usingSecondary = false;
+                return false;
             }
             return true;
         }
