@@ -264,27 +264,25 @@ namespace Tests
                     Gui.Click(form, "b_Jur_Del");
 
                     Gui.Get<DevExpress.XtraTab.XtraTabControl>(form, "Tab_Arc").SelectedTabPage = Gui.Get<DevExpress.XtraTab.XtraTabPage>(form, "Page_DLMS_Jur");
+                    Action<int, int> jur2 = (i, type) =>
+                    {
+                        Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
+                        Gui.Focus(form, "se_TypeEvent_Jur2");
+                        Spin(form, "se_TypeEvent_Jur2").Value = type;
+                        Spin(form, "se_AdrJur2").Value = 0x7000 + type;
+                        Gui.Focus(form, "c_Jur2_Selector");
+                    };
                     for (int i = 0; i < 2; i++)
                     {
                         Gui.Click(form, "b_Jur2_Add");
-                        Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
-                        Gui.Focus(form, "se_TypeEvent_Jur2");
-                        Spin(form, "se_TypeEvent_Jur2").Value = 5 + i;
-                        Spin(form, "se_AdrJur2").Value = 0x7000 + i;
-                        Gui.Focus(form, "c_Jur2_Selector");
+                        jur2(i, 5 + i);
                     }
                     Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 0;
                     Gui.Click(form, "b_Jur2_Del");
                     Gui.Click(form, "b_Jur2_Add");
                     Gui.Click(form, "b_Jur2_Add");
-                    foreach (int i in new[] { 2, 1 })   // выбраны не по порядку: строка журнала 3 раньше строки журнала 2
-                    {
-                        Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = i;
-                        Gui.Focus(form, "se_TypeEvent_Jur2");
-                        Spin(form, "se_TypeEvent_Jur2").Value = 10 + i;
-                        Spin(form, "se_AdrJur2").Value = 0x7010 + i;
-                        Gui.Focus(form, "c_Jur2_Selector");
-                    }
+                    jur2(2, 12);   // выбраны не по порядку: строка журнала 3 раньше строки журнала 2
+                    jur2(1, 11);
                     Gui.Get<ComboBoxEdit>(form, "c_Jur2_Selector").SelectedIndex = 1;
                     Gui.Click(form, "b_Jur2_Del");
 
