@@ -111,6 +111,9 @@ namespace Tests
             SmartOn dev = new SmartOn { AccType = null };
             Assert.False(dev.UnSetVerification(_io));
             Assert.Null(dev.AccType);
+            dev.AccType = SmartOn.AccessType.Администратор;
+            Assert.Null(dev.GetCalibration(_io));
+            Assert.False(dev.SetVerification(_io, SmartOn.CalibrType.Reactive));
 
             SmartOn s = Connected(2);
             Assert.Equal(SmartOn.CalibrType.Normal, s.GetCalibration(_io));
