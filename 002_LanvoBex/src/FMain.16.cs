@@ -448,7 +448,7 @@ namespace LanvoBex
 
         private void b_FindRec_Click(object sender, EventArgs e)
         {
-            if (list_objects.Items.Count == 0)
+            if (list_objects.SelectedItem == null)
             {
                 System.Windows.Forms.MessageBox.Show("Не выбран объект для поиска", "Поиск данных");
                 return;
@@ -456,7 +456,7 @@ namespace LanvoBex
 
             string ob = list_objects.SelectedItem.ToString();
             // The object number is taken from the text after '№' and made zero-based, so for
-            // example "№3" becomes 2. If no item is selected or there is no number, this throws.
+            // example "№3" becomes 2. If there is no number, this throws.
             byte nom = (byte)(byte.Parse(ob.Substring((ob.IndexOf('№')) + 1)) - 1);
 
             F_FindRecords FR = new F_FindRecords(this, SmartMap, rg_ReadSelector.SelectedIndex, nom);
