@@ -322,7 +322,10 @@ namespace LanvoBex
                             mr.Value = Math.Round(dd, 3).ToString();
                             break;
                         case 1:
-                            if (registers[i].Znak)
+                            // K = 0 means raw here too.
+                            if (registers[i].K == 0)
+                                dd = _reg[ind];
+                            else if (registers[i].Znak)
                                 dd = (short)_reg[ind] * registers[i].K;
                             else
                                 dd = _reg[ind] * registers[i].K;

@@ -47,7 +47,7 @@ namespace LanvoBex
                     ind = BitConverter.ToUInt16(x.Data, 0);
                     indAll = BitConverter.ToUInt16(x.Data, 2);
                 }
-                else return;
+                else { IoStream.Close(); return; }
 
 
                 t_IndAll.Text = indAll.ToString();
