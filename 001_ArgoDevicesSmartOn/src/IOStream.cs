@@ -91,7 +91,7 @@ namespace Argo
         /// Отправляет запрос и ждет ответ от опрошенного адреса (при запросе на 255 или anotherNet — от любого).
         /// Нет ответа, ошибка связи или битый кадр: null и IsError.
         /// </summary>
-        public IArgoProtocol Query_Execution(IArgoProtocol query, bool wait_answer = true, bool anotherNet = false, int destAdr = -1, bool taked = false)
+        public IArgoProtocol Query_Execution(IArgoProtocol query, bool wait_answer = true, bool anotherNet = false, int destAdr = -1, bool retried = false)
         {
             Bin2 q = (Bin2)query;
             IsError = false;

@@ -88,7 +88,7 @@ namespace Argo.Devices.SmartOn
         private Journal CreateJournal(Map.BD bd)
         {
             Journal journal = new Journal();
-            journal.BasePeriod = (Periods)(byte)bd.Type_Per;
+            journal.BasePeriod = (Periods)bd.Type_Per;
             journal.CountInBasePeriod = bd.CountByPer;
             journal.RecLength = bd.LenRec;
             journal.AccuracyOf = (Periods)(byte)(bd.LenHead - 1);
@@ -103,7 +103,7 @@ namespace Argo.Devices.SmartOn
         public uint Serial { get; set; }
 
         [NonSerialized]
-        private string _passwords = string.Empty;
+        private string _password = string.Empty;
         private AccessType? _accType;
         public AccessType? AccType 
         {
@@ -177,11 +177,11 @@ namespace Argo.Devices.SmartOn
         {
             get
             {
-                return _passwords;
+                return _password;
             }
             set
             {
-                _passwords = value;
+                _password = value;
             }
         }
 
@@ -201,25 +201,17 @@ namespace Argo.Devices.SmartOn
         //просчет открывающего пароля
         protected byte[] CalcOpenPass(AccessType type, byte[] key)
         {
-            byte[] pass = new byte[0];
-            byte[] data = new byte[0];
-
-            if (_passwords.Length == 0)
+            if (_password.Length == 0)
                 return new byte[0];
 
-            int k = 0;
-            byte[] bufPass = new byte[_passwords.Length / 2];
-            if (bufPass.Length != 4)
+            byte[] pass = new byte[_password.Length / 2];
+            if (pass.Length != 4)
                 return new byte[0];
 
-            for (int i = 0; i < bufPass.Length; i++)
-            {
-                bufPass[k] = Convert.ToByte(_passwords.Substring(i * 2, 2), 16);
-                k++;
-            }
-            pass = bufPass;
+            for (int i = 0; i < pass.Length; i++)
+                pass[i] = Convert.ToByte(_password.Substring(i * 2, 2), 16);
 
-            data = new byte[8] { key[0], key[1], key[2], key[3],
+            byte[] data = new byte[8] { key[0], key[1], key[2], key[3],
                 pass[3], pass[2], pass[1], pass[0] };
 
             uint auth_pass = 0;
@@ -242,21 +234,21 @@ namespace Argo.Devices.SmartOn
             Bin2 query, bool wait_answer = true, bool anotherNet = false, int destAdr = -1)
         {
             Bin2 ret;
-            bool taked = false;
+            bool retried = false;
             do
             {
                 lock (io)
                 {
-                    ret = io.Query_Execution(query, wait_answer, anotherNet, destAdr, taked) as Bin2;
+                    ret = io.Query_Execution(query, wait_answer, anotherNet, destAdr, retried) as Bin2;
                 }
-                if (ret == null && wait_answer && !taked)
+                if (ret == null && wait_answer && !retried)
                 {
                     callDebugMsg(DateTime.Now.ToString("O") + " Пробуем открыть канал");
                     System.Threading.Thread.Sleep(5000);
                     string ses;
                     if (!OpenConnect(io, out ses))
                         return null;
-                    taked = true;
+                    retried = true;
                     continue;
                 }
                 break;
@@ -264,7 +256,7 @@ namespace Argo.Devices.SmartOn
             return ret;
         }
 
-        public System.Collections.Generic.IEnumerable<byte[]> OpenConnect(Argo.Protocols.IArgoProtocol answer)
+        public IEnumerable<byte[]> OpenConnect(IArgoProtocol answer)
         {
             Bin2 bin = answer as Bin2;
             if (this.OpenExchange)
@@ -426,7 +418,6 @@ namespace Argo.Devices.SmartOn
 
         public virtual bool ReadOSVersion(IOStream io)
         {
-            string ver = null;
             System.Threading.Thread.Sleep(100);
             Bin2 query;
             Bin2 answer;
@@ -436,7 +427,7 @@ namespace Argo.Devices.SmartOn
                 {
                     Code = 0x0a,
                     CryptoKey = this.DefPass,
-                    DestAddress = (ulong)this.NetAdress,
+                    DestAddress = this.NetAdress,
                     SourceAddress = 0
                 };
                 answer = io.Query_Execution(query) as Bin2;
@@ -457,8 +448,7 @@ namespace Argo.Devices.SmartOn
                 }
                 return false;
             } while (true);
-            ver = Encoding.ASCII.GetString(answer.Data);
-            Version = ver;
+            Version = Encoding.ASCII.GetString(answer.Data);
             Revision = 0;
 
             System.Threading.Thread.Sleep(100);
@@ -466,7 +456,7 @@ namespace Argo.Devices.SmartOn
             {
                 Code = 0x0a,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0,
                 Data = new byte[]{1}
             };
@@ -484,7 +474,7 @@ namespace Argo.Devices.SmartOn
             {
                 Code = 0x05,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0,
                 Data = new byte[1]
             };
@@ -500,13 +490,12 @@ namespace Argo.Devices.SmartOn
 
         public virtual bool ReadSerial(IOStream io)
         {
-            string ver = null;
             System.Threading.Thread.Sleep(100);
             Bin2 query = new Bin2()
             {
                 Code = 0x03,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             query = Query_Execution(io, query) as Bin2;
@@ -528,7 +517,7 @@ namespace Argo.Devices.SmartOn
             {
                 Code = 0x44,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             System.Threading.Thread.Sleep(100);
@@ -537,21 +526,20 @@ namespace Argo.Devices.SmartOn
             if (query == null || query.ErrorOnLoad || query.Code != 0 || query.Data.Length == 0)
                 return false;
             this.Kind = (query.Data[0] & 8) > 0 ? SmartOn.DeviceKind.variant_100A : SmartOn.DeviceKind.variant_60A;
-            this.Have_IT =(query.Data[0] & 4) > 0 ? true : false;
+            this.Have_IT = (query.Data[0] & 4) > 0;
 
             return true;
         }
 
         public virtual CalibrType? GetCalibration(IOStream io)
         {
-            string ver = string.Empty;
             System.Threading.Thread.Sleep(100);
             Bin2 query = new Bin2()
             {
                 Code = 0x42,
                 SourceAddress = 0,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress
+                DestAddress = this.NetAdress
             };
             Bin2 answer = Query_Execution(io, query) as Bin2;
             if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length == 0)
@@ -565,27 +553,25 @@ namespace Argo.Devices.SmartOn
         public virtual bool SetVerification(IOStream io, CalibrType calibr)
         {
             bool result = false;
-            string ver = string.Empty;
             Bin2 query = new Bin2()
             {
                 Code = 0x42,
                 SourceAddress = 0,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress
+                DestAddress = this.NetAdress
             };
             System.Threading.Thread.Sleep(100);
-            int c = (int)calibr;
             Bin2 answer = Query_Execution(io, query) as Bin2;
             if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length==0)
             {
                 goto end;
             }
-            else if (answer.Data[0] == c)
+            else if (answer.Data[0] == (byte)calibr)
             {
                 result = true;
                 goto end ;
             }
-            query.Data = new byte[1] { (byte)c };
+            query.Data = new byte[1] { (byte)calibr };
             answer = Query_Execution(io, query) as Bin2;
             if (io.IsError == true || answer == null || answer.Code > 0)
             {
@@ -606,14 +592,13 @@ namespace Argo.Devices.SmartOn
                 AccType = AccessType.Администратор;
                 DefPass = "02020202";
             }
-            string ver = string.Empty;
             System.Threading.Thread.Sleep(100);
             Bin2 query = new Bin2()
             {
                 Code = 0x42,
                 SourceAddress = 0,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress
+                DestAddress = this.NetAdress
             };
             Bin2 answer = Query_Execution(io, query) as Bin2;
             if (io.IsError == true || answer == null || answer.Code > 0 || answer.Data.Length == 0)
@@ -645,7 +630,6 @@ end:
         public virtual Dictionary<ActualReadings, decimal> ActualReadings(IOStream io, params ActualReadings[] pars)
         {
             Dictionary<ActualReadings, decimal> values = null;
-            string ver = string.Empty;
             System.Collections.BitArray par = new System.Collections.BitArray(33);
             int lenRep = -1;
             foreach (ActualReadings p in pars)
@@ -660,12 +644,12 @@ end:
             {
                 Code = 0xC2,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0,
                 Data = bar
             };
             Bin2 answ = Query_Execution(io, query) as Bin2;
-            if (answ != null && answ.Code == 5)
+            if (answ != null && answ.Code == (byte)ErrorCode.ImpossibleRunOnThisTime)
             {
                 int repeat = 3;
                 do
@@ -736,17 +720,16 @@ end:
         public float[] GetFi(IOStream io)
         {
             if( Revision < 341) return null;
-            string ver = null;
             System.Threading.Thread.Sleep(100);
             Bin2 query = new Bin2()
             {
                 Code = 0xC5,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             Bin2 answer = Query_Execution(io, query) as Bin2;
-            if (answer != null && answer.Code == 5)
+            if (answer != null && answer.Code == (byte)ErrorCode.ImpossibleRunOnThisTime)
             {
                 int repeat = 3;
                 do
@@ -771,7 +754,7 @@ end:
             {
                 Code = 0xA5,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             query = Query_Execution(io, query) as Bin2;
@@ -811,7 +794,7 @@ end:
             {
                 Code = 0xC6,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             query = Query_Execution(io, query) as Bin2;
@@ -863,11 +846,7 @@ end:
             _usingSecondary = true;
             bool init = InitMeter(io);
             _usingSecondary = false;
-            if (!init)
-            {
-                return false;
-            }
-            return true;
+            return init;
         }
 
         public static void UnuseAllSecondaryAddress(IOStream io)
@@ -888,7 +867,7 @@ end:
             {
                 Code = 0x04,
                 CryptoKey = this.DefPass,
-                DestAddress = (ulong)this.NetAdress,
+                DestAddress = this.NetAdress,
                 SourceAddress = 0
             };
             query = io.Query_Execution(query, true, true) as Bin2;
@@ -911,7 +890,7 @@ end:
             Bin2 bin = new Bin2()
             {
                 Code = 0x02,
-                DestAddress = (ulong)NetAdress
+                DestAddress = NetAdress
             };
             Bin2 answer;
             DateTime now = DateTime.Now.AddSeconds(1);
