@@ -10,8 +10,6 @@ namespace Argo.Checksums
             _crc = Calc(data, 0, data.Length);
         }
 
-        public ushort Result { get { return _crc; } }
-
         public byte[] getResultBytes()
         {
             return new byte[] { (byte)_crc, (byte)(_crc >> 8) };
