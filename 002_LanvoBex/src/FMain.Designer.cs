@@ -5,10 +5,8 @@ namespace LanvoBex
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using System.Text;
     using System.Windows.Forms;
     using Argo;
-    using DevExpress.XtraEditors;
 
     public partial class FMain : Form
     {
@@ -17,14 +15,14 @@ namespace LanvoBex
         private void c_Jur_Selector_Enter(object sender, EventArgs e)
         {
             if (this.c_Jur_Selector.SelectedIndex == -1) return;
-            System.Data.DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
+            DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
             if (_dr.Count() != 1)
             {
                 MessageBox.Show("Обнаружено недопустимое количество (" + _dr.Count().ToString() + ") журналов с указанным номером", "Внимание!");
             }
             else
             {
-                System.Data.DataRow dr = _dr.First();
+                DataRow dr = _dr.First();
                 dr["RecCount"] = this.se_RecCount_Jur.Value;
                 char[] mask = new char[16];
                 for (int i = 0; i < 16; i++) mask[i] = '0';
@@ -48,14 +46,14 @@ namespace LanvoBex
         private void c_Jur_Selector_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (this.c_Jur_Selector.SelectedIndex == -1) return;
-            System.Data.DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
+            DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
             if (_dr.Count() > 1)
             {
                 MessageBox.Show("Найдено записей по журналам более 1", "Поиск информации по журналам");
             }
             else
             {
-                System.Data.DataRow dr;
+                DataRow dr;
                 if (_dr.Count() == 0)
                 {
                     dr = DefaultJurnalTable.NewRow();
@@ -128,7 +126,7 @@ namespace LanvoBex
             //признак события при запитывании от хвоста
             if (this.rb_TypeJurnals.SelectedIndex == 1) arr[1] += 0x80;
 
-            System.Data.DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.DatabaseCountSpin.Value.ToString());
+            DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.DatabaseCountSpin.Value.ToString());
             //Произошли изменения
             if (_dr.Count() != this.DatabaseCountSpin.Value)
             {
@@ -147,7 +145,7 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + RecordHeadLen + 10);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
 
                 if (dr["Type_BD"].ToString().ToString() == "0" || dr["Type_BD"].ToString().ToString() == "") arr[ind] = byte.Parse(dr["Type_Per"].ToString()); else arr[ind] = 0xFF;
                 arr[ind + 1] = byte.Parse(dr["CountByPer"].ToString());
@@ -184,7 +182,7 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + 10);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
 
                 FillArray(ref arr, ind, 2, uint.Parse(dr["RecCount"].ToString()));
                 FillArray(ref arr, ind + 2, 4, uint.Parse(dr["Adr"].ToString()));
@@ -210,7 +208,7 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + 8);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
                 arr[ind] = byte.Parse(dr["TypeEvent"].ToString());
 
                 FillArray(ref arr, ind + 1, 2, uint.Parse(dr["RecCount"].ToString()));
@@ -227,7 +225,7 @@ namespace LanvoBex
         private byte[] Compil_F()
         {
             int i;
-            System.Data.DataRow dr;
+            DataRow dr;
             if (!this.ch_EnableDistrib.Checked) return new byte[0];
             //Принудительное обновление массива с фреймами для корректной нумерации индексов
             if (Data.Frames.Count() > 0) b_Ref_Click(null, null);
@@ -279,10 +277,10 @@ namespace LanvoBex
             /*секция фреймов
              */
 
-            System.Collections.Generic.Dictionary<int,int> fr = new System.Collections.Generic.Dictionary<int, int>();
+            Dictionary<int,int> fr = new Dictionary<int, int>();
             int _ind = 0; //Вычисление индекса фрейма. Для массива архитектура одна, индексация со смешением.
-            System.Data.DataRow[] _dr = Data.Frames.Select("Sect<>''", "Ind");
-            foreach(System.Data.DataRow _r in _dr)
+            DataRow[] _dr = Data.Frames.Select("Sect<>''", "Ind");
+            foreach(DataRow _r in _dr)
             {
                 fr.Add(_ind++, int.Parse(_r["Ind"].ToString()));
             }
@@ -353,7 +351,7 @@ namespace LanvoBex
             arr = arr.Concat(new byte[] { (byte)this.EndTypeCombo.SelectedIndex, byte.Parse(this.EndCountCombo.Items[this.EndCountCombo.SelectedIndex].ToString()) }).ToArray();
             //Установка маркеров завершающих фреймов
             dr = null;
-            System.Data.DataRow[] ar = Data.Frames.Select("Sect= 'IniCom' and ICO_LastFrameVar=true", "Ind");
+            DataRow[] ar = Data.Frames.Select("Sect= 'IniCom' and ICO_LastFrameVar=true", "Ind");
             if (ar.Count() > 8)
             {
                 MessageBox.Show("Обнаружено конечных фреймов для вариантов больше 8. Блок F не сформирован", "Ошибка.");
@@ -395,8 +393,8 @@ namespace LanvoBex
                 interarr = interarr.Concat(new byte[] { byte.Parse(dr["Nframe"].ToString()) }).ToArray();
                 interarr = interarr.Concat(new byte[] { (byte)(dr["TX"].ToString().Length / 2) }).ToArray();
                 interarr = interarr.Concat(new byte[] { (byte)(dr["RX"].ToString().Length / 2) }).ToArray();
-                interarr = interarr.Concat(Argo.Utils.HexStringToBytes(dr["TX"].ToString())).ToArray();
-                interarr = interarr.Concat(Argo.Utils.HexStringToBytes(dr["RX"].ToString())).ToArray();
+                interarr = interarr.Concat(Utils.HexStringToBytes(dr["TX"].ToString())).ToArray();
+                interarr = interarr.Concat(Utils.HexStringToBytes(dr["RX"].ToString())).ToArray();
                 ListFrameSections.Add(interarr);
             }
             arr = arr.Concat(new byte[] { (byte)ListFrameSections.Count }).ToArray();
