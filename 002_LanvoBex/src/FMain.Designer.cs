@@ -147,7 +147,7 @@ namespace LanvoBex
 
                 DataRow dr = r.Row;
 
-                if (dr["Type_BD"].ToString().ToString() == "0" || dr["Type_BD"].ToString().ToString() == "") arr[ind] = byte.Parse(dr["Type_Per"].ToString()); else arr[ind] = 0xFF;
+                if (dr["Type_BD"].ToString() == "0" || dr["Type_BD"].ToString() == "") arr[ind] = byte.Parse(dr["Type_Per"].ToString()); else arr[ind] = 0xFF;
                 arr[ind + 1] = byte.Parse(dr["CountByPer"].ToString());
                 FillArray(ref arr, ind + 2, 2, uint.Parse(dr["CountAll"].ToString()));
                 arr[ind + 4] = byte.Parse(dr["LenRec"].ToString());
@@ -251,7 +251,7 @@ namespace LanvoBex
             arr = arr.Concat(BitConverter.GetBytes((UInt16)this.SecondTimeSpin.Value)).ToArray();
 
             #region Маски циклических фреймов
-            BitArray ba = new BitArray(new byte[1]);
+            BitArray ba;
             /*секция переменных statusCPL1 
              */
             byte[] interrim = new byte[1];
@@ -287,7 +287,6 @@ namespace LanvoBex
 
             #region Установка циклического фрейма
             _dr = Data.Frames.Select("B_On= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -302,7 +301,6 @@ namespace LanvoBex
             #endregion
             #region Установка первого фрейма секции Send, участвующего в циклической передачи
             _dr = Data.Frames.Select("B_1= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -317,7 +315,6 @@ namespace LanvoBex
             #endregion
             #region Установка последнего фрейма секции Send, участвующего в циклической передачи
             _dr = Data.Frames.Select("B_Last= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -350,7 +347,6 @@ namespace LanvoBex
             #region Формирование секции вариантов
             arr = arr.Concat(new byte[] { (byte)this.EndTypeCombo.SelectedIndex, byte.Parse(this.EndCountCombo.Items[this.EndCountCombo.SelectedIndex].ToString()) }).ToArray();
             //Установка маркеров завершающих фреймов
-            dr = null;
             DataRow[] ar = Data.Frames.Select("Sect= 'IniCom' and ICO_LastFrameVar=true", "Ind");
             if (ar.Count() > 8)
             {
@@ -362,10 +358,10 @@ namespace LanvoBex
             {
                 for (int j = 0; j < ar.Count(); j++) mod_arr[j] = (byte)(byte.Parse(ar[j]["Ind"].ToString()) - 1);
                 byte m_ind = Data.Frames.Where(p => p.Sect == "IniCom").Max(p => p.Ind);
-                int wer = Array.IndexOf(mod_arr, (byte)(m_ind - 1));
+                int lastPos = Array.IndexOf(mod_arr, (byte)(m_ind - 1));
                 //Если есть нормальный элемент, 
                 //то не надо думать о последнем, т.к. программист не слабак
-                if (wer == -1 && ar.Count() < 8) mod_arr[ar.Count()] = (byte)(m_ind - 1);
+                if (lastPos == -1 && ar.Count() < 8) mod_arr[ar.Count()] = (byte)(m_ind - 1);
             }
             else
             {
