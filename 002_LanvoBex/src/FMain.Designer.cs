@@ -1988,7 +1988,6 @@ namespace LanvoBex
             b_HEX_RTC, b_ReadRTC, b_WriteRTC, b_ReadFlagsCalibr, b_WriteFlagsCalibr, b_ReadPro, b_WritePro, b_SaveCalibr, b_LoadCalibr, b_CalibrOff,
             b_ReadSaveMem, b_Bin2_2_MB, b_MB_2_Bin2, b_DCReadMemSize, b_DCC_Read_CurVal, b_DCCReadJur, b_DCCReadCalibr, b_DCCWriteCalibr,
             b_CurVersPO, b_EndLoader, b_CheckReserv;
-        private Size ClientSize;
         private SizeF AutoScaleDimensions;
         private SpinEdit ip1, ip2, ip3, ip4, s_IPPort, se_TO, se_DefAdr, NetAdr, Plv_h, Pzv_h, Plv_d, Plv_m, Pzv_d, Pzv_m, Lim_Energi, Lim_Power,
             DLMS_Tg_Fi, DLMS_Gister, tarif_Count, e_maxtypeday, Switch_Tarif_Count, SCHED_Volum, md1, md2, md3, md4, md5, md6, md7, md8, dl_Sesons,
