@@ -64,12 +64,12 @@ namespace LanvoBex
             {
                 if (FM.AnalAnswer(ans, "Тестирование счетчика (опрос завершения теста)", 4))
                 {
-                    uint Timer = BitConverter.ToUInt32(ans.Data, 0);
+                    uint timeLeft = BitConverter.ToUInt32(ans.Data, 0);
                     // A nonzero value means the test is still running, so polling resumes after
                     // the time the meter reports.
-                    if (Timer > 0)
+                    if (timeLeft > 0)
                     {
-                        TestTimer.Interval = (int)Timer;
+                        TestTimer.Interval = (int)timeLeft;
                         TestTimer.Start();
                     }
                     else
