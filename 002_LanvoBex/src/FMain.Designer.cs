@@ -5,10 +5,8 @@ namespace LanvoBex
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using System.Text;
     using System.Windows.Forms;
     using Argo;
-    using DevExpress.XtraEditors;
 
     public partial class FMain : Form
     {
@@ -17,14 +15,14 @@ namespace LanvoBex
         private void c_Jur_Selector_Enter(object sender, EventArgs e)
         {
             if (this.c_Jur_Selector.SelectedIndex == -1) return;
-            System.Data.DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
+            DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
             if (_dr.Count() != 1)
             {
                 MessageBox.Show("Обнаружено недопустимое количество (" + _dr.Count().ToString() + ") журналов с указанным номером", "Внимание!");
             }
             else
             {
-                System.Data.DataRow dr = _dr.First();
+                DataRow dr = _dr.First();
                 dr["RecCount"] = this.se_RecCount_Jur.Value;
                 char[] mask = new char[16];
                 for (int i = 0; i < 16; i++) mask[i] = '0';
@@ -48,14 +46,14 @@ namespace LanvoBex
         private void c_Jur_Selector_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (this.c_Jur_Selector.SelectedIndex == -1) return;
-            System.Data.DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
+            DataRow[] _dr = DefaultJurnalTable.Select("Ind=" + c_Jur_Selector.SelectedIndex.ToString());
             if (_dr.Count() > 1)
             {
                 MessageBox.Show("Найдено записей по журналам более 1", "Поиск информации по журналам");
             }
             else
             {
-                System.Data.DataRow dr;
+                DataRow dr;
                 if (_dr.Count() == 0)
                 {
                     dr = DefaultJurnalTable.NewRow();
@@ -128,7 +126,7 @@ namespace LanvoBex
             //признак события при запитывании от хвоста
             if (this.rb_TypeJurnals.SelectedIndex == 1) arr[1] += 0x80;
 
-            System.Data.DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.DatabaseCountSpin.Value.ToString());
+            DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.DatabaseCountSpin.Value.ToString());
             //Произошли изменения
             if (_dr.Count() != this.DatabaseCountSpin.Value)
             {
@@ -147,9 +145,9 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + RecordHeadLen + 10);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
 
-                if (dr["Type_BD"].ToString().ToString() == "0" || dr["Type_BD"].ToString().ToString() == "") arr[ind] = byte.Parse(dr["Type_Per"].ToString()); else arr[ind] = 0xFF;
+                if (dr["Type_BD"].ToString() == "0" || dr["Type_BD"].ToString() == "") arr[ind] = byte.Parse(dr["Type_Per"].ToString()); else arr[ind] = 0xFF;
                 arr[ind + 1] = byte.Parse(dr["CountByPer"].ToString());
                 FillArray(ref arr, ind + 2, 2, uint.Parse(dr["CountAll"].ToString()));
                 arr[ind + 4] = byte.Parse(dr["LenRec"].ToString());
@@ -184,7 +182,7 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + 10);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
 
                 FillArray(ref arr, ind, 2, uint.Parse(dr["RecCount"].ToString()));
                 FillArray(ref arr, ind + 2, 4, uint.Parse(dr["Adr"].ToString()));
@@ -210,7 +208,7 @@ namespace LanvoBex
                 int ind = arr.Length;
                 Array.Resize(ref arr, arr.Length + 8);
 
-                System.Data.DataRow dr = r.Row;
+                DataRow dr = r.Row;
                 arr[ind] = byte.Parse(dr["TypeEvent"].ToString());
 
                 FillArray(ref arr, ind + 1, 2, uint.Parse(dr["RecCount"].ToString()));
@@ -227,7 +225,7 @@ namespace LanvoBex
         private byte[] Compil_F()
         {
             int i;
-            System.Data.DataRow dr;
+            DataRow dr;
             if (!this.ch_EnableDistrib.Checked) return new byte[0];
             //Принудительное обновление массива с фреймами для корректной нумерации индексов
             if (Data.Frames.Count() > 0) b_Ref_Click(null, null);
@@ -253,7 +251,7 @@ namespace LanvoBex
             arr = arr.Concat(BitConverter.GetBytes((UInt16)this.SecondTimeSpin.Value)).ToArray();
 
             #region Маски циклических фреймов
-            BitArray ba = new BitArray(new byte[1]);
+            BitArray ba;
             /*секция переменных statusCPL1 
              */
             byte[] interrim = new byte[1];
@@ -279,17 +277,16 @@ namespace LanvoBex
             /*секция фреймов
              */
 
-            System.Collections.Generic.Dictionary<int,int> fr = new System.Collections.Generic.Dictionary<int, int>();
+            Dictionary<int,int> fr = new Dictionary<int, int>();
             int _ind = 0; //Вычисление индекса фрейма. Для массива архитектура одна, индексация со смешением.
-            System.Data.DataRow[] _dr = Data.Frames.Select("Sect<>''", "Ind");
-            foreach(System.Data.DataRow _r in _dr)
+            DataRow[] _dr = Data.Frames.Select("Sect<>''", "Ind");
+            foreach(DataRow _r in _dr)
             {
                 fr.Add(_ind++, int.Parse(_r["Ind"].ToString()));
             }
 
             #region Установка циклического фрейма
             _dr = Data.Frames.Select("B_On= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -304,7 +301,6 @@ namespace LanvoBex
             #endregion
             #region Установка первого фрейма секции Send, участвующего в циклической передачи
             _dr = Data.Frames.Select("B_1= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -319,7 +315,6 @@ namespace LanvoBex
             #endregion
             #region Установка последнего фрейма секции Send, участвующего в циклической передачи
             _dr = Data.Frames.Select("B_Last= true");
-            dr = null;
             if (_dr.Length == 1)
             {
                 dr = _dr[0];
@@ -352,8 +347,7 @@ namespace LanvoBex
             #region Формирование секции вариантов
             arr = arr.Concat(new byte[] { (byte)this.EndTypeCombo.SelectedIndex, byte.Parse(this.EndCountCombo.Items[this.EndCountCombo.SelectedIndex].ToString()) }).ToArray();
             //Установка маркеров завершающих фреймов
-            dr = null;
-            System.Data.DataRow[] ar = Data.Frames.Select("Sect= 'IniCom' and ICO_LastFrameVar=true", "Ind");
+            DataRow[] ar = Data.Frames.Select("Sect= 'IniCom' and ICO_LastFrameVar=true", "Ind");
             if (ar.Count() > 8)
             {
                 MessageBox.Show("Обнаружено конечных фреймов для вариантов больше 8. Блок F не сформирован", "Ошибка.");
@@ -364,10 +358,10 @@ namespace LanvoBex
             {
                 for (int j = 0; j < ar.Count(); j++) mod_arr[j] = (byte)(byte.Parse(ar[j]["Ind"].ToString()) - 1);
                 byte m_ind = Data.Frames.Where(p => p.Sect == "IniCom").Max(p => p.Ind);
-                int wer = Array.IndexOf(mod_arr, (byte)(m_ind - 1));
+                int lastPos = Array.IndexOf(mod_arr, (byte)(m_ind - 1));
                 //Если есть нормальный элемент, 
                 //то не надо думать о последнем, т.к. программист не слабак
-                if (wer == -1 && ar.Count() < 8) mod_arr[ar.Count()] = (byte)(m_ind - 1);
+                if (lastPos == -1 && ar.Count() < 8) mod_arr[ar.Count()] = (byte)(m_ind - 1);
             }
             else
             {
@@ -395,8 +389,8 @@ namespace LanvoBex
                 interarr = interarr.Concat(new byte[] { byte.Parse(dr["Nframe"].ToString()) }).ToArray();
                 interarr = interarr.Concat(new byte[] { (byte)(dr["TX"].ToString().Length / 2) }).ToArray();
                 interarr = interarr.Concat(new byte[] { (byte)(dr["RX"].ToString().Length / 2) }).ToArray();
-                interarr = interarr.Concat(Argo.Utils.HexStringToBytes(dr["TX"].ToString())).ToArray();
-                interarr = interarr.Concat(Argo.Utils.HexStringToBytes(dr["RX"].ToString())).ToArray();
+                interarr = interarr.Concat(Utils.HexStringToBytes(dr["TX"].ToString())).ToArray();
+                interarr = interarr.Concat(Utils.HexStringToBytes(dr["RX"].ToString())).ToArray();
                 ListFrameSections.Add(interarr);
             }
             arr = arr.Concat(new byte[] { (byte)ListFrameSections.Count }).ToArray();
@@ -1994,7 +1988,6 @@ namespace LanvoBex
             b_HEX_RTC, b_ReadRTC, b_WriteRTC, b_ReadFlagsCalibr, b_WriteFlagsCalibr, b_ReadPro, b_WritePro, b_SaveCalibr, b_LoadCalibr, b_CalibrOff,
             b_ReadSaveMem, b_Bin2_2_MB, b_MB_2_Bin2, b_DCReadMemSize, b_DCC_Read_CurVal, b_DCCReadJur, b_DCCReadCalibr, b_DCCWriteCalibr,
             b_CurVersPO, b_EndLoader, b_CheckReserv;
-        private Size ClientSize;
         private SizeF AutoScaleDimensions;
         private SpinEdit ip1, ip2, ip3, ip4, s_IPPort, se_TO, se_DefAdr, NetAdr, Plv_h, Pzv_h, Plv_d, Plv_m, Pzv_d, Pzv_m, Lim_Energi, Lim_Power,
             DLMS_Tg_Fi, DLMS_Gister, tarif_Count, e_maxtypeday, Switch_Tarif_Count, SCHED_Volum, md1, md2, md3, md4, md5, md6, md7, md8, dl_Sesons,
