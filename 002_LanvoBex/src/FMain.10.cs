@@ -45,7 +45,7 @@ namespace LanvoBex
             Data.DOUTToday.Clear();
  
             DataRow newRow;
-            byte[] ooo;
+            byte[] entry;
             byte[] tmpb = BitConverter.GetBytes((uint)121);//адрес_РФ
             byte[] tmpb2 = BitConverter.GetBytes((ushort)1);//количество регистров
             byte[] outb = tmpb.Concat(tmpb2).ToArray();
@@ -145,17 +145,17 @@ namespace LanvoBex
                         // than shown as a time.
                         if (tmps == 65535)
                             continue;
-                        ooo = BitConverter.GetBytes(tmps);
+                        entry = BitConverter.GetBytes(tmps);
                         // Byte 1 holds minutes and the low 5 bits of byte 0 hold hours; entries
                         // outside 0..59 minutes or 0..23 hours are dropped as invalid.
-                        if (ooo[1] >= 60 || (ooo[0] & 31) >= 24)
+                        if (entry[1] >= 60 || (entry[0] & 31) >= 24)
                             continue;
                         // Within byte 0, bits 5, 6 and 7 are the on/off flags for IO1, IO2 and the
                         // relay, read off the same bit array.
-                        ba = new BitArray(ooo);
+                        ba = new BitArray(entry);
                         newRow = Data.DOUTToday.NewRow();
-                        newRow["MM"] = ooo[1];
-                        newRow["HH"] = ooo[0] & 31;
+                        newRow["MM"] = entry[1];
+                        newRow["HH"] = entry[0] & 31;
                         newRow["OnOff_IO1"] = ba[5];
                         newRow["OnOff_IO2"] = ba[6];
                         newRow["OnOff_Rel"] = ba[7];
@@ -176,8 +176,8 @@ namespace LanvoBex
         private void b_WriteAUNOSate_Click(object sender, EventArgs e)
         {
             if (!OpenCon()) return;
-            byte[] ooo = new byte[1];
-            BitArray ba = new BitArray(ooo);
+            byte[] state = new byte[1];
+            BitArray ba = new BitArray(state);
 
             ba[0] = ch_State_L1.Checked;
             ba[1] = ch_State_L2.Checked;
@@ -192,11 +192,11 @@ namespace LanvoBex
 
             ba[7] = r_RegASUNO.SelectedIndex == 1;
 
-            ba.CopyTo(ooo, 0);
+            ba.CopyTo(state, 0);
 
             // The state is written with the same command used for reading; sending a data byte is
             // what makes it a write.
-            Bin2 answer = GetAnswer(CreateNewCom(Commands.ReadASUNOState, ooo));
+            Bin2 answer = GetAnswer(CreateNewCom(Commands.ReadASUNOState, state));
             if (AnalAnswer(answer, "Запись состояния АСУНО", -1))
                 PrintStatus("Данные записаны в устройство");
             IoStream.Close();
@@ -572,13 +572,13 @@ namespace LanvoBex
             // Free space is memory size in KB times 1024 minus the bytes already used by all
             // archive objects; it becomes the top address and the default when a manual address is
             // chosen.
-            int i2 = ReCalcMemSize() * 1024;
-            int i1 = GetAllBDSize(); 
+            int memBytes = ReCalcMemSize() * 1024;
+            int usedBytes = GetAllBDSize(); 
   
             BD1_Adres.Enabled = r_BDLocation.SelectedIndex == 2;
-            int im = i2 - i1;
-            BD1_Adres.Maximum = im;
-            if (BD1_Adres.Enabled) BD1_Adres.Value = im;
+            int freeBytes = memBytes - usedBytes;
+            BD1_Adres.Maximum = freeBytes;
+            if (BD1_Adres.Enabled) BD1_Adres.Value = freeBytes;
         }
 
         private int GetAllBDSize()
@@ -664,12 +664,12 @@ namespace LanvoBex
                 string s = Byte2Bin(inp.Data[0]);
                 // The header byte keeps the schedule type in its top 2 bits (0..3) and the number
                 // of switches per day in the low 6 bits.
-                byte bd2 = (byte)Bin2Byte(s.Substring(0,2));
-                byte bd = (byte)Bin2Byte(s.Substring(2));
-                Count_switch.Value = bd;
-                c_Type_Schedule.SelectedIndex = bd2;
+                byte schedType = (byte)Bin2Byte(s.Substring(0,2));
+                byte switchCount = (byte)Bin2Byte(s.Substring(2));
+                Count_switch.Value = switchCount;
+                c_Type_Schedule.SelectedIndex = schedType;
                 int iCount = 0;
-                switch (bd2)
+                switch (schedType)
                 {
                     case 0: iCount = 1;
                         break;
@@ -681,7 +681,7 @@ namespace LanvoBex
                         break;
                 }
                 // определяем, сколько пакетов данных понадобится на передачу
-                int iDataCount = iCount * bd * 2;
+                int iDataCount = iCount * switchCount * 2;
                 // The reply size is days × switches × 2 bytes. Example: 366 days × 4 × 2 = 2928
                 // bytes; with a BufferSize of 1024 that is 3 packets of 122 days each.
                 int iPackCount = iDataCount / BufferSize + 1;
@@ -712,8 +712,8 @@ namespace LanvoBex
                         
                         for (int i = 0; i < cou; i++)
                         {
-                            //Читаем bd регистров
-                            for (int j = 1; j < bd + 1; j++)
+                            //Читаем switchCount регистров
+                            for (int j = 1; j < switchCount + 1; j++)
                             {
                                 tmpui = BitConverter.ToUInt16(inp.Data, iPos); //Записываем в переменную -байты с позиции iPos
                                 if (tmpui == 65535) //Пустая запись
