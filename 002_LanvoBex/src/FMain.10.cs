@@ -6,7 +6,6 @@ using System.IO;
 using System.Collections;
 
 using Argo.Protocols;
-using System.Net.Sockets;
 using System.Threading;
 
 namespace LanvoBex
@@ -664,8 +663,8 @@ namespace LanvoBex
                 string s = Byte2Bin(inp.Data[0]);
                 // The header byte keeps the schedule type in its top 2 bits (0..3) and the number
                 // of switches per day in the low 6 bits.
-                byte schedType = (byte)Bin2Byte(s.Substring(0,2));
-                byte switchCount = (byte)Bin2Byte(s.Substring(2));
+                byte schedType = Bin2Byte(s.Substring(0,2));
+                byte switchCount = Bin2Byte(s.Substring(2));
                 Count_switch.Value = switchCount;
                 c_Type_Schedule.SelectedIndex = schedType;
                 int iCount = 0;
@@ -823,7 +822,7 @@ namespace LanvoBex
             IoStream.Close();
             // The 3 s pause keeps the UI from starting another exchange at once after the device
             // has begun copying to its backup area.
-            System.Threading.Thread.Sleep(3000);
+            Thread.Sleep(3000);
         }
 
 
