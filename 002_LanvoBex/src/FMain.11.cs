@@ -563,20 +563,20 @@ namespace LanvoBex
         {
             if (!OpenCon()) return;
             byte[] buf;
-            string buf2;
+            string statusText;
             if (ch_LOut.Checked)
             {
                 buf = new byte[] { 1 };
-                buf2 = "Линия Out включена";
+                statusText = "Линия Out включена";
             }
             else
             {
                 buf = new byte[] { 0 };
-                buf2 = "Линия Out ВЫключена";
+                statusText = "Линия Out ВЫключена";
             }
-            Bin2 OUT = GetAnswer(CreateNewCom(Commands.ControlOut, buf), true);
-            if (AnalAnswer(OUT, "Управление линией Out", -1, true))
-                PrintStatus(buf2, false);
+            Bin2 answer = GetAnswer(CreateNewCom(Commands.ControlOut, buf), true);
+            if (AnalAnswer(answer, "Управление линией Out", -1, true))
+                PrintStatus(statusText, false);
             IoStream.Close();
         }
 
