@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -16,7 +15,7 @@ namespace LanvoBex
     {
         #region Global
 
-        public Argo.IOStream IoStream;
+        public IOStream IoStream;
         public ScheduleDataSet Data;
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace LanvoBex
                 // gives mode 1, end-limit on, 3 tries.
                 string cbs = Byte2Bin(byte.Parse(dr["Trycount"].ToString()));
                 TryCountBox.Value = Bin2Byte(cbs.Substring(3, 5));
-                Fr_EndLim.Checked = (cbs.Substring(2, 1) == "1") ? true : false;
+                Fr_EndLim.Checked = cbs.Substring(2, 1) == "1";
                 Fr_ControlMBI.SelectedIndex = Bin2Byte(cbs.Substring(0, 2));
                 Fr_EndLimContent.Value = byte.Parse(dr["Endlim"].ToString());
                 // Nframe stores the referenced frame's Id, with 255 (or empty) meaning no link;
@@ -154,10 +153,8 @@ namespace LanvoBex
                     max_ind = Convert.ToInt32(Data.Frames.Compute("max([Ind])", string.Empty));
                     max_id = Convert.ToInt32(Data.Frames.Compute("max([Id])", string.Empty));
                 }
-                byte ind = (byte)(max_ind + 1);
-                dr["Ind"] = ind;
-                int id = max_id + 1;
-                dr["Id"] = id;
+                dr["Ind"] = (byte)(max_ind + 1);
+                dr["Id"] = max_id + 1;
                 dr["Nframe"] = 255;
             }
             else 
@@ -263,8 +260,8 @@ namespace LanvoBex
             BitArray a2 = new BitArray(BitConverter.GetBytes((ushort)(Fr_PowerKey2.Value / 100)));
             for (int i = 0; i < 4; i++)
             {
-                a1[15 - i] = (Fr_Status1.Properties.Items[i].CheckState == CheckState.Checked) ? true : false;
-                a2[15 - i] = (Fr_Status2.Properties.Items[i].CheckState == CheckState.Checked) ? true : false;
+                a1[15 - i] = Fr_Status1.Properties.Items[i].CheckState == CheckState.Checked;
+                a2[15 - i] = Fr_Status2.Properties.Items[i].CheckState == CheckState.Checked;
             }
             // One two-byte buffer is reused: each CopyTo overwrites both bytes, so the first
             // result must be read before the second copy.
@@ -289,8 +286,7 @@ namespace LanvoBex
             bufbt = Byte2Bin((byte)TryCountBox.Value).Substring(3, 5);
             string bufbt2 = Fr_EndLim.Checked ? "1" : "0";
             string bufbt3 = Byte2Bin((byte)Fr_ControlMBI.SelectedIndex).Substring(6, 2);
-            byte bufreb = Bin2Byte(bufbt3 + bufbt2 + bufbt);
-            dr["Trycount"] = bufreb;
+            dr["Trycount"] = Bin2Byte(bufbt3 + bufbt2 + bufbt);
             dr["Endlim"] = (byte)Fr_EndLimContent.Value;
             // Switching to hex view fires the change handler, which converts the boxes to hex;
             // this must happen before TX/RX are read so the row always stores the hex form.
@@ -311,8 +307,7 @@ namespace LanvoBex
             if (b_SaveFrame.Tag.ToString() == "New")
             {
                 TreeNode tn = CreateNode(dr);
-                TreeNode Tnod = FR_Tree.Nodes[Fr_DefSect.Tag.ToString()];
-                Tnod.Nodes.Add(tn);
+                FR_Tree.Nodes[Fr_DefSect.Tag.ToString()].Nodes.Add(tn);
             }
             else
             {
