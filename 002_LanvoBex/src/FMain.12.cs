@@ -55,13 +55,13 @@ namespace LanvoBex
             else OK = false;
             if (!OK) { System.Windows.Forms.MessageBox.Show("Не прошел полный опрос параметров калибровки. Сохранение прервано.", "Внимание"); return; }
 
-            SaveFileDialog openFileDialog1 = new SaveFileDialog();
-            openFileDialog1.DefaultExt = ".cal";
-            openFileDialog1.Filter = "CAL files (.cal)|*.cal";
-            openFileDialog1.FileName = SNtext;
-            if (openFileDialog1.ShowDialog() != DialogResult.OK) { PrintStatus("Сохранение калибровок в файл - отмена", false); return; }
+            SaveFileDialog saveFileDialog1 = new SaveFileDialog();
+            saveFileDialog1.DefaultExt = ".cal";
+            saveFileDialog1.Filter = "CAL files (.cal)|*.cal";
+            saveFileDialog1.FileName = SNtext;
+            if (saveFileDialog1.ShowDialog() != DialogResult.OK) { PrintStatus("Сохранение калибровок в файл - отмена", false); return; }
 
-            string fileName = openFileDialog1.FileName;
+            string fileName = saveFileDialog1.FileName;
             // A skeleton with an empty root element is written first and then loaded back, so
             // DocumentElement exists to take the Calibr node.
             XmlTextWriter xml = new XmlTextWriter(fileName, Encoding.UTF8);
