@@ -1,12 +1,8 @@
-using Argo;
 using Argo.Protocols;
 using static Argo.Utils;
-using Microsoft.Win32;
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -53,7 +49,7 @@ namespace LanvoBex
                 else OK = false;
             }
             else OK = false;
-            if (!OK) { System.Windows.Forms.MessageBox.Show("Не прошел полный опрос параметров калибровки. Сохранение прервано.", "Внимание"); return; }
+            if (!OK) { MessageBox.Show("Не прошел полный опрос параметров калибровки. Сохранение прервано.", "Внимание"); return; }
 
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
             saveFileDialog1.DefaultExt = ".cal";
@@ -201,7 +197,7 @@ namespace LanvoBex
 
             if (!File.Exists(fileName)) { PrintStatus("Указанный файл не найден", false); return false; }
 
-            System.Xml.XmlTextReader reader = null;
+            XmlTextReader reader = null;
             try
             {
                 reader = new XmlTextReader(fileName);
@@ -282,8 +278,8 @@ namespace LanvoBex
         private void b_LoadCalibr_Click(object sender, EventArgs e)
         {
             // Loading only fills the form. Writing the values to the device is a separate step.
-            if (ReadCalibr()) System.Windows.Forms.MessageBox.Show("Считывание параметров калибровки прошло успешно. Запись параметров в устройство производится штатными средствами.", "Чтение из файла");
-            else System.Windows.Forms.MessageBox.Show("При чтении параметров калибровки из файла произошел сбой. Возможно файл имел неправильный формат.", "Чтение из файла");
+            if (ReadCalibr()) MessageBox.Show("Считывание параметров калибровки прошло успешно. Запись параметров в устройство производится штатными средствами.", "Чтение из файла");
+            else MessageBox.Show("При чтении параметров калибровки из файла произошел сбой. Возможно файл имел неправильный формат.", "Чтение из файла");
         }
 
         #endregion
@@ -479,7 +475,7 @@ namespace LanvoBex
                 Bin2 Answ = GetAnswer(Com, true);
                 if (Answ.Len == 1 && Answ.Code == 0)
                 {
-                    byte[] Dat = (byte[])Answ.Data;
+                    byte[] Dat = Answ.Data;
                     // The change is allowed only when the stored address matches se_DefAdr, so the
                     // form is known to be talking to the expected device.
                     if (Dat[0] == (byte)se_DefAdr.Value)
@@ -488,7 +484,7 @@ namespace LanvoBex
                         Access.NetAdrNew.Value = Dat[0];
                         Access.b_Ok.Enabled = false;
                         Access.ShowDialog();
-                        if (Access.DialogResult == System.Windows.Forms.DialogResult.OK && Access.NetAdrNew.Value != Dat[0])
+                        if (Access.DialogResult == DialogResult.OK && Access.NetAdrNew.Value != Dat[0])
                         {
                             Com = CreateNewCom(Commands.WorkWithEEPROM, new byte[2] { 0x00, (byte)Access.NetAdrNew.Value });
                             Answ = GetAnswer(Com, true);
@@ -554,12 +550,12 @@ namespace LanvoBex
                 Bin2 Answ = GetAnswer(Com, true);
                 if (Answ.Len == 1 && Answ.Code == 0)
                 {
-                    byte[] Dat = (byte[])Answ.Data;
+                    byte[] Dat = Answ.Data;
                     // A write is offered only when the packed byte differs from what the device
                     // already holds.
                     if (Dat[0] != Parameters)
                     {
-                        if (MessageBox.Show("Переписать параметры Канала №" + UART.ToString() + "?", "Внимание", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
+                        if (MessageBox.Show("Переписать параметры Канала №" + UART.ToString() + "?", "Внимание", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         {
                             Com = CreateNewCom(Commands.WorkWithEEPROM, new byte[2] { UART, Parameters });
                             Answ = GetAnswer(Com, true);
@@ -721,7 +717,7 @@ namespace LanvoBex
 
             F_FramesImport FI = new F_FramesImport(dsFr);
             FI.ShowDialog();
-            if (FI.DialogResult != System.Windows.Forms.DialogResult.OK) return;
+            if (FI.DialogResult != DialogResult.OK) return;
             // All frames are replaced only after the dialog is confirmed with a device selected.
             if (FI.cb_Devices.SelectedIndex == -1) return;
 
@@ -737,7 +733,7 @@ namespace LanvoBex
 
         }
 
-        private void AddFrames(DataRow[] FRRows, System.Windows.Forms.DataGridView dgv)
+        private void AddFrames(DataRow[] FRRows, DataGridView dgv)
         {
             DataRow Row;
             // Ids are renumbered from 1 in order of Ind. The Ind values are kept as they are in
