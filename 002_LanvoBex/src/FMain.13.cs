@@ -46,7 +46,6 @@ namespace LanvoBex
             SaveFileDialog OFD = new SaveFileDialog();
             OFD.FileName = t_FileName.Text;
             OFD.Filter = "bin|*.bin";
-            byte[] Result = new byte[0];
             if (OFD.ShowDialog() == DialogResult.OK)
             {
                 try
@@ -200,7 +199,6 @@ namespace LanvoBex
             ModbusCRC16 cs = new ModbusCRC16(data);
             var csbytes = cs.getResultBytes();
             data = data.Concat(csbytes).ToArray();
-            int FullSize = data.Length;
             uint adress = 0;
             byte[] bufadr, buf;
             int k = 0;
@@ -650,7 +648,6 @@ namespace LanvoBex
                         }
 
                         M = _body[adr++];
-                        int row_ind = 0;
                         for (int j = 0; j < M; j++)
                         {
                             TEl = _body[adr];
@@ -681,8 +678,6 @@ namespace LanvoBex
                                     adr++;  // тег структуры
                                     byte ss = _body[adr++];  // количество итемов в структуре
                                     DataRow r = Data.Days.NewRow();
-
-                                    row_ind = Data.Days.Rows.Count;
 
                                     r[3] = ind;
                                     r[4] = _ind;
