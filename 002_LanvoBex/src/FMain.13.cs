@@ -43,14 +43,14 @@ namespace LanvoBex
 
         private void t_FileName_ButtonClick(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
         {
-            SaveFileDialog OFD = new SaveFileDialog();
-            OFD.FileName = t_FileName.Text;
-            OFD.Filter = "bin|*.bin";
-            if (OFD.ShowDialog() == DialogResult.OK)
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.FileName = t_FileName.Text;
+            sfd.Filter = "bin|*.bin";
+            if (sfd.ShowDialog() == DialogResult.OK)
             {
                 try
                 {
-                    t_FileName.Text = OFD.FileName;
+                    t_FileName.Text = sfd.FileName;
                 }
                 catch
                 {
