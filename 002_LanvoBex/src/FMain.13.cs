@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Argo.Protocols;
-using Argo;
 using Argo.Devices.SmartOn;
 using static Argo.Utils;
 using Argo.Checksums;
@@ -73,8 +72,8 @@ namespace LanvoBex
             if (n_ByteCount.Value < BufferSize) count = (ushort)n_ByteCount.Value;
 
             uint adr = (uint)n_AdrBegin.Value;
-            byte[] buf_adr = System.BitConverter.GetBytes(adr);
-            byte[] buf_count = System.BitConverter.GetBytes(count);
+            byte[] buf_adr = BitConverter.GetBytes(adr);
+            byte[] buf_count = BitConverter.GetBytes(count);
             byte[] buffer = buf_adr.Concat(buf_count).ToArray();
 
             Commands ReadCMD; string Tip = "";
@@ -99,8 +98,8 @@ namespace LanvoBex
             uint c = (uint)n_ByteCount.Value;
             do
             {
-                buf_adr = System.BitConverter.GetBytes(adr);
-                buf_count = System.BitConverter.GetBytes(count);
+                buf_adr = BitConverter.GetBytes(adr);
+                buf_count = BitConverter.GetBytes(count);
                 buffer = buf_adr.Concat(buf_count).ToArray();
 
                 // c is the number of bytes still to read once this request succeeds. It is reduced
@@ -195,7 +194,7 @@ namespace LanvoBex
 
             // The frame is a 2-byte little-endian map length, then the map, then a Modbus CRC16
             // over both. For example, a 131-byte map becomes 2 + 131 + 2 = 135 bytes.
-            byte[] data = System.BitConverter.GetBytes((ushort)Map.Length).Concat(Map).ToArray();
+            byte[] data = BitConverter.GetBytes((ushort)Map.Length).Concat(Map).ToArray();
             ModbusCRC16 cs = new ModbusCRC16(data);
             var csbytes = cs.getResultBytes();
             data = data.Concat(csbytes).ToArray();
@@ -220,7 +219,7 @@ namespace LanvoBex
                 // example, with a BufferSize of 64, the 135-byte frame goes out as 64, 64 and 7
                 // bytes at addresses 0, 64 and 128.
                 k++;
-                bufadr = System.BitConverter.GetBytes(adress);
+                bufadr = BitConverter.GetBytes(adress);
                 if (data.Length < BufferSize * k) buf = new byte[data.Length - BufferSize * (k - 1)];
                 else buf = new byte[BufferSize];
                 Array.Copy(data, adress, buf, 0, buf.Length);
@@ -424,7 +423,7 @@ namespace LanvoBex
                 MessageBox.Show("Нельзя создавать больше 32 баз");
                 return;
             }
-            if (MessageBox.Show("Добавить базу №" + ((decimal)(DatabaseCountSpin.Value + (decimal)1)).ToString() + "?", "Добавление БД",
+            if (MessageBox.Show("Добавить базу №" + (DatabaseCountSpin.Value + 1).ToString() + "?", "Добавление БД",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             SmartMap.Bl_E.LBD.Add(new Map.BD { Ind = SmartMap.Bl_E.BD_Count++ });
             DatabaseCountSpin.Value++;
@@ -439,7 +438,7 @@ namespace LanvoBex
                 MessageBox.Show("Нельзя создавать больше 32 журналов");
                 return;
             }
-            if (MessageBox.Show("Добавить журнал №" + ((decimal)(C_Jurnal.Value + (decimal)1)).ToString() + "?", "Добавление БД",
+            if (MessageBox.Show("Добавить журнал №" + (C_Jurnal.Value + 1).ToString() + "?", "Добавление БД",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             SmartMap.Bl_E.LJurnals.Add(new Map.Jurnal { Ind = SmartMap.Bl_E.J_Count++ });
             C_Jurnal.Value++;
@@ -615,7 +614,7 @@ namespace LanvoBex
                         for (int j = 0; j < M; j++)
                         {
                             TEl = _body[adr];
-                            Argo.Devices.SmartOn.Map.Block_G.TypeElement B_TEl = SmartMap.Bl_G.ListTE.Find(x => x.Id == TEl);
+                            Map.Block_G.TypeElement B_TEl = SmartMap.Bl_G.ListTE.Find(x => x.Id == TEl);
                             // A type with Len 0 has variable length, so the next byte gives the
                             // length of this element.
                             if (B_TEl.Len == 0) B_TEl.Len = _body[++adr];
@@ -651,7 +650,7 @@ namespace LanvoBex
                         for (int j = 0; j < M; j++)
                         {
                             TEl = _body[adr];
-                            Argo.Devices.SmartOn.Map.Block_G.TypeElement B_TEl = SmartMap.Bl_G.ListTE.Find(x => x.Id == TEl);
+                            Map.Block_G.TypeElement B_TEl = SmartMap.Bl_G.ListTE.Find(x => x.Id == TEl);
                             if (B_TEl.Len == 0) B_TEl.Len = _body[++adr];
 
                             // An element of type 17 is the profile id for the row. It is kept in
@@ -753,7 +752,7 @@ namespace LanvoBex
         }
 
         // переводит данные в строку для вывода в дизайнер
-        private string GetStrVal(byte[] _body, int adr, Argo.Devices.SmartOn.Map.Block_G.TypeElement tel, byte subtype = 0)
+        private string GetStrVal(byte[] _body, int adr, Map.Block_G.TypeElement tel, byte subtype = 0)
         {
             byte[] _data = new byte[tel.Len];
 
@@ -917,7 +916,7 @@ namespace LanvoBex
                 if (res[2] == "*") { resb[0] = resb[1] = 255; }
                 else
                 {
-                    byte[] b2 = System.BitConverter.GetBytes(ushort.Parse(res[2]));
+                    byte[] b2 = BitConverter.GetBytes(ushort.Parse(res[2]));
                     resb[0] = b2[0];
                     resb[1] = b2[1];
                 }
