@@ -185,16 +185,16 @@ namespace LanvoBex
             if (WriteReservMap(map)) PrintStatus("Запись резервной конфигурации ОК");
         }
 
-        private bool WriteReservMap(byte[] Map)
+        private bool WriteReservMap(byte[] map)
         {
             if (!OpenCon()) { MessageBox.Show("Устройство не подключено"); return false; }
             // The device needs at least 131 bytes of map, so a shorter one is refused before any
             // command is sent and the reserve area is left as it was.
-            if (Map.Length < 131) { IoStream.Close(); return false; }
+            if (map.Length < 131) { IoStream.Close(); return false; }
 
             // The frame is a 2-byte little-endian map length, then the map, then a Modbus CRC16
             // over both. For example, a 131-byte map becomes 2 + 131 + 2 = 135 bytes.
-            byte[] data = BitConverter.GetBytes((ushort)Map.Length).Concat(Map).ToArray();
+            byte[] data = BitConverter.GetBytes((ushort)map.Length).Concat(map).ToArray();
             ModbusCRC16 cs = new ModbusCRC16(data);
             var csbytes = cs.getResultBytes();
             data = data.Concat(csbytes).ToArray();
