@@ -587,7 +587,6 @@ namespace LanvoBex
         private void AddFrame(byte _newInd, byte _newId, UInt16 _pk1, UInt16 _pk2, bool _lf, UInt16 _to, UInt16 _pause, byte _tc, byte _mbi, bool _iseo, byte _eo, string _tx, string _rx)
         {
             string b_tryCount, b_ISEO, s_mbi;
-            byte res = 0;
             DataRow row = Data.Frames.NewRow();
 
             row["Sect"] = "IniCom";
@@ -608,8 +607,7 @@ namespace LanvoBex
             b_tryCount = Byte2Bin(_tc).Substring(3, 5);
             b_ISEO = _iseo ? "1" : "0";
             s_mbi = Byte2Bin(_mbi).Substring(6, 2);
-            res = Bin2Byte(s_mbi + b_ISEO + b_tryCount);
-            row["Trycount"] = res;
+            row["Trycount"] = Bin2Byte(s_mbi + b_ISEO + b_tryCount);
 
             row["Endlim"] = _eo;
 
