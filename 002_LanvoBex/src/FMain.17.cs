@@ -1,14 +1,4 @@
-using DevExpress.XtraEditors;
-using Microsoft.CSharp.RuntimeBinder;
 using System;
-using System.CodeDom.Compiler;
-using System.Data.OleDb;
-using System.Drawing.Printing;
-using System.IO;
-using System.Linq;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using System.Text;
 using System.Windows.Forms;
 
@@ -130,7 +120,7 @@ namespace LanvoBex
         }
         #endregion
 
-        private static System.Text.Encoding enc8 = System.Text.Encoding.UTF8;
+        private static Encoding enc8 = Encoding.UTF8;
 
         private static byte[] coder(byte[] dat, byte[] key) { return Security.coder(dat, key); }
     }
