@@ -193,18 +193,18 @@ namespace LanvoBex
 		/// <param name="TypeCal">Тип календря: Активный (1) или Пассивный (2)</param>
 		private void CopyFromEEToDLMS(int TypeCal = 1)
 		{
-			// d is assigned but never used below. TypeCal 1 selects the active grids and any other
+			// TypeCal 1 selects the active grids and any other
 			// value selects the passive ones. s is the TypeCal tag ("3" or "7") stored on
 			// Data.Days rows.
-			DataGridView a, b, c, d;
+			DataGridView a, b, c;
 			string s;
 			if (TypeCal == 1)
 			{
-				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; d = g_ActDays; s = "3";
+				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; s = "3";
 			}
 			else
 			{
-				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; d = g_PassDays; s = "7";
+				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; s = "7";
 			}
 			// Очищаем показываемые таблицы
 			a.Rows.Clear(); b.Rows.Clear(); c.Rows.Clear();
@@ -307,15 +307,15 @@ namespace LanvoBex
 		private void ExportCalendar(int _TypeCal = 1)
 		{
 			PrintStatus("Экспорт " + (_TypeCal == 1 ? "активного" : "пассивного") + " календаря в файл...");
-			DataGridView a, b, c, d;
+			DataGridView a, b, c;
 			string s;
 			if (_TypeCal == 1)
 			{
-				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; d = g_ActDays; s = "3";
+				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; s = "3";
 			}
 			else
 			{
-				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; d = g_PassDays; s = "7";
+				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; s = "7";
 			}
 			var f = new SaveFileDialog();
 			try
@@ -467,15 +467,15 @@ namespace LanvoBex
 		private void ImportCalendar(int _TypeCal = 1)
 		{
 			PrintStatus("Импорт " + (_TypeCal == 1 ? "активного" : "пассивного") + " календаря из файла...");
-			DataGridView a, b, c, d;
+			DataGridView a, b, c;
 			string s;
 			if (_TypeCal == 1)
 			{
-				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; d = g_ActDays; s = "3";
+				a = g_ActSeason; b = g_ActWeek; c = g_ActDayId; s = "3";
 			}
 			else
 			{
-				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; d = g_PassDays; s = "7";
+				a = g_PassSeason; b = g_PassWeek; c = g_PassDayId; s = "7";
 			}
 
 			var f = new OpenFileDialog();
