@@ -164,13 +164,10 @@ namespace LanvoBex
 
         private void dc_PLZ_CheckedChanged(object sender, EventArgs e)
         {
-            ButtonEdit dte = dcbe_Leto;
-            ButtonEdit dtz = dcbe_Zima;
-
             // The summer and winter changeover fields are enabled only while daylight saving is
             // switched on.
             bool ens = dcPlv_h.Enabled = dcPzv_h.Enabled = dc_PLZ.Checked;
-            dtz.Enabled = dte.Enabled = ens;
+            dcbe_Zima.Enabled = dcbe_Leto.Enabled = ens;
         }
 
         private void b_ReadModBus_Click(object sender, EventArgs e)
@@ -237,9 +234,7 @@ namespace LanvoBex
                     MapRegister mr = _listreg[i];
                     // GetValueRegister catches its own errors. So only a failure to open the port
                     // reaches the catch below.
-                    string s = GetValueRegister(i, Master, mr);
-
-                    mr.Value = s;
+                    mr.Value = GetValueRegister(Master, mr);
                     // The value is stored back into the list so the table loop below sees it.
                     _listreg[i] = mr;
 
@@ -363,7 +358,7 @@ namespace LanvoBex
         /// This method never throws. Decoding follows the same rules as GetValueRegistersRegion:
         /// for Len 2 the high word comes first, K = 0 means raw, and a Len of 3 holds a date.
         /// </summary>
-        private string GetValueRegister(int Ind, ModbusSerialMaster master, MapRegister MR)
+        private string GetValueRegister(ModbusSerialMaster master, MapRegister MR)
         {
             try
             {
@@ -466,7 +461,6 @@ namespace LanvoBex
         }
         private void b_DCC_Read_CurVal_Click(object sender, EventArgs e)
         {
-            string c;
             if (r_ProtocolRead.SelectedIndex == 1) //ModBus
             {
                 List<MapRegister> _listreg0 = new List<MapRegister>();
@@ -554,12 +548,11 @@ namespace LanvoBex
 
                             // Bytes 1 to 6 of the data hold the reading time. The runtime counter
                             // starts at offset 7.
-                            byte[] DateTime = new byte[6];
-                            Array.Copy(Ans.Data, 1, DateTime, 0, 6);
-                            c = GetMBDate(DateTime);
+                            byte[] readTime = new byte[6];
+                            Array.Copy(Ans.Data, 1, readTime, 0, 6);
                             dt = Data.Tables["CurVal"].NewRow();
                             dt["Name"] = "Дата показаний";
-                            dt["Val"] = c;
+                            dt["Val"] = GetMBDate(readTime);
                             dt["EI"] = "";
                             Data.Tables["CurVal"].Rows.Add(dt);
 
