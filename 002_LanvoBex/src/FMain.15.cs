@@ -20,43 +20,43 @@ namespace LanvoBex
             if (c_Jur2_Selector.SelectedIndex == -1) return;
             // Each journal is kept as one row in DefaultJurnalTable, keyed by its position in the
             // selector.
-            DataRow[] DTV = DefaultJurnalTable.Select("Ind=" + c_Jur2_Selector.SelectedIndex.ToString());
-            DataRow b;
+            DataRow[] rows = DefaultJurnalTable.Select("Ind=" + c_Jur2_Selector.SelectedIndex.ToString());
+            DataRow row;
             // A duplicate key is reported and the controls are left as they were, rather than
             // picking one of the rows.
-            if (DTV.Count() > 1)
+            if (rows.Count() > 1)
             {
                 MessageBox.Show("Найдено записей по журналам более 1", "Поиск информации по журналам");
                 return;
             }
             // A journal with no row yet gets an empty one, so the fields below fall back to their
             // defaults.
-            if (DTV.Count() == 0)
+            if (rows.Count() == 0)
             {
-                b = DefaultJurnalTable.NewRow();
-                b["Ind"] = c_Jur2_Selector.SelectedIndex;
-                DefaultJurnalTable.Rows.Add(b);
+                row = DefaultJurnalTable.NewRow();
+                row["Ind"] = c_Jur2_Selector.SelectedIndex;
+                DefaultJurnalTable.Rows.Add(row);
                 Data.AcceptChanges();
             }
             else
-                b = DTV[0];
+                row = rows[0];
 
             // Empty cells fall back to defaults: one record, address 0, record length 1 and event
             // type 0.
-            if (!string.IsNullOrEmpty(b["RecCount"].ToString()))
-                se_RecCount_Jur2.Value = int.Parse(b["RecCount"].ToString());
+            if (!string.IsNullOrEmpty(row["RecCount"].ToString()))
+                se_RecCount_Jur2.Value = int.Parse(row["RecCount"].ToString());
             else
                 se_RecCount_Jur2.Value = 1;
-            if (!string.IsNullOrEmpty(b["Adr"].ToString()))
-                se_AdrJur2.Value = int.Parse(b["Adr"].ToString());
+            if (!string.IsNullOrEmpty(row["Adr"].ToString()))
+                se_AdrJur2.Value = int.Parse(row["Adr"].ToString());
             else
                 se_AdrJur2.Value = 0;
-            if (!string.IsNullOrEmpty(b["LenRec"].ToString()))
-                se_LenRec_Jur2.Value = int.Parse(b["LenRec"].ToString());
+            if (!string.IsNullOrEmpty(row["LenRec"].ToString()))
+                se_LenRec_Jur2.Value = int.Parse(row["LenRec"].ToString());
             else
                 se_LenRec_Jur2.Value = 1;
-            if (!string.IsNullOrEmpty(b["TypeEvent"].ToString()))
-                se_TypeEvent_Jur2.Value = byte.Parse(b["TypeEvent"].ToString());
+            if (!string.IsNullOrEmpty(row["TypeEvent"].ToString()))
+                se_TypeEvent_Jur2.Value = byte.Parse(row["TypeEvent"].ToString());
             else
                 se_TypeEvent_Jur2.Value = 0;
 
