@@ -67,22 +67,7 @@ namespace LanvoBex
                 // the expected length is negative too.
                 if (AnalAnswer(x, "Чтение записей", count * 17 + 2, true))
                 {
-                    string[] dt = new string[] { "гг", "мм", "дд", "чч", "мм", "сс" };
-                    char[] mt = new char[0];
-
-                    DataRow[] dr = new DataRow[0];
                     UInt16 ind1 = BitConverter.ToUInt16(x.Data, 0);
-                    int gInd = -1;
-                    if (ch_DefIndex.Checked)
-                    {
-                        if (ch_VN.Checked) gInd = ind1;
-                        else
-                        {
-                            gInd = ind1 + (int)n_ReadRecCount.Value - 1;
-                            if (gInd > indAll - 1) gInd -= indAll;
-
-                        }
-                    }
 
                     byte[] rec = new byte[17];
 
@@ -188,7 +173,7 @@ namespace LanvoBex
                         b = BitConverter.GetBytes(ss[9]);
                         G_DCCJur.Rows[j].Cells[4].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X");
                         b = BitConverter.GetBytes(ss[9]);
-                        G_DCCJur.Rows[j].Cells[5].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X"); ;
+                        G_DCCJur.Rows[j].Cells[5].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X");
                     }
                     port.Close();
 
