@@ -242,34 +242,17 @@ namespace LanvoBex
             if (fc.DialogResult != System.Windows.Forms.DialogResult.OK) return;
             if (!OpenCon()) return;
 
-            // These are the calibration values read before measuring. The raw values read next are
-            // only checked for length.
+            // The calibration values and then the raw values are read before measuring. Both
+            // answers are only checked for length.
             Bin2 x = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0, (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
-            uint a1, a2, a3;
-            int a4, a5, a6, a7;
-            if (AnalAnswer(x, "Чтение параметров калибровки канала " + (r_DCCCalibrChanel.SelectedIndex + 1).ToString(), 28, true))
+            if (!AnalAnswer(x, "Чтение параметров калибровки канала " + (r_DCCCalibrChanel.SelectedIndex + 1).ToString(), 28, true))
             {
-                a1 = BitConverter.ToUInt32(x.Data, 0);
-                a2 = BitConverter.ToUInt32(x.Data, 4);
-                a3 = BitConverter.ToUInt32(x.Data, 8);
-                a4 = BitConverter.ToInt32(x.Data, 12);
-                a5 = BitConverter.ToInt32(x.Data, 16);
-                a6 = BitConverter.ToInt32(x.Data, 20);
-                a7 = BitConverter.ToInt32(x.Data, 24);
+                IoStream.Close();
+                return;
             }
-            else { IoStream.Close(); return; }
 
             x = GetAnswer(CreateNewCom(Commands.ReadRawCurVal, new byte[] { (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
-            if (AnalAnswer(x, "Опрос устройства", 25, true))
-            {
-                uint b1 = BitConverter.ToUInt32(x.Data, 0);
-                uint b2 = BitConverter.ToUInt32(x.Data, 4);
-                uint b3 = BitConverter.ToUInt32(x.Data, 8);
-                int b4 = BitConverter.ToInt32(x.Data, 12);
-                int b5 = BitConverter.ToInt32(x.Data, 16);
-                int b6 = BitConverter.ToInt32(x.Data, 20);
-            }
-            else
+            if (!AnalAnswer(x, "Опрос устройства", 25, true))
             {
                 IoStream.Close();
                 return;
