@@ -326,8 +326,7 @@ namespace LanvoBex
                 ba[6] = false;
                 ba.CopyTo(tem1, 0);
 
-                ushort xx = BitConverter.ToUInt16(tem1, 0);
-                master.WriteSingleRegister(247, (ushort)DefUART, xx);
+                master.WriteSingleRegister(247, (ushort)DefUART, BitConverter.ToUInt16(tem1, 0));
 
                 PrintStatus("Протокол в ТЕКУЩЕМ канале установлен в BIN2", false);
                 s.Close();
@@ -452,7 +451,6 @@ namespace LanvoBex
             // Smart is always reset here, so the version is always read again by connecting.
             if (Smart != null) Smart = null;
             Bin2 x;
-            int MBTimeout = (int)se_TO.Value;
             if ((Smart == null) || String.IsNullOrEmpty(Smart.Version)) b_CurVersPO_Click(null, null); //на лоадере не работает - тогда явно выполняем подключение
             if (Smart.AccType == null) Smart.AccType = (SmartOn.AccessType)(Byte)TAcc.SelectedIndex;
             byte NetAdress = (byte)se_DefAdr.Value;
@@ -626,13 +624,13 @@ namespace LanvoBex
 
         private void AlgoritmCheck()
         {
-            bool chbool = false;
+            bool optionChecked = false;
             // Items 0–2 are the optional algorithms and item 3 is the GOST mode, which cannot be
             // combined with them. If it is selected together with any other, the others are
             // cleared.
-            for (int i = 0; i < 3; i++) if (chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState == CheckState.Checked) chbool = true;
+            for (int i = 0; i < 3; i++) if (chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState == CheckState.Checked) optionChecked = true;
 
-            if (chbl_AlgoritmRecoredCreate.Properties.Items[3].CheckState == CheckState.Checked & chbool)
+            if (chbl_AlgoritmRecoredCreate.Properties.Items[3].CheckState == CheckState.Checked & optionChecked)
             {
                 for (int i = 0; i < 3; i++) chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState = CheckState.Unchecked;
                 MessageBox.Show("Нельзя одновременно выбрать <формирование по ГОСТ> и любую другую опцию. Исправлено. Выбрана опция <формирование по ГОСТ.>", "Внимание!");
