@@ -286,7 +286,7 @@ namespace LanvoBex
                     Data.Holiday.Rows.Add(dr);
                 }
 
-                byte M, S;
+                byte month, dayType;
                 string s;
                 for (int i = 0; i < SmartMap.Bl_A.LSpecialDay.Count; i++)
                 {
@@ -296,12 +296,12 @@ namespace LanvoBex
                     // A special day byte packs the day type in its upper 3 bits and the month in
                     // its lower 5 bits. For example, 0b010_00011 gives month 3 and stored type 2,
                     // which is shown as type 3 (one-based).
-                    S = Bin2Byte(s.Substring(3, 5).PadLeft(8, '0'));
-                    M = Bin2Byte(s.Substring(0, 3).PadLeft(8, '0'));
+                    month = Bin2Byte(s.Substring(3, 5).PadLeft(8, '0'));
+                    dayType = Bin2Byte(s.Substring(0, 3).PadLeft(8, '0'));
 
-                    dr["M"] = S;
+                    dr["M"] = month;
                     dr["D"] = SmartMap.Bl_A.LSpecialDay[i].D;
-                    dr["TypeDay"] = M + 1;
+                    dr["TypeDay"] = dayType + 1;
                     Data.SpecialDay.Rows.Add(dr);
                 }
 
