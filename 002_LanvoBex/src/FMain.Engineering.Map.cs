@@ -58,7 +58,6 @@ namespace LanvoBex
                 dc_PLZ.Checked = DCCMap.SummerWinter;
                 dc_RecCount.Value = DCCMap.JurRecCount;
                 dcAMax.Value = DCCMap.AmperMax;
-                Encoding MyEncoding = Encoding.Default;
 
                 dc_PointName.Text = DCCMap.PointName.Trim();
 
@@ -159,24 +158,24 @@ namespace LanvoBex
                 }
 
 
-                ushort ii = SmartMap.Bl_0.Lim_Energi;
-                bool h;
+                ushort limit = SmartMap.Bl_0.Lim_Energi;
+                bool modeFlag;
                 // Bit 15 of the limit word is a mode flag for the radio group. The value shown is
                 // the remaining 15 bits, so 0x8064 shows mode 1 with the value 100.
-                h = (bool)ii.GetBitFromObject(15);
-                if (h == false)
+                modeFlag = (bool)limit.GetBitFromObject(15);
+                if (modeFlag == false)
                     rg_LimEnergi.SelectedIndex = 0;
                 else
                     rg_LimEnergi.SelectedIndex = 1;
-                Lim_Energi.Value = (ushort)(((ushort)ii).SetBitInObject(15, false));
+                Lim_Energi.Value = (ushort)limit.SetBitInObject(15, false);
 
-                ii = SmartMap.Bl_0.Lim_Power;
-                h = (bool)ii.GetBitFromObject(15);
-                if (h == false)
+                limit = SmartMap.Bl_0.Lim_Power;
+                modeFlag = (bool)limit.GetBitFromObject(15);
+                if (modeFlag == false)
                     rg_LimPower.SelectedIndex = 0;
                 else
                     rg_LimPower.SelectedIndex = 1;
-                Lim_Power.Value = (ushort)(((ushort)ii).SetBitInObject(15, false));
+                Lim_Power.Value = (ushort)limit.SetBitInObject(15, false);
 
                 byte[] bte = Utils.HexStringToBytes(SmartMap.Bl_0.Pass1);
                 bte = bte.Reverse<byte>().ToArray();
@@ -203,16 +202,15 @@ namespace LanvoBex
 
                 string st2 = Byte2Bin(SmartMap.Bl_0.ControlIO);
                 // Byte2Bin is MSB-first, so Substring(7,1) is bit 0 and Substring(4,1) is bit 3.
-                // BitArray indexes from the LSB, so bbbb[5..7] are bits 5–7.
+                // BitArray indexes from the LSB, so controlBits[5..7] are bits 5–7.
                 ModeSelector.SelectedIndex = int.Parse(st2.Substring(7, 1));
                 ModeOption.SelectedIndex = int.Parse(st2.Substring(6, 1));
                 rg_79_2.SelectedIndex = int.Parse(st2.Substring(5, 1));
                 rg_79_3.SelectedIndex = int.Parse(st2.Substring(4, 1));
-                byte[] bbb = new byte[] { SmartMap.Bl_0.ControlIO };
-                BitArray bbbb = new BitArray(bbb);
-                ch_79_5.Checked = bbbb[5];
-                ch_79_6.Checked = bbbb[6];
-                ch_79_7.Checked = bbbb[7];
+                BitArray controlBits = new BitArray(new byte[] { SmartMap.Bl_0.ControlIO });
+                ch_79_5.Checked = controlBits[5];
+                ch_79_6.Checked = controlBits[6];
+                ch_79_7.Checked = controlBits[7];
 
                 // When Len_ASCII is 255 the ASCII option is fixed. The checkbox is then hidden and
                 // only shown as checked.
@@ -431,7 +429,7 @@ namespace LanvoBex
 
             try
             {
-                rb_TypeJurnals.SelectedIndex = (int)SmartMap.Bl_E.JurType;
+                rb_TypeJurnals.SelectedIndex = SmartMap.Bl_E.JurType;
                 DatabaseCountSpin.Value = SmartMap.Bl_E.BD_Count;
                 C_Jurnal.Value = SmartMap.Bl_E.J_Count;
                 C_Jurnal2.Value = SmartMap.Bl_E.J2_Count;
@@ -591,17 +589,17 @@ namespace LanvoBex
 
             // Only an all-0xFF date reaches the 1530 total. Partly erased or garbage bytes still
             // pass the check and are left to the DateTime constructor to reject.
-            int cdce=0;
+            int dateByteSum=0;
             for (int i = 0; i < SmartMap.Bl_G.StatPar.P9_time_calendar_activale.Length; i++)
             {
-                cdce += SmartMap.Bl_G.StatPar.P9_time_calendar_activale[i];
+                dateByteSum += SmartMap.Bl_G.StatPar.P9_time_calendar_activale[i];
             }
 
             // Each of the bytes of the passive calendar activation date is summed, and a total
             // below 1530 marks the date as set. For six 0xFF bytes the sum is exactly 6 × 255 =
             // 1530, so an erased area reads as "no passive date", while any programmed date comes
             // out lower.
-            dlms_IsPass.Checked = cdce < 1530;
+            dlms_IsPass.Checked = dateByteSum < 1530;
             if (dlms_IsPass.Checked==true)
             {
                 try
