@@ -2,14 +2,9 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text;
-using System.IO.Ports;
 using System.Windows.Forms;
 using System.Collections;
-using System.Timers;
 using Argo;
-using System.Xml.Serialization;
-using DevExpress.XtraPrinting;
-using System.Drawing.Imaging;
 
 namespace LanvoBex
 {
