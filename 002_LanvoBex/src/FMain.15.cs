@@ -20,43 +20,43 @@ namespace LanvoBex
             if (c_Jur2_Selector.SelectedIndex == -1) return;
             // Each journal is kept as one row in DefaultJurnalTable, keyed by its position in the
             // selector.
-            DataRow[] DTV = DefaultJurnalTable.Select("Ind=" + c_Jur2_Selector.SelectedIndex.ToString());
-            DataRow b;
+            DataRow[] rows = DefaultJurnalTable.Select("Ind=" + c_Jur2_Selector.SelectedIndex.ToString());
+            DataRow row;
             // A duplicate key is reported and the controls are left as they were, rather than
             // picking one of the rows.
-            if (DTV.Count() > 1)
+            if (rows.Count() > 1)
             {
                 MessageBox.Show("Найдено записей по журналам более 1", "Поиск информации по журналам");
                 return;
             }
             // A journal with no row yet gets an empty one, so the fields below fall back to their
             // defaults.
-            if (DTV.Count() == 0)
+            if (rows.Count() == 0)
             {
-                b = DefaultJurnalTable.NewRow();
-                b["Ind"] = c_Jur2_Selector.SelectedIndex;
-                DefaultJurnalTable.Rows.Add(b);
+                row = DefaultJurnalTable.NewRow();
+                row["Ind"] = c_Jur2_Selector.SelectedIndex;
+                DefaultJurnalTable.Rows.Add(row);
                 Data.AcceptChanges();
             }
             else
-                b = DTV[0];
+                row = rows[0];
 
             // Empty cells fall back to defaults: one record, address 0, record length 1 and event
             // type 0.
-            if (!string.IsNullOrEmpty(b["RecCount"].ToString()))
-                se_RecCount_Jur2.Value = int.Parse(b["RecCount"].ToString());
+            if (!string.IsNullOrEmpty(row["RecCount"].ToString()))
+                se_RecCount_Jur2.Value = int.Parse(row["RecCount"].ToString());
             else
                 se_RecCount_Jur2.Value = 1;
-            if (!string.IsNullOrEmpty(b["Adr"].ToString()))
-                se_AdrJur2.Value = int.Parse(b["Adr"].ToString());
+            if (!string.IsNullOrEmpty(row["Adr"].ToString()))
+                se_AdrJur2.Value = int.Parse(row["Adr"].ToString());
             else
                 se_AdrJur2.Value = 0;
-            if (!string.IsNullOrEmpty(b["LenRec"].ToString()))
-                se_LenRec_Jur2.Value = int.Parse(b["LenRec"].ToString());
+            if (!string.IsNullOrEmpty(row["LenRec"].ToString()))
+                se_LenRec_Jur2.Value = int.Parse(row["LenRec"].ToString());
             else
                 se_LenRec_Jur2.Value = 1;
-            if (!string.IsNullOrEmpty(b["TypeEvent"].ToString()))
-                se_TypeEvent_Jur2.Value = byte.Parse(b["TypeEvent"].ToString());
+            if (!string.IsNullOrEmpty(row["TypeEvent"].ToString()))
+                se_TypeEvent_Jur2.Value = byte.Parse(row["TypeEvent"].ToString());
             else
                 se_TypeEvent_Jur2.Value = 0;
 
@@ -164,13 +164,10 @@ namespace LanvoBex
 
         private void dc_PLZ_CheckedChanged(object sender, EventArgs e)
         {
-            ButtonEdit dte = dcbe_Leto;
-            ButtonEdit dtz = dcbe_Zima;
-
             // The summer and winter changeover fields are enabled only while daylight saving is
             // switched on.
             bool ens = dcPlv_h.Enabled = dcPzv_h.Enabled = dc_PLZ.Checked;
-            dtz.Enabled = dte.Enabled = ens;
+            dcbe_Zima.Enabled = dcbe_Leto.Enabled = ens;
         }
 
         private void b_ReadModBus_Click(object sender, EventArgs e)
@@ -237,9 +234,7 @@ namespace LanvoBex
                     MapRegister mr = _listreg[i];
                     // GetValueRegister catches its own errors. So only a failure to open the port
                     // reaches the catch below.
-                    string s = GetValueRegister(i, Master, mr);
-
-                    mr.Value = s;
+                    mr.Value = GetValueRegister(Master, mr);
                     // The value is stored back into the list so the table loop below sees it.
                     _listreg[i] = mr;
 
@@ -363,7 +358,7 @@ namespace LanvoBex
         /// This method never throws. Decoding follows the same rules as GetValueRegistersRegion:
         /// for Len 2 the high word comes first, K = 0 means raw, and a Len of 3 holds a date.
         /// </summary>
-        private string GetValueRegister(int Ind, ModbusSerialMaster master, MapRegister MR)
+        private string GetValueRegister(ModbusSerialMaster master, MapRegister MR)
         {
             try
             {
@@ -466,7 +461,6 @@ namespace LanvoBex
         }
         private void b_DCC_Read_CurVal_Click(object sender, EventArgs e)
         {
-            string c;
             if (r_ProtocolRead.SelectedIndex == 1) //ModBus
             {
                 List<MapRegister> _listreg0 = new List<MapRegister>();
@@ -554,12 +548,11 @@ namespace LanvoBex
 
                             // Bytes 1 to 6 of the data hold the reading time. The runtime counter
                             // starts at offset 7.
-                            byte[] DateTime = new byte[6];
-                            Array.Copy(Ans.Data, 1, DateTime, 0, 6);
-                            c = GetMBDate(DateTime);
+                            byte[] readTime = new byte[6];
+                            Array.Copy(Ans.Data, 1, readTime, 0, 6);
                             dt = Data.Tables["CurVal"].NewRow();
                             dt["Name"] = "Дата показаний";
-                            dt["Val"] = c;
+                            dt["Val"] = GetMBDate(readTime);
                             dt["EI"] = "";
                             Data.Tables["CurVal"].Rows.Add(dt);
 

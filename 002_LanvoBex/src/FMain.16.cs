@@ -67,22 +67,7 @@ namespace LanvoBex
                 // the expected length is negative too.
                 if (AnalAnswer(x, "Чтение записей", count * 17 + 2, true))
                 {
-                    string[] dt = new string[] { "гг", "мм", "дд", "чч", "мм", "сс" };
-                    char[] mt = new char[0];
-
-                    DataRow[] dr = new DataRow[0];
                     UInt16 ind1 = BitConverter.ToUInt16(x.Data, 0);
-                    int gInd = -1;
-                    if (ch_DefIndex.Checked)
-                    {
-                        if (ch_VN.Checked) gInd = ind1;
-                        else
-                        {
-                            gInd = ind1 + (int)n_ReadRecCount.Value - 1;
-                            if (gInd > indAll - 1) gInd -= indAll;
-
-                        }
-                    }
 
                     byte[] rec = new byte[17];
 
@@ -188,7 +173,7 @@ namespace LanvoBex
                         b = BitConverter.GetBytes(ss[9]);
                         G_DCCJur.Rows[j].Cells[4].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X");
                         b = BitConverter.GetBytes(ss[9]);
-                        G_DCCJur.Rows[j].Cells[5].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X"); ;
+                        G_DCCJur.Rows[j].Cells[5].Value = (BitConverter.ToUInt16(new byte[] { b[1], b[0] }, 0)).ToString("X");
                     }
                     port.Close();
 
@@ -257,34 +242,17 @@ namespace LanvoBex
             if (fc.DialogResult != System.Windows.Forms.DialogResult.OK) return;
             if (!OpenCon()) return;
 
-            // These are the calibration values read before measuring. The raw values read next are
-            // only checked for length.
+            // The calibration values and then the raw values are read before measuring. Both
+            // answers are only checked for length.
             Bin2 x = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0, (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
-            uint a1, a2, a3;
-            int a4, a5, a6, a7;
-            if (AnalAnswer(x, "Чтение параметров калибровки канала " + (r_DCCCalibrChanel.SelectedIndex + 1).ToString(), 28, true))
+            if (!AnalAnswer(x, "Чтение параметров калибровки канала " + (r_DCCCalibrChanel.SelectedIndex + 1).ToString(), 28, true))
             {
-                a1 = BitConverter.ToUInt32(x.Data, 0);
-                a2 = BitConverter.ToUInt32(x.Data, 4);
-                a3 = BitConverter.ToUInt32(x.Data, 8);
-                a4 = BitConverter.ToInt32(x.Data, 12);
-                a5 = BitConverter.ToInt32(x.Data, 16);
-                a6 = BitConverter.ToInt32(x.Data, 20);
-                a7 = BitConverter.ToInt32(x.Data, 24);
+                IoStream.Close();
+                return;
             }
-            else { IoStream.Close(); return; }
 
             x = GetAnswer(CreateNewCom(Commands.ReadRawCurVal, new byte[] { (byte)(r_DCCCalibrChanel.SelectedIndex) }), true);
-            if (AnalAnswer(x, "Опрос устройства", 25, true))
-            {
-                uint b1 = BitConverter.ToUInt32(x.Data, 0);
-                uint b2 = BitConverter.ToUInt32(x.Data, 4);
-                uint b3 = BitConverter.ToUInt32(x.Data, 8);
-                int b4 = BitConverter.ToInt32(x.Data, 12);
-                int b5 = BitConverter.ToInt32(x.Data, 16);
-                int b6 = BitConverter.ToInt32(x.Data, 20);
-            }
-            else
+            if (!AnalAnswer(x, "Опрос устройства", 25, true))
             {
                 IoStream.Close();
                 return;
@@ -358,8 +326,7 @@ namespace LanvoBex
                 ba[6] = false;
                 ba.CopyTo(tem1, 0);
 
-                ushort xx = BitConverter.ToUInt16(tem1, 0);
-                master.WriteSingleRegister(247, (ushort)DefUART, xx);
+                master.WriteSingleRegister(247, (ushort)DefUART, BitConverter.ToUInt16(tem1, 0));
 
                 PrintStatus("Протокол в ТЕКУЩЕМ канале установлен в BIN2", false);
                 s.Close();
@@ -484,7 +451,6 @@ namespace LanvoBex
             // Smart is always reset here, so the version is always read again by connecting.
             if (Smart != null) Smart = null;
             Bin2 x;
-            int MBTimeout = (int)se_TO.Value;
             if ((Smart == null) || String.IsNullOrEmpty(Smart.Version)) b_CurVersPO_Click(null, null); //на лоадере не работает - тогда явно выполняем подключение
             if (Smart.AccType == null) Smart.AccType = (SmartOn.AccessType)(Byte)TAcc.SelectedIndex;
             byte NetAdress = (byte)se_DefAdr.Value;
@@ -658,13 +624,13 @@ namespace LanvoBex
 
         private void AlgoritmCheck()
         {
-            bool chbool = false;
+            bool optionChecked = false;
             // Items 0–2 are the optional algorithms and item 3 is the GOST mode, which cannot be
             // combined with them. If it is selected together with any other, the others are
             // cleared.
-            for (int i = 0; i < 3; i++) if (chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState == CheckState.Checked) chbool = true;
+            for (int i = 0; i < 3; i++) if (chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState == CheckState.Checked) optionChecked = true;
 
-            if (chbl_AlgoritmRecoredCreate.Properties.Items[3].CheckState == CheckState.Checked & chbool)
+            if (chbl_AlgoritmRecoredCreate.Properties.Items[3].CheckState == CheckState.Checked & optionChecked)
             {
                 for (int i = 0; i < 3; i++) chbl_AlgoritmRecoredCreate.Properties.Items[i].CheckState = CheckState.Unchecked;
                 MessageBox.Show("Нельзя одновременно выбрать <формирование по ГОСТ> и любую другую опцию. Исправлено. Выбрана опция <формирование по ГОСТ.>", "Внимание!");
