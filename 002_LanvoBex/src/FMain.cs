@@ -127,8 +127,8 @@ namespace LanvoBex
 
             if (c_TypeDev.SelectedIndex == 0)
             {
-                // For index 0, administrator may see the security page here, but line 142 then
-                // limits it to the developer; the later line wins.
+                // For index 0, administrator may see the security page here, but the meter branch
+                // below then limits it to the developer; the later assignment wins.
                 Page_Security.PageVisible = b_ReadMemSize.Enabled = DefAcc > 0;			//защита
                 Pan_LinesIO.Enabled = pan_ASUNO.Enabled = Connected && (TAcc.SelectedIndex > 0);
 
