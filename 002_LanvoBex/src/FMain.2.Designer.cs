@@ -245,7 +245,6 @@ namespace LanvoBex
                 s = new byte[6] { (byte)(DateTime.Now.Year - 2000), (byte)DateTime.Now.Month, (byte)DateTime.Now.Day,
                                 (byte)DateTime.Now.Hour, (byte)DateTime.Now.Minute, (byte)DateTime.Now.Second };
             }
-            var tbuf = BytesToBCD(s);
             var ans = GetAnswer(CreateNewCom(Commands.SetDateTime, BytesToBCD(s)));
             if (AnalAnswer(ans, "Установка даты/времени")) PrintStatus("Дата и время установлены.");
             IoStream.Close();
@@ -287,7 +286,6 @@ namespace LanvoBex
                     for (int i = 0; i < LenList.Length; i++) ListAddAdr += BitConverter.ToUInt32(_mbuf, LenList[i]);
                     PrBar.Maximum = (int)ListAddAdr;
                     PrBar.Visible = true;
-                    byte count = (byte)se_DefAdr.Value;
 
                     UInt32 adr = 0;
                     UInt32 len = 0;
@@ -300,7 +298,6 @@ namespace LanvoBex
                         {
                             System.Threading.Thread.Sleep(200);
                             len = BitConverter.ToUInt32(_mbuf, adr_b - i * 8 - 4);
-                            Adr2 = BitConverter.GetBytes((uint)0);
                             ushort bufsize = (ushort)(len + adr);
 
                             Adr = 131;
@@ -320,7 +317,7 @@ namespace LanvoBex
                                 Len2 = BitConverter.GetBytes(asize);
                                 com = new byte[6] { Adr2[0], Adr2[1], Adr2[2], Adr2[3], Len2[0], Len2[1] };
 
-                                if (RecCount > PrBar.Maximum) PrBar.Maximum = (int)(RecCount);
+                                if (RecCount > PrBar.Maximum) PrBar.Maximum = RecCount;
                                 PrBar.Value = RecCount;
                                 RecCount += asize;
                                 PrintStatus("Читаем " + asize.ToString() + " байт конфигурации. Итого " + RecCount.ToString());
@@ -520,7 +517,6 @@ namespace LanvoBex
                 }
                 PrintStatus("Очистка области резервной конфигурации - Ok");
             }
-            int few = Map.Length;
             uint _Adr = 0;
             byte[] Adr, Data, Package;
             int counter = 0;
@@ -601,7 +597,7 @@ namespace LanvoBex
                 int i = c_COM.Properties.Items.IndexOf(DefaultCom);
                 if (i > -1) c_COM.SelectedIndex = i;
             }
-            c_Speed.SelectedIndex = (int)DefaultBaudRateID;
+            c_Speed.SelectedIndex = DefaultBaudRateID;
             c_FormCom.SelectedIndex = FormatCOM;
             if (CheckIP(IP))
             {
