@@ -53,8 +53,7 @@ namespace LanvoBex
             if (dr.Length != 1) return new uint[2];
             try
             {
-                uint[] r = new uint[] {uint.Parse(dr[0]["Adr_Beg"].ToString()), uint.Parse(dr[0]["ObjVol"].ToString())};
-                return r;
+                return new uint[] {uint.Parse(dr[0]["Adr_Beg"].ToString()), uint.Parse(dr[0]["ObjVol"].ToString())};
             }
             catch
             {
@@ -91,13 +90,11 @@ namespace LanvoBex
                 MessageBox.Show("Неправильно указаны пароли", "Компиляция");
                 return new byte[0];
             }
-            byte[] Config = new byte[0];
             //Записываем таблицу "0"
             byte[] mr = CompileDeviceConfig(ToDev);
             // An empty table 0 stops the build, and the caller receives the empty array.
             if (mr.Length == 0) return mr;
             //Серийник вшиваем сразу, тк номер указан в таблице 0, не требует перезаписи
-            uint start_store = 131;
             uint[] adrs = GetAdrFromTable("ASCII");
             //Обрезаем необрезанное
             if (PointName.Text.Trim().Length > lASCIImax) PointName.Text = PointName.Text.Substring(0, lASCIImax);
@@ -106,12 +103,11 @@ namespace LanvoBex
             if (ch_ASCII_FF.Checked) sn = sn.PadRight(lASCIImax, ' ');
             // Default encoding is the system ANSI code page, so the byte count of the name follows
             // that code page.
-            Encoding CodeTable = System.Text.Encoding.Default;
+            Encoding CodeTable = Encoding.Default;
             byte[] Snmr = CodeTable.GetBytes(sn);
             //Перезаписываем кусочек таблицы 0
             FillArray(ref mr, 18, 4, adrs[0]);
             mr[22] = (byte) adrs[1];
-            start_store += (uint) Snmr.Length;
             //Запись буфера мощности осуществляется только при наличии бита наличия буфера мощности
             if (ch_NeedBufferInEEPROM.Checked)
             {
@@ -152,7 +148,7 @@ namespace LanvoBex
             byte[] datarel = Compil_E();
             byte[] cosem = Compil_F();
             byte[] TimeouteSetting = Compil_G();
-            Config = mr;
+            byte[] Config = mr;
             //Запись 79-го байта
             byte b79 = Bin2Byte("0000" + rg_79_3.SelectedIndex.ToString() + rg_79_2.SelectedIndex.ToString() + ModeOption.SelectedIndex.ToString() + ModeSelector.SelectedIndex.ToString());
             byte[] b79a = new byte[] { b79 };
@@ -580,7 +576,7 @@ namespace LanvoBex
 
         private void FillArray(ref byte[] mr, int first_byte, int count_bytes, uint val)
         {
-            byte[] bval = new byte[count_bytes];
+            byte[] bval;
             // A count of 2 writes the low 16 bits. Any other count writes all 4 bytes of val.
             // Bytes are taken in BitConverter order, which is low byte first on this platform.
             if (count_bytes == 2) bval = BitConverter.GetBytes((ushort) val);
@@ -600,8 +596,7 @@ namespace LanvoBex
             // Port byte: the low 2 bits of the protocol type, then 2 bits of format, then 4 bits
             // of speed. For type 1, format 2, speed 5: 01 10 0101 = 0x65.
             string str = bin_type.Substring(6) + bin_format.Substring(6) + bin_speed.Substring(4);
-            byte b = Bin2Byte(str);
-            return b;
+            return Bin2Byte(str);
         }
 
         #region Transcoders
@@ -644,8 +639,7 @@ namespace LanvoBex
         public static string Byte2Bin(byte b)
         {
             // Always 8 characters, most significant bit first, so Substring(n) picks the low bits.
-            string s = Convert.ToString(b, 2).PadLeft(8, '0');
-            return s;
+            return Convert.ToString(b, 2).PadLeft(8, '0');
         }
 
         /// <summary>
