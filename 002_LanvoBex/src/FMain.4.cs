@@ -14,7 +14,7 @@ using DevExpress.XtraEditors.Repository;
 
 namespace LanvoBex
 {
-    public partial class FMain : System.Windows.Forms.Form
+    public partial class FMain : Form
     {
         #region Методы отдельные
                 #region Работа с вкладкой F-Отправка
@@ -234,7 +234,7 @@ namespace LanvoBex
                 //-------------------------------Закладка для расписания DOUT
                 private void b_ChangeDOUT_Click(object sender, EventArgs e)
                 {
-                    if (MessageBox.Show("При смене параметров расписания ОЧЕНЬ ВЕРОЯТНА потеря данных текущего варианта! Вы все равно хотите поменять параметры?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != System.Windows.Forms.DialogResult.Yes)
+                    if (MessageBox.Show("При смене параметров расписания ОЧЕНЬ ВЕРОЯТНА потеря данных текущего варианта! Вы все равно хотите поменять параметры?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
                         return;
                     F_ChangeDOUT xF_CDOUT = new F_ChangeDOUT();
                     // The dialog starts from the current values; they are copied back only on OK,
@@ -242,14 +242,14 @@ namespace LanvoBex
                     xF_CDOUT.Count_switch.Value = (int)Count_switch.Value;
                     xF_CDOUT.c_Type_Schedule.SelectedIndex = c_Type_Schedule.SelectedIndex;
                     xF_CDOUT.ShowDialog();
-                    if (xF_CDOUT.DialogResult == System.Windows.Forms.DialogResult.OK)
+                    if (xF_CDOUT.DialogResult == DialogResult.OK)
                     {
                         Count_switch.Value = xF_CDOUT.Count_switch.Value;
                         c_Type_Schedule.SelectedIndex = xF_CDOUT.c_Type_Schedule.SelectedIndex;
                     }
                     xF_CDOUT.Dispose();
                 }
-                private void V_DOUT_ValidatingEditor(object sender, DevExpress.XtraEditors.Controls.BaseContainerValidateEditorEventArgs e)
+                private void V_DOUT_ValidatingEditor(object sender, BaseContainerValidateEditorEventArgs e)
                 {
                     // On/off columns are not checked; every other edited value must parse as an
                     // integer, or it is marked invalid.
@@ -302,7 +302,7 @@ namespace LanvoBex
                             for (int i = 0; i < gb_DayArray.Controls.Count; i++)
                             {
                                 if (gb_DayArray.Controls[i].Name.Substring(0, 2) == "md")
-                                    ((gb_DayArray.Controls[i] as  DevExpress.XtraEditors.SpinEdit).Properties as RepositoryItemSpinEdit).MaxValue = (sender as  SpinEdit).Value + 1;
+                                    ((gb_DayArray.Controls[i] as  SpinEdit).Properties as RepositoryItemSpinEdit).MaxValue = (sender as  SpinEdit).Value + 1;
                             }
                     }
                 }
@@ -340,16 +340,16 @@ namespace LanvoBex
                         if (fv[i] != fR[i])
                         {
                             for (int j = 0; j < gb_DayArray.Controls.Count; j++)
-                                if (gb_DayArray.Controls[j].Name.Substring(0, 2) == "md" && (gb_DayArray.Controls[j] as  DevExpress.XtraEditors.SpinEdit).Value == fv[i])
+                                if (gb_DayArray.Controls[j].Name.Substring(0, 2) == "md" && (gb_DayArray.Controls[j] as  SpinEdit).Value == fv[i])
                                 {
-                                    (gb_DayArray.Controls[j] as  DevExpress.XtraEditors.SpinEdit).Value = fR[i];
+                                    (gb_DayArray.Controls[j] as  SpinEdit).Value = fR[i];
                                 }
                         }
                     }
                     for (int i = 0; i < gb_DayArray.Controls.Count; i++)
                     {
                         if (gb_DayArray.Controls[i].Name.Substring(0, 2) == "md")
-                            ((gb_DayArray.Controls[i] as  DevExpress.XtraEditors.SpinEdit).Properties as RepositoryItemSpinEdit).MaxValue = fv.Length + 1;
+                            ((gb_DayArray.Controls[i] as  SpinEdit).Properties as RepositoryItemSpinEdit).MaxValue = fv.Length + 1;
                     }
                 }
 
@@ -398,7 +398,7 @@ namespace LanvoBex
                         F.Dispose();
                         // After the dialog, the switch count becomes the largest number of tariff
                         // points within any one season/day-type group.
-                        Switch_Tarif_Count.Value = (decimal)GetMaxSwitch();
+                        Switch_Tarif_Count.Value = GetMaxSwitch();
                 }
                 private int GetMaxSwitch()
                 {
@@ -476,14 +476,14 @@ namespace LanvoBex
                 {
                     // Backspace is always allowed; other keys must be digits, A-F or a-f in either
                     // case, or a dot.
-                    if (e.KeyChar == (char)(8))
+                    if (e.KeyChar == '\b')
                         return;
-                    if (!char.IsDigit(e.KeyChar) && e.KeyChar != (char)(46) && e.KeyChar != (char)(65) && e.KeyChar != (char)(97) && e.KeyChar != (char)(66) && e.KeyChar != (char)(98) && e.KeyChar != (char)(67) && e.KeyChar != (char)(99) && e.KeyChar != (char)(68) && e.KeyChar != (char)(100) && e.KeyChar != (char)(69) && e.KeyChar != (char)(101) && e.KeyChar != (char)(70) && e.KeyChar != (char)(102))
+                    if (!char.IsDigit(e.KeyChar) && e.KeyChar != '.' && e.KeyChar != 'A' && e.KeyChar != 'a' && e.KeyChar != 'B' && e.KeyChar != 'b' && e.KeyChar != 'C' && e.KeyChar != 'c' && e.KeyChar != 'D' && e.KeyChar != 'd' && e.KeyChar != 'E' && e.KeyChar != 'e' && e.KeyChar != 'F' && e.KeyChar != 'f')
                         e.Handled = true;
                 }
                 private void Pass1_Validating(object sender, System.ComponentModel.CancelEventArgs e)
                 {
-                    String s = (sender as  DevExpress.XtraEditors.TextEdit).Text;
+                    String s = (sender as  TextEdit).Text;
                     // Focus cannot leave the field while it holds fewer than eight characters.
                     if (s.Length < 8)
                         e.Cancel = true;
