@@ -97,20 +97,6 @@ namespace LanvoBex
             }
             res = res.Concat(Buf).ToArray();//вычиление и заполнение резервных байтов
 
-            // Only the last non-new row's password survives this loop, and the value is not used
-            // further below.
-            string pass = "";
-            if (dlmsTableGrid.Rows.Count > 0)
-            {
-                for (int i = 0; i < dlmsTableGrid.Rows.Count; i++)
-                {
-                    if (!dlmsTableGrid.Rows[i].IsNewRow)
-                    {
-                        pass = Convert.ToString(dlmsTableGrid.Rows[i].Cells[1].Value).Trim();
-                    }
-                }
-            }
-
             // Files are rebuilt from scratch in index order 0..9, so list position equals file
             // index and matches the memory-table row order.
             SmartMap.Bl_G.Files.Clear();
@@ -240,8 +226,8 @@ namespace LanvoBex
                 case 4:
                     byte[] text;
                     if (_ind == 0)
-                        text = Encoding.Default.GetBytes($"{CalActName.Text.Trim()}");
-                    else text = Encoding.Default.GetBytes($"{CalPassName.Text.Trim()}");
+                        text = Encoding.Default.GetBytes(CalActName.Text.Trim());
+                    else text = Encoding.Default.GetBytes(CalPassName.Text.Trim());
                     // Type-length-value encoding: tag 9 is an octet string followed by its length,
                     // 2 a structure followed by its element count, 1 an array with its count, 18 a
                     // big-endian 16-bit value (hence Reverse), 0x11 a single byte. The length byte
@@ -353,9 +339,7 @@ namespace LanvoBex
                             bodyday1 = bodyday1.Concat(new byte[] { 2, 3 }).ToArray();
                             for (int fld = 0; fld < 3; fld++)
                             {
-                                string tmpseason = "";
-
-                                tmpseason = Data.Days.DefaultView[id2][fld].ToString().Trim();
+                                string tmpseason = Data.Days.DefaultView[id2][fld].ToString().Trim();
 
                                 switch (fld)
                                 {
