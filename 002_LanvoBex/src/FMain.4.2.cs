@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Argo;
-using Argo.Protocols;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 namespace LanvoBex

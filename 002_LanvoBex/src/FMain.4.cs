@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Collections;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using Argo.Devices.SmartOn;
-using System.IO.Ports;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraEditors.Controls;
-using System.Threading;
 using System.Linq;
 using System.Data;
 using DevExpress.XtraEditors.Repository;

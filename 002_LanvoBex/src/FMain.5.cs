@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using System.Data;
-using Argo;
 using Argo.Devices.SmartOn;
 
-using System.Data.OleDb;
 using DevExpress.XtraEditors;
 using DevExpress.Utils;
 using DevExpress.XtraEditors.Repository;

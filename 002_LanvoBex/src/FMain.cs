@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Data;
-using System.Drawing.Printing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -11,7 +9,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraTab;
 
-using Argo;
 using Argo.Devices.SmartOn;
 using DeviceConnect = Argo.Devices.SmartOn.SmartOn;
 
