@@ -25,8 +25,7 @@ namespace LanvoBex
             TariffSums[1] = (decimal)(r.Next(1000, 2000) + r.NextDouble());
             TariffSums[2] = (decimal)(r.Next(1000, 2000) + r.NextDouble());
             c_COM.Properties.Items.Clear();
-            String[] Ports = SerialPort.GetPortNames();
-            foreach (string port in Ports) c_COM.Properties.Items.Add(port);
+            foreach (string port in SerialPort.GetPortNames()) c_COM.Properties.Items.Add(port);
 
             statusStrip1.LayoutStyle = ToolStripLayoutStyle.HorizontalStackWithOverflow;
             ConStatus.Alignment = ToolStripItemAlignment.Right;
@@ -354,8 +353,7 @@ namespace LanvoBex
             string Sr1 = dc_PointName.Text.Trim().PadRight(407, ' ');
             // Encoding.Default uses the system ANSI code page, so the bytes written for a
             // non-Latin name depend on the Windows language settings of the machine.
-            var enc = Encoding.Default;
-            var arr = enc.GetBytes(Sr1);
+            var arr = Encoding.Default.GetBytes(Sr1);
             result = result.Concat(arr).ToArray();
             // The checksum covers every byte already in the image and is appended last, so nothing
             // may be added to the image after this point.
