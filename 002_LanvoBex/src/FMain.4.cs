@@ -23,9 +23,9 @@ namespace LanvoBex
                     // The combo items are boxed ints, so the lookup must use an int value; a
                     // stored count not in the list falls back to the first entry and warns instead
                     // of leaving the combo unselected.
-                    int zSelectShan = CycleValueBox.Items.IndexOf((int)SmartMap.Bl_F.BP_Active);
-                    if (zSelectShan > -1)
-                        CycleValueBox.SelectedIndex = zSelectShan;
+                    int itemIndex = CycleValueBox.Items.IndexOf((int)SmartMap.Bl_F.BP_Active);
+                    if (itemIndex > -1)
+                        CycleValueBox.SelectedIndex = itemIndex;
                     else
                     {
                         CycleValueBox.SelectedIndex = 0;
@@ -56,9 +56,9 @@ namespace LanvoBex
                     SendAlgoritm.Value = (SmartMap.Bl_F.DFilter & 0xFF000000) >> 24;
                     
                     EndTypeCombo.SelectedIndex = (int)SmartMap.Bl_F.BasePeriod_ICO;
-                    zSelectShan = EndCountCombo.Items.IndexOf((int)SmartMap.Bl_F.BP_Active_ICO);
-                    if (zSelectShan > -1)
-                        EndCountCombo.SelectedIndex = zSelectShan;
+                    itemIndex = EndCountCombo.Items.IndexOf((int)SmartMap.Bl_F.BP_Active_ICO);
+                    if (itemIndex > -1)
+                        EndCountCombo.SelectedIndex = itemIndex;
                     else
                     {
                         EndCountCombo.SelectedIndex = 0;
