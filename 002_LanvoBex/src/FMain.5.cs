@@ -98,7 +98,7 @@ namespace LanvoBex
             // index and matches the memory-table row order.
             SmartMap.Bl_G.Files.Clear();
             for (int i = 0; i < 10; i++)
-                CompilFiles(new byte[0], (byte)i);
+                CompilFiles((byte)i);
 
             SmartMap.Bl_G.MemArea.Clear();
             for (int i = 0; i < SmartMap.Bl_G.Files.Count; i++)
@@ -208,9 +208,8 @@ namespace LanvoBex
         /// <summary>
         /// Кодирование данных в буфер
         /// </summary>
-        /// <param name="_body"></param>
         /// <param name="_ind"></param>
-        private void CompilFiles(byte[] _body, byte _ind)
+        private void CompilFiles(byte _ind)
         {
             byte count;
             DataGridView gr = null;
