@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Data;
-using System.Drawing.Printing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -11,7 +9,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraTab;
 
-using Argo;
 using Argo.Devices.SmartOn;
 using DeviceConnect = Argo.Devices.SmartOn.SmartOn;
 
@@ -127,8 +124,8 @@ namespace LanvoBex
 
             if (c_TypeDev.SelectedIndex == 0)
             {
-                // For index 0, administrator may see the security page here, but line 142 then
-                // limits it to the developer; the later line wins.
+                // For index 0, administrator may see the security page here, but the meter branch
+                // below then limits it to the developer; the later assignment wins.
                 Page_Security.PageVisible = b_ReadMemSize.Enabled = DefAcc > 0;			//защита
                 Pan_LinesIO.Enabled = pan_ASUNO.Enabled = Connected && (TAcc.SelectedIndex > 0);
 
