@@ -5,13 +5,12 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
-using System.Xml.Serialization;
 using Argo;
 using Argo.Protocols;
 
 namespace LanvoBex
 {
-    public partial class FMain : System.Windows.Forms.Form
+    public partial class FMain : Form
     {
         // Определение типа процессора по байтам кода MCU по сигнатуре.
         private void GetDeviceTypeDev()
@@ -20,7 +19,7 @@ namespace LanvoBex
             ushort typeModel = 0;
             // The reply must carry at least 7 data bytes. Bytes 0-1 give the family and bytes 2-3
             // give the model, both little-endian UInt16.
-            Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.ReadMicroInfo));
+            Bin2 ack = GetAnswer(CreateNewCom(Commands.ReadMicroInfo));
             if (AnalAnswer(ack, "Опрос типа процессора", 7))
             {
                 typeFamily = BitConverter.ToUInt16(ack.Data, 0);
@@ -81,7 +80,7 @@ namespace LanvoBex
                 tc_RTC.ShowTabHeader = DevExpress.Utils.DefaultBoolean.False;
 
                 // Опрос часов и записанной калибровочной информации                
-                Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x04})); // Чтение калибровочных параметров
+                Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x04})); // Чтение калибровочных параметров
                 // Type 1 uses a 3-byte layout: a UInt16 value plus one byte. Types 2 and 3 use a
                 // 5-byte layout: one byte, a UInt16, and a signed Int16.
                 switch (TypeDevice)
@@ -146,8 +145,7 @@ namespace LanvoBex
             }
             if (TypeDevice != 0) //Известен тип устройства
             {
-                Argo.Protocols.Bin2 com = CreateNewCom(Commands.CalibrInOut, b);
-                Argo.Protocols.Bin2 ack = GetAnswer(com);
+                Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, b));
                 if (AnalAnswer(ack, "Запись параметров RTC")) 
                 {
                     PrintStatus("Параметры RTC записаны");
@@ -167,7 +165,7 @@ namespace LanvoBex
             if (dr["Name"].ToString() == "Статус счетчика (полный)")
             {
                 string s = dr["Val"].ToString().Replace(" ", "");
-                byte[] b = Argo.Utils.HexStringToBytes(s);
+                byte[] b = Utils.HexStringToBytes(s);
                 // The hex text is stored most-significant byte first. Reversing it gives the byte
                 // order that the decoder of status type 1 expects.
                 Array.Reverse(b);
@@ -184,7 +182,7 @@ namespace LanvoBex
 
         private void Display_Decoding_Status(byte[] status, int Type_Status)
         {
-            List<string> The_Status_Process = Argo.Utils.GetDecodingStatus(status, Type_Status);
+            List<string> The_Status_Process = Utils.GetDecodingStatus(status, Type_Status);
             if (The_Status_Process.Count == 0) return;
             F_DispDec fDispDec = new F_DispDec();
             fDispDec.DecList.DataSource = The_Status_Process;
@@ -199,14 +197,14 @@ namespace LanvoBex
             if (dr["Name"].ToString() == "Статус счетчика (полный)")
             {
                 string s = dr["Val"].ToString().Replace(" ", "");
-                byte[] b = Argo.Utils.HexStringToBytes(s);
+                byte[] b = Utils.HexStringToBytes(s);
                 Array.Reverse(b);
                 Display_Decoding_Status(b, 1);
             }
             if (dr["Name"].ToString() == "Статус счетчика (краткий)")
             {
                 string s = dr["Val"].ToString().Replace(" ", "");
-                byte[] b = Argo.Utils.HexStringToBytes(s);
+                byte[] b = Utils.HexStringToBytes(s);
                 // The short status is passed without reversing, unlike the full status.
                 Display_Decoding_Status(b, 2);
             }
@@ -310,7 +308,7 @@ namespace LanvoBex
                 listResult.Items.Add("Файл с прошивкой не выбран.");
                 return;
             }
-            Argo.Protocols.Bin2 ack;
+            Bin2 ack;
             byte[] b;
             string ErrorString = null;
             progressFW.Value = 0;
@@ -518,7 +516,7 @@ namespace LanvoBex
         }
         private void b_EndLoader_Click(object sender, EventArgs e)
         {
-            Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.ExitFromLoader));
+            GetAnswer(CreateNewCom(Commands.ExitFromLoader));
         }
         // взятие версии и типа доступа
         private void b_CurVersPO_Click(object sender, EventArgs e)
@@ -532,7 +530,7 @@ namespace LanvoBex
             Smart.DefPass = Pass.Text;
             Smart.NetAdress = (byte)se_DefAdr.Value;
             Smart.AccType = null; 
-            Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.GetVersionSoftware));
+            Bin2 ack = GetAnswer(CreateNewCom(Commands.GetVersionSoftware));
             if (AnalAnswer(ack, "Определение версии прибора", 0))
             {
                 CurrentVersPO = enc8.GetString(ack.Data);
@@ -712,12 +710,12 @@ namespace LanvoBex
         private void b_ReadFlagsCalibr_Click(object sender, EventArgs e)
         {
             if (!OpenCon()) return; // Порт не открылся
-            Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x07 }));
+            Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x07 }));
             if (AnalAnswer(ack, "Чтение флагов калибровки", 1))  // Не больше одного байта
             {
                 // BitArray numbers bits from the least significant bit of the first byte. Bit 0 is
                 // flag A, bit 1 is flag B, bit 2 is the RTC flag, and higher bits are ignored.
-                System.Collections.BitArray b = new BitArray(ack.Data);
+                BitArray b = new BitArray(ack.Data);
                 Flag_A.Checked = b[0];
                 Flag_B.Checked = b[1];
                 Flag_RTC.Checked = b[2];
@@ -740,7 +738,7 @@ namespace LanvoBex
             b[1] = Flag_B.Checked;
             b[2] = Flag_RTC.Checked;
             b.CopyTo(bb, 0);
-            Argo.Protocols.Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x08, bb[0] }));
+            Bin2 ack = GetAnswer(CreateNewCom(Commands.CalibrInOut, new byte[] { 0x08, bb[0] }));
             if (AnalAnswer(ack, "Запись флагов калибровки")) 
             {
                 PrintStatus("Флаги калибровки записаны");
