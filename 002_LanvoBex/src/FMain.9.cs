@@ -280,10 +280,10 @@ namespace LanvoBex
             // The header byte at offset 2 is a power-of-two exponent for the payload size, e.g. 10
             // gives 1 << 10 = 1024 bytes. An exponent of 16 or more does not fit the ushort and
             // wraps.
-            blockSize = (ushort)(1 << (int)_dump[2]);
-            LEN = (UInt32)BitConverter.ToUInt32(_dump, 3);  // Total len of firmware part
-            cs16 = (UInt16)BitConverter.ToUInt16(_dump, 7); // Some 16 bit sum of map
-            crc16 = (UInt16)BitConverter.ToUInt16(_dump, 9); // CRC16 of map
+            blockSize = (ushort)(1 << _dump[2]);
+            LEN = BitConverter.ToUInt32(_dump, 3);  // Total len of firmware part
+            cs16 = BitConverter.ToUInt16(_dump, 7); // Some 16 bit sum of map
+            crc16 = BitConverter.ToUInt16(_dump, 9); // CRC16 of map
             List<byte> rStr = new List<byte>();
             int i = 11;  // Версия ПО
             while (i < 24 && _dump[i] > 0) rStr.Add(_dump[i++]);
