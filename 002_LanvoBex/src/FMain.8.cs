@@ -105,9 +105,7 @@ namespace LanvoBex
             for (int i = 0; i < razr; i++)
                 newd[i] = d[i];
 
-            int res = BitConverter.ToInt32(newd, 0);
-
-            return res;
+            return BitConverter.ToInt32(newd, 0);
         }
 
         private void b_ReleOn_Click(object sender, EventArgs e)
@@ -174,8 +172,8 @@ namespace LanvoBex
             byte NumObj = (byte)(byte.Parse(str.Substring(str.IndexOf('№') + 1)) - 1);
 
             // The first byte is the read-selector index, the second the object number.
-            byte[] Data = new byte[] { (byte)rg_ReadSelector.SelectedIndex, NumObj };
-            Bin2 res = GetAnswer(CreateNewCom(Commands.RunDBClear, Data), true);
+            byte[] dat = new byte[] { (byte)rg_ReadSelector.SelectedIndex, NumObj };
+            GetAnswer(CreateNewCom(Commands.RunDBClear, dat), true);
 
             PrintStatus("Команда форматирования базы отправлена в устройство", false);
 
@@ -578,7 +576,7 @@ namespace LanvoBex
             if (!OpenCon())
                 return;
 
-            Bin2 res = GetAnswer(CreateNewCom(Commands.RestartDevice), true);
+            GetAnswer(CreateNewCom(Commands.RestartDevice), true);
 
             PrintStatus("Команда на перезагрузку отправлена в устройство", false);
 
