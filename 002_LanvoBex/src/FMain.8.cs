@@ -252,30 +252,29 @@ namespace LanvoBex
 
         }
 
-        private void ReadCurVal(bool fix = true)
+        private void ReadCurVal(bool current = true)
         {
-            int Yes = 0;
+            int checkedCount = 0;
             char[] arr = new char[CL_CV.Items.Count];
             for (int i = 0; i < arr.Length; i++)
             {
                 if (CL_CV.Items[i].CheckState == CheckState.Checked)
                 {
                     arr[i] = '1';
-                    Yes++;
+                    checkedCount++;
                 }
                 else
                     arr[i] = '0';
             }
 
-            if (Yes == 0)
+            if (checkedCount == 0)
             {
                 MessageBox.Show("Не выбраны параметры для чтения", "Чтение текущих значений");
                 return;
             }
 
             Commands com;
-            // Note the mapping: fix == true sends ReadCurVal and false sends ReadFixCurVal.
-            if (fix)
+            if (current)
                 com = Commands.ReadCurVal;
             else
                 com = Commands.ReadFixCurVal;
@@ -306,11 +305,9 @@ namespace LanvoBex
             Bin2 res = GetAnswer(CreateNewCom(com, bit), true);
             if (AnalAnswer(res, "Опрос устройства"))
             {
-                // These 6 bytes are passed to Get_FullDateTime as received. S_t2 holds their BCD
-                // conversion but is not used for the displayed date.
+                // These 6 bytes are passed to Get_FullDateTime as received.
                 byte[] S_t = new byte[6];
                 Array.Copy(res.Data, S_t, 6);
-                byte[] S_t2 = BCDToBytes(S_t);
 
                 Data.Tables["CurVal"].Clear();
                 DataRow dr = Data.Tables["CurVal"].NewRow();
@@ -338,7 +335,7 @@ namespace LanvoBex
                 }
 
                 int T;
-                string NameVal;
+                string unit;
                 double K;
                 int off = 7 + n;
                 for (int i = 0; i < val_11.Length; i++)
@@ -354,7 +351,7 @@ namespace LanvoBex
                         if (i == 22 || i == 23)
                             if (ManufVariant == 1)
                                 K *= 2;
-                        NameVal = SmartMap.CurValues[i].EI;
+                        unit = SmartMap.CurValues[i].EI;
                         // Item 32 is shown as an 8-character bit string of a single byte and has
                         // no unit.
                         if (i != 32)
@@ -392,7 +389,7 @@ namespace LanvoBex
                                     dr["Val"] = "не определено";
                                     break;
                             }
-                            dr["EI"] = NameVal;
+                            dr["EI"] = unit;
                             Data.Tables["CurVal"].Rows.Add(dr);
                         }
                         else
