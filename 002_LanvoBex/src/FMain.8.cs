@@ -1,17 +1,10 @@
 using Argo;
-using Argo.Devices;
-using Argo.Devices.SmartOn;
 using Argo.Protocols;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraEditors.Repository;
 using System;
 using System.Data;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace LanvoBex
 {
@@ -312,7 +305,7 @@ namespace LanvoBex
                 Data.Tables["CurVal"].Clear();
                 DataRow dr = Data.Tables["CurVal"].NewRow();
                 dr["Name"] = "Дата/время показаний";
-                dr["Val"] = Argo.Utils.Get_FullDateTime(S_t).ToString();
+                dr["Val"] = Utils.Get_FullDateTime(S_t).ToString();
                 Data.Tables["CurVal"].Rows.Add(dr);
                 Data.Tables["CurVal"].AcceptChanges();
 
