@@ -1,22 +1,14 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Linq.Expressions;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Argo;
-using Argo.Devices;
-using Argo.Devices.SmartOn;
 using Argo.Protocols;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraPrinting;
 
 namespace LanvoBex
 {
