@@ -105,8 +105,6 @@ namespace LanvoBex
 					int res = int.Parse(bins[3].ToString());
 
 					CheckSumPO.Text = BitConverter.ToUInt16(bans.Data,2).ToString("X2");
-
-					UInt16 UART = BitConverter.ToUInt16(bans.Data, 0);
 					return res;
 				}
 			}
@@ -184,7 +182,7 @@ namespace LanvoBex
 					// rest as 20xx. Example: 24 becomes 2024 and 99 becomes 1999.
 					int y = bans.Data[0] > 50 ? 1900 : 2000;
 					DateTime DT = new DateTime(
-						year: ((int)bans.Data[0]) + y,
+						year: bans.Data[0] + y,
 						month: bans.Data[1],
 						day: bans.Data[2],
 						hour: bans.Data[3],
@@ -266,7 +264,7 @@ namespace LanvoBex
 		private void b_FixCurVal_Click(object sender, EventArgs e)
 		{
 			if (!OpenCon()) return;
-			Bin2 bans = GetAnswer(CreateNewCom(Commands.FixCurVal));
+			GetAnswer(CreateNewCom(Commands.FixCurVal));
 			PrintStatus("Команда фиксации данных отправлена в устройство");
 			IoStream.Close();
 		}
@@ -458,19 +456,18 @@ namespace LanvoBex
 			// starting index. Example: 10 records of 13 bytes need 10*13+2 = 132 bytes.
 			if (AnalAnswer(bRecs, "Чтение записей", (int) (bd_LenRec.Value*(decimal) RecCountForRead.Value + 2)))
 			{
-				string[] strTypeData = new string[] {"гг", "мм", "дд", "чч", "мм", "сс"};
-				char[] CASE1a = new char[] {};
-				DataRow[] CASE1a_ = new DataRow[] { };
+				char[] paramMask = new char[] {};
+				DataRow[] objRows = new DataRow[] { };
 				int LenHead = 6; //длина заголовка базы
 				switch (rg_ReadSelector.SelectedIndex)
 				{
 					case 0:
 
-						 CASE1a_ = Data.Tables["BD"].Select("Ind=" + iBD);
-						if (CASE1a_.Count() == 1)
+						 objRows = Data.Tables["BD"].Select("Ind=" + iBD);
+						if (objRows.Count() == 1)
 						{
-							CASE1a = CASE1a_[0]["BString"].ToString().ToCharArray();
-							LenHead = int.Parse(CASE1a_[0]["LenHead"].ToString());
+							paramMask = objRows[0]["BString"].ToString().ToCharArray();
+							LenHead = int.Parse(objRows[0]["LenHead"].ToString());
 							break;
 						}
 
@@ -479,8 +476,8 @@ namespace LanvoBex
 						return;
 
 					case 2:
-						CASE1a_ = Data.Tables["Jurnals2"].Select("Ind=" + iBD);
-						if (CASE1a_.Count() == 1)
+						objRows = Data.Tables["Jurnals2"].Select("Ind=" + iBD);
+						if (objRows.Count() == 1)
 						{
 							break;
 						}
@@ -568,9 +565,9 @@ namespace LanvoBex
 					// fields are in the record, one after another, so posData moves only for
 					// fields that are present.
 					if (rg_ReadSelector.SelectedIndex == 0)
-						for (int i = 0; i < CASE1a.Length; i++)
+						for (int i = 0; i < paramMask.Length; i++)
 						{
-							if (CASE1a[i] != '1') continue;
+							if (paramMask[i] != '1') continue;
 
 							if (SmartMap.BDPar[i].Len == 1)
 							{
