@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Argo;
 using System.IO;
-using System.IO.Ports;
 using System.Xml;
 using DevExpress.XtraEditors.Controls;
 using Argo.Protocols;
@@ -55,8 +53,8 @@ namespace LanvoBex
 			// Months 1..12 map to names; any other value, including 0, gives the undefined-month
 			// text.
 			if (m>0 && m<13)
-			{	string[] _arr=new string[] {"Январь","Февраль","Март","Апрель","Май","Июнь","Июль","Август","Сентябрь","Октябрь","Ноябрь","Декабрь"};
-				return _arr[m-1];
+			{	string[] months=new string[] {"Январь","Февраль","Март","Апрель","Май","Июнь","Июль","Август","Сентябрь","Октябрь","Ноябрь","Декабрь"};
+				return months[m-1];
 			}
 			else  return "Месяц не определен";
 		}
@@ -67,14 +65,14 @@ namespace LanvoBex
 			// day number. Bits 6..4 give the ordinal, clamped to 3 so anything above reads as the
 			// last one; bits 2..0 index the weekday from Sunday = 0.
 			if (day>127) {
-			string[] _arr=new string[] {"перв.","втор.","тр.","посл."};
-			string[] _arr1=new string[] {"воскресенье","понедельник","вторник","среда","четверг","пятница","суббота"};
-			string _re=Byte2Bin(day);
-			int i=Bin2Byte(_re.Substring(1,3));
+			string[] ordinals=new string[] {"перв.","втор.","тр.","посл."};
+			string[] weekdays=new string[] {"воскресенье","понедельник","вторник","среда","четверг","пятница","суббота"};
+			string bits=Byte2Bin(day);
+			int i=Bin2Byte(bits.Substring(1,3));
 			if (i>3) i=3;
 			// A weekday code of 7 would index past the seven-name array and throw.
-			int j=Bin2Byte(_re.Substring(5,3));
-			return _arr[i]+_arr1[j];}
+			int j=Bin2Byte(bits.Substring(5,3));
+			return ordinals[i]+weekdays[j];}
 			else return  day.ToString();
 		}
 		#endregion
@@ -262,8 +260,8 @@ namespace LanvoBex
 			// Every row of the focused day is copied into each day of the chosen schedule type: 1,
 			// 7, 31 or 366 days, numbered from 1. An unexpected index leaves count at 0 and clears
 			// DOUT with nothing added.
-			string _describing_row = V_DOUT.GetRowCellValue(V_DOUT.FocusedRowHandle, "IndDay").ToString();
-			DataRow[] _all_rows = Data.DOUT.Select("IndDay=" + _describing_row);
+			string day = V_DOUT.GetRowCellValue(V_DOUT.FocusedRowHandle, "IndDay").ToString();
+			DataRow[] _all_rows = Data.DOUT.Select("IndDay=" + day);
 			if (_all_rows.Length == 0)
 			{
 				MessageBox.Show("Не найдено записей для копирования.", "Внимание!");
@@ -689,7 +687,6 @@ namespace LanvoBex
 
 		private void View_Obj_RowStyle(object sender, DevExpress.XtraGrid.Views.Grid.RowStyleEventArgs e)
 		{
-			DevExpress.XtraGrid.Views.Grid.GridView View = sender as DevExpress.XtraGrid.Views.Grid.GridView;
 			if (e.RowHandle < 0) return;
 			DataRow _DR = View_Obj.GetDataRow(e.RowHandle);
 			if (_DR != null && _DR["IsRight"].ToString() != "")
@@ -770,8 +767,7 @@ namespace LanvoBex
 			int _AVol;	// Выделенный объем памяти
 			_AVol = (int)(a0a1.Value + a2a3.Value + a4a5.Value + a6a7.Value + a8a9.Value +
 				aaab.Value + aeaf.Value + acad.Value);
-			int _mem = 0;
-			_mem = int.Parse(z_eeprom.Text.Substring(0, z_eeprom.Text.IndexOf('/')));
+			int _mem = int.Parse(z_eeprom.Text.Substring(0, z_eeprom.Text.IndexOf('/')));
 			// Sizes are in kilobytes; if their total times 1024 is below z_eeprom's byte count,
 			// recalculation is disabled and the fields turn red.
 			if (_AVol * 1024 < _mem) { v_eeprom.BackColor = z_eeprom.BackColor = Color.OrangeRed; b_ReCalc.Enabled = false;
