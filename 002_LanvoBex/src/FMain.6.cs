@@ -507,14 +507,14 @@ namespace LanvoBex
 			Bin2 _Answer = GetAnswer(CreateNewCom(Commands.GetDateTime, new byte[] { 1 }), true);
 			if (AnalAnswer(_Answer, "Опрос даты/времени устройства", 7, true))
 			{
-				byte[] _answer = BCDToBytes(_Answer.Data);
+				byte[] dt = BCDToBytes(_Answer.Data);
 				try
 				{
-					ch_LetoTime.Checked = _answer[0] == 1;
-					int _year_4;
-					if (_answer[1] > 50) _year_4 = 1900; else _year_4 = 2000;
-					d_Date.DateTime = new DateTime(_answer[1] + _year_4, _answer[2], _answer[3]);
-					d_Time.Time = new DateTime(_answer[1] + _year_4,_answer[2],_answer[3], _answer[4], _answer[5], _answer[6]);
+					ch_LetoTime.Checked = dt[0] == 1;
+					int century;
+					if (dt[1] > 50) century = 1900; else century = 2000;
+					d_Date.DateTime = new DateTime(dt[1] + century, dt[2], dt[3]);
+					d_Time.Time = new DateTime(dt[1] + century,dt[2],dt[3], dt[4], dt[5], dt[6]);
 				}
 				catch
 				{ 
