@@ -478,7 +478,7 @@ namespace LanvoBex
 		{
 			return CreateNewCom(Command, new byte[]{});
 		}
-		public Bin2 CreateNewCom(Commands Command, byte[] Data)
+		public Bin2 CreateNewCom(Commands Command, byte[] data)
 		{
 			Bin2 temp = new Bin2();
 			// Access levels 0 and 1 use the default password as the key; higher levels use
@@ -488,7 +488,7 @@ namespace LanvoBex
 			temp.DS = Smart.NetAdress;
 			temp.Code = (byte)Command;
 			temp.Encrypt = NeedCrypto;
-			temp.Data = Data;
+			temp.Data = data;
 			return temp;
 		}
 
