@@ -1,17 +1,10 @@
 using Argo;
-using Argo.Devices;
-using Argo.Devices.SmartOn;
 using Argo.Protocols;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraEditors.Repository;
 using System;
 using System.Data;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace LanvoBex
 {
@@ -105,9 +98,7 @@ namespace LanvoBex
             for (int i = 0; i < razr; i++)
                 newd[i] = d[i];
 
-            int res = BitConverter.ToInt32(newd, 0);
-
-            return res;
+            return BitConverter.ToInt32(newd, 0);
         }
 
         private void b_ReleOn_Click(object sender, EventArgs e)
@@ -174,8 +165,8 @@ namespace LanvoBex
             byte NumObj = (byte)(byte.Parse(str.Substring(str.IndexOf('№') + 1)) - 1);
 
             // The first byte is the read-selector index, the second the object number.
-            byte[] Data = new byte[] { (byte)rg_ReadSelector.SelectedIndex, NumObj };
-            Bin2 res = GetAnswer(CreateNewCom(Commands.RunDBClear, Data), true);
+            byte[] dat = new byte[] { (byte)rg_ReadSelector.SelectedIndex, NumObj };
+            GetAnswer(CreateNewCom(Commands.RunDBClear, dat), true);
 
             PrintStatus("Команда форматирования базы отправлена в устройство", false);
 
@@ -254,30 +245,29 @@ namespace LanvoBex
 
         }
 
-        private void ReadCurVal(bool fix = true)
+        private void ReadCurVal(bool current = true)
         {
-            int Yes = 0;
+            int checkedCount = 0;
             char[] arr = new char[CL_CV.Items.Count];
             for (int i = 0; i < arr.Length; i++)
             {
                 if (CL_CV.Items[i].CheckState == CheckState.Checked)
                 {
                     arr[i] = '1';
-                    Yes++;
+                    checkedCount++;
                 }
                 else
                     arr[i] = '0';
             }
 
-            if (Yes == 0)
+            if (checkedCount == 0)
             {
                 MessageBox.Show("Не выбраны параметры для чтения", "Чтение текущих значений");
                 return;
             }
 
             Commands com;
-            // Note the mapping: fix == true sends ReadCurVal and false sends ReadFixCurVal.
-            if (fix)
+            if (current)
                 com = Commands.ReadCurVal;
             else
                 com = Commands.ReadFixCurVal;
@@ -308,16 +298,14 @@ namespace LanvoBex
             Bin2 res = GetAnswer(CreateNewCom(com, bit), true);
             if (AnalAnswer(res, "Опрос устройства"))
             {
-                // These 6 bytes are passed to Get_FullDateTime as received. S_t2 holds their BCD
-                // conversion but is not used for the displayed date.
+                // These 6 bytes are passed to Get_FullDateTime as received.
                 byte[] S_t = new byte[6];
                 Array.Copy(res.Data, S_t, 6);
-                byte[] S_t2 = BCDToBytes(S_t);
 
                 Data.Tables["CurVal"].Clear();
                 DataRow dr = Data.Tables["CurVal"].NewRow();
                 dr["Name"] = "Дата/время показаний";
-                dr["Val"] = Argo.Utils.Get_FullDateTime(S_t).ToString();
+                dr["Val"] = Utils.Get_FullDateTime(S_t).ToString();
                 Data.Tables["CurVal"].Rows.Add(dr);
                 Data.Tables["CurVal"].AcceptChanges();
 
@@ -340,7 +328,7 @@ namespace LanvoBex
                 }
 
                 int T;
-                string NameVal;
+                string unit;
                 double K;
                 int off = 7 + n;
                 for (int i = 0; i < val_11.Length; i++)
@@ -356,7 +344,7 @@ namespace LanvoBex
                         if (i == 22 || i == 23)
                             if (ManufVariant == 1)
                                 K *= 2;
-                        NameVal = SmartMap.CurValues[i].EI;
+                        unit = SmartMap.CurValues[i].EI;
                         // Item 32 is shown as an 8-character bit string of a single byte and has
                         // no unit.
                         if (i != 32)
@@ -394,7 +382,7 @@ namespace LanvoBex
                                     dr["Val"] = "не определено";
                                     break;
                             }
-                            dr["EI"] = NameVal;
+                            dr["EI"] = unit;
                             Data.Tables["CurVal"].Rows.Add(dr);
                         }
                         else
@@ -578,7 +566,7 @@ namespace LanvoBex
             if (!OpenCon())
                 return;
 
-            Bin2 res = GetAnswer(CreateNewCom(Commands.RestartDevice), true);
+            GetAnswer(CreateNewCom(Commands.RestartDevice), true);
 
             PrintStatus("Команда на перезагрузку отправлена в устройство", false);
 
