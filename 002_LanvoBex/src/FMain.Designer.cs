@@ -1890,6 +1890,8 @@ namespace LanvoBex
 
         #endregion
 
+        #region UIInit
+
         /// <summary>
         /// Раскладывает элементы в строки внутри box (под заголовком группы) и задает размер box (у страницы вкладок - нет).
         /// Элементы: "подпись", элемент - подпись слева, элемент в колонке полей; элемент без подписи - с левого края;
@@ -1938,6 +1940,8 @@ namespace LanvoBex
             f.Controls.AddRange(controls);
             return f;
         }
+
+        #endregion UIInit
 
         private System.Data.DataSet dsFr;
         private OpenFileDialog openFileFW;

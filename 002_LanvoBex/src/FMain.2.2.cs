@@ -1,9 +1,0 @@
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
-
-namespace LanvoBex
-{
-    partial class FMain
-    {
-    }
-}
