@@ -9,5 +9,5 @@ dotnet build "$root/LanvoBex.sln" -nologo -v q
 "$root/stubs/serial/serial.sh" "$@" &
 stand=$!
 trap 'kill $stand 2>/dev/null' EXIT
-cd "$root/002_LanvoBex/bin/Debug/net48"
+cd "$root/LanvoBex/bin/Debug/net48"
 LANG=ru_RU.UTF-8 MONO_IOMAP=all LD_PRELOAD="$root/stubs/serial/ptyserial.so" mono LanvoBex.exe
