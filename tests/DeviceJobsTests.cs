@@ -164,7 +164,7 @@ namespace Tests
                     using (var form = Gui.Start())
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 1, "02020202"), Gui.Log(form));
-                        C<ComboBoxEdit>(form, "SecondPropertySelector").SelectedIndex = 1;
+                        C<ComboBoxEdit>(form, "P2").SelectedIndex = 1;
                         C<ComboBoxEdit>(form, "F2").SelectedIndex = 2;
                         C<ComboBoxEdit>(form, "S2").SelectedIndex = 5;
                         Gui.Click(form, "b_WriteUART2");

@@ -314,7 +314,7 @@ namespace Tests
                     foreach (string tx in new[] { "AA", "BB", "CC" }) NewFrame(form, "Connect", tx);
                     NewFrame(form, "IniCom", "DD");
                     Node(form, "Connect", 1);
-                    Gui.Click(form, "MoveUpButton");                      // BB AA CC
+                    Gui.Click(form, "b_FUp");                      // BB AA CC
                     Node(form, "Connect", 1);
                     Gui.Click(form, "b_FDown");                    // BB CC AA
                     Gui.Click(form, "b_Ref");

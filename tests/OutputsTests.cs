@@ -133,17 +133,17 @@ namespace Tests
                 C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex = 1;
                 Gui.Click(form, "b_Change_IO1");
                 Assert.EndsWith("Направление линии InOut - ВЫВОД. Состояние ВЫКЛЮЧЕНО.", Gui.Log(form));
-                C<CheckEdit>(form, "LineIo4CheckBox").Checked = true;
+                C<CheckEdit>(form, "ch_LIO4").Checked = true;
                 Gui.Click(form, "b_Change_IO4");
                 Assert.Equal(0x02 | 0x08 | 0x10 | 0x20 | 0x40, m.FlagsRegister);
 
-                foreach (string c in new[] { "ch_LIO2", "ch_LOut", "LineIo4CheckBox" })
+                foreach (string c in new[] { "ch_LIO2", "ch_LOut", "ch_LIO4" })
                     C<CheckEdit>(form, c).Checked = false;
                 C<CheckEdit>(form, "ch_LIO3").Checked = true;
                 C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex = 0;
                 Gui.Click(form, "b_ReadLinesIOState");
                 Assert.Equal(1, C<RadioGroup>(form, "rg_LineIO_InOut").SelectedIndex);
-                Assert.Equal(new[] { true, false, true, true }, new[] { "ch_LIO2", "ch_LIO3", "ch_LOut", "LineIo4CheckBox" }.Select(c => C<CheckEdit>(form, c).Checked));
+                Assert.Equal(new[] { true, false, true, true }, new[] { "ch_LIO2", "ch_LIO3", "ch_LOut", "ch_LIO4" }.Select(c => C<CheckEdit>(form, c).Checked));
             });
         }
 

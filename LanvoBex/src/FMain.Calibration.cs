@@ -539,10 +539,10 @@ namespace LanvoBex
             byte Parameters;
             switch (UART)
             {
-                case 1: Parameters = GetUARTParams(FirstPropertySelector.SelectedIndex, F1.SelectedIndex, S1.SelectedIndex); break;
-                case 2: Parameters = GetUARTParams(SecondPropertySelector.SelectedIndex, F2.SelectedIndex, S2.SelectedIndex); break;
+                case 1: Parameters = GetUARTParams(P1.SelectedIndex, F1.SelectedIndex, S1.SelectedIndex); break;
+                case 2: Parameters = GetUARTParams(P2.SelectedIndex, F2.SelectedIndex, S2.SelectedIndex); break;
                 // UART is known to be 3 here, because of the range check above.
-                default: Parameters = GetUARTParams(ThirdPropertySelector.SelectedIndex, F3.SelectedIndex, S3.SelectedIndex); break;
+                default: Parameters = GetUARTParams(P3.SelectedIndex, F3.SelectedIndex, S3.SelectedIndex); break;
             }
             try
             {

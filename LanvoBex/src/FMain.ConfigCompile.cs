@@ -482,9 +482,9 @@ namespace LanvoBex
             //Если обрабатывается запиь на устройство то если срабатывает флаг запрещения перезаписи адреса, то присваиваем адрес по умолчанию
             if (ToDev && ch_NotChangeNetAdr.Checked) mr[0] = (byte) se_DefAdr.Value;
             else mr[0] = (byte) NetAdr.Value;
-            mr[1] = GetUARTParams(FirstPropertySelector.SelectedIndex, F1.SelectedIndex, S1.SelectedIndex);
-            mr[2] = GetUARTParams(SecondPropertySelector.SelectedIndex, F2.SelectedIndex, S2.SelectedIndex);
-            mr[3] = GetUARTParams(ThirdPropertySelector.SelectedIndex, F3.SelectedIndex, S3.SelectedIndex);
+            mr[1] = GetUARTParams(P1.SelectedIndex, F1.SelectedIndex, S1.SelectedIndex);
+            mr[2] = GetUARTParams(P2.SelectedIndex, F2.SelectedIndex, S2.SelectedIndex);
+            mr[3] = GetUARTParams(P3.SelectedIndex, F3.SelectedIndex, S3.SelectedIndex);
             mr[4] = (byte) a0a1.Value;
             mr[5] = (byte) a2a3.Value;
             mr[6] = (byte) a4a5.Value;
@@ -551,9 +551,9 @@ namespace LanvoBex
                 FillArray(ref mr, 32, 2, val);
             }
             mr[34] = (byte) (ch_RelayByCosem.Checked ? 1 : 0);
-            mr[35] = (byte) FirstPropertySelector.SelectedIndex;
-            mr[36] = (byte) SecondPropertySelector.SelectedIndex;
-            mr[37] = (byte) ThirdPropertySelector.SelectedIndex;
+            mr[35] = (byte) P1.SelectedIndex;
+            mr[36] = (byte) P2.SelectedIndex;
+            mr[37] = (byte) P3.SelectedIndex;
             for (int i = 38; i < 38 + 10; i++) mr[i] = 0xFF;
             // Уровни доступа на управление вторым дискретным выходом
             mr[108] = Bin2Byte("00" + Byte2Bin((byte) Access3.SelectedIndex).Substring(6, 2) +

@@ -647,9 +647,9 @@ namespace LanvoBex
             string[] formats = { "8N1", "8O1", "8E1" };
             string[] speeds = { "115200", "57600", "38400", "28800", "19200", "9600", "4800", "2400", "1200", "600", "300" };
             string[] levels = { "Уровень 0", "Уровень 1", "Уровень 2", "Уровень 3" };
-            this.FirstPropertySelector = new ComboBoxEdit { Name = "FirstPropertySelector", Width = 90 };
-            this.SecondPropertySelector = new ComboBoxEdit { Name = "SecondPropertySelector", Width = 90 };
-            this.ThirdPropertySelector = new ComboBoxEdit { Name = "ThirdPropertySelector", Width = 90 };
+            this.P1 = new ComboBoxEdit { Name = "P1", Width = 90 };
+            this.P2 = new ComboBoxEdit { Name = "P2", Width = 90 };
+            this.P3 = new ComboBoxEdit { Name = "P3", Width = 90 };
             this.F1 = new ComboBoxEdit { Name = "F1", Width = 60 };
             this.F2 = new ComboBoxEdit { Name = "F2", Width = 60 };
             this.F3 = new ComboBoxEdit { Name = "F3", Width = 60 };
@@ -662,14 +662,14 @@ namespace LanvoBex
             this.b_WriteUART1 = new SimpleButton { Name = "b_WriteUART1", Text = "Записать" };
             this.b_WriteUART2 = new SimpleButton { Name = "b_WriteUART2", Text = "Записать" };
             this.b_WriteUART3 = new SimpleButton { Name = "b_WriteUART3", Text = "Записать" };
-            foreach (ComboBoxEdit c in new[] { this.FirstPropertySelector, this.SecondPropertySelector, this.ThirdPropertySelector }) c.Properties.Items.AddRange(protocols);
+            foreach (ComboBoxEdit c in new[] { this.P1, this.P2, this.P3 }) c.Properties.Items.AddRange(protocols);
             foreach (ComboBoxEdit c in new[] { this.F1, this.F2, this.F3 }) c.Properties.Items.AddRange(formats);
             foreach (ComboBoxEdit c in new[] { this.S1, this.S2, this.S3 }) c.Properties.Items.AddRange(speeds);
             foreach (ComboBoxEdit c in new[] { this.Access1, this.Access2, this.Access3 }) c.Properties.Items.AddRange(levels);
             GroupControl gr_UART = new GroupControl { Text = "Интерфейсы: протокол, формат, скорость, доступ" };
-            Place(gr_UART, "UART1", new Control[] { this.FirstPropertySelector, this.F1, this.S1, this.Access1, this.b_WriteUART1 },
-                "UART2", new Control[] { this.SecondPropertySelector, this.F2, this.S2, this.Access2, this.b_WriteUART2 },
-                "UART3", new Control[] { this.ThirdPropertySelector, this.F3, this.S3, this.Access3, this.b_WriteUART3 });
+            Place(gr_UART, "UART1", new Control[] { this.P1, this.F1, this.S1, this.Access1, this.b_WriteUART1 },
+                "UART2", new Control[] { this.P2, this.F2, this.S2, this.Access2, this.b_WriteUART2 },
+                "UART3", new Control[] { this.P3, this.F3, this.S3, this.Access3, this.b_WriteUART3 });
             this.cb_PLZ = new CheckEdit { Name = "cb_PLZ", Text = "Переход на летнее/зимнее время" };
             this.Plv_h = new SpinEdit { Name = "Plv_h", Width = 50, Properties = { MaxValue = 23 } };
             this.Pzv_h = new SpinEdit { Name = "Pzv_h", Width = 50, Properties = { MaxValue = 23 } };
@@ -982,7 +982,7 @@ namespace LanvoBex
             // Дерево фреймов: корневые узлы - разделы (ключ = имя раздела), у фреймов в Tag - Id строки Frames.
             this.FR_Tree = new TreeView { Name = "FR_Tree", Size = new Size(220, 420), HideSelection = false };
             foreach (string sect in new[] { "Connect", "Send", "Disconnect", "Break", "IniCom" }) this.FR_Tree.Nodes.Add(sect, sect);
-            this.MoveUpButton = new SimpleButton { Name = "MoveUpButton", Text = "Вверх" };
+            this.b_FUp = new SimpleButton { Name = "b_FUp", Text = "Вверх" };
             this.b_FDown = new SimpleButton { Name = "b_FDown", Text = "Вниз" };
             this.b_Ref = new SimpleButton { Name = "b_Ref", Text = "Перенумеровать" };
             this.b_AddFrame = new SimpleButton { Name = "b_AddFrame", Text = "Добавить" };
@@ -1016,7 +1016,7 @@ namespace LanvoBex
                 "Отправлять", new Control[] { this.Fr_SendOnWrite, this.Fr_SendFirstCicle, this.Fr_SendLastCicle }, "Вид", this.rg_ASCII_Hex,
                 "Запрос", this.TxTextBox, "Ответ", this.RxTextBox, this.b_SaveFrame);
             this.pan_Frames = new PanelControl { Name = "pan_Frames", Enabled = false };
-            Place(this.pan_Frames, (object)new Control[] { this.FR_Tree, Place(new Panel(), this.MoveUpButton, this.b_FDown, this.b_Ref, this.b_AddFrame, this.b_DelFrame),
+            Place(this.pan_Frames, (object)new Control[] { this.FR_Tree, Place(new Panel(), this.b_FUp, this.b_FDown, this.b_Ref, this.b_AddFrame, this.b_DelFrame),
                 Place(new Panel(), "Раздел", this.Fr_DefSect, this.Fr_Panel) });
             this.b_SaveDistr = new SimpleButton { Name = "b_SaveDistr", Text = "Сохранить в файл..." };
             this.b_LoadDistr = new SimpleButton { Name = "b_LoadDistr", Text = "Загрузить из файла..." };
@@ -1326,11 +1326,11 @@ namespace LanvoBex
                 new Control[] { this.Ch_F1, this.Ch_F2, this.Ch_F3 }, "Расписание на сегодня", grid_DOUTToday);
             this.b_ReadLinesIOState = new SimpleButton { Name = "b_ReadLinesIOState", Text = "Прочитать состояние линий", Tag = "0" };
             this.rg_LineIO_InOut = new RadioGroup { Name = "rg_LineIO_InOut", Size = new Size(160, 24), Properties = { Items = { new RadioGroupItem(0, "Вход"), new RadioGroupItem(1, "Выход") } } };
-            this.LineIo4CheckBox = new CheckEdit { Name = "LineIo4CheckBox", Text = "Уровень" };
+            this.ch_LIO4 = new CheckEdit { Name = "ch_LIO4", Text = "Уровень" };
             this.b_Change_IO1 = new SimpleButton { Name = "b_Change_IO1", Text = "Применить направление", Enabled = false };
             this.b_Change_IO4 = new SimpleButton { Name = "b_Change_IO4", Text = "Применить уровень", Enabled = false };
             this.Gr_InOut = new GroupControl { Name = "Gr_InOut", Text = "Линия InOut" };
-            Place(this.Gr_InOut, this.rg_LineIO_InOut, this.LineIo4CheckBox, new Control[] { this.b_Change_IO1, this.b_Change_IO4 });
+            Place(this.Gr_InOut, this.rg_LineIO_InOut, this.ch_LIO4, new Control[] { this.b_Change_IO1, this.b_Change_IO4 });
             this.ch_LIO2 = new CheckEdit { Name = "ch_LIO2", Text = "Включена" };
             this.b_Change_IO2 = new SimpleButton { Name = "b_Change_IO2", Text = "Применить", Enabled = false };
             this.Gr_CALIBR = new GroupControl { Name = "Gr_CALIBR", Text = "Линия CALIBR" };
@@ -1743,7 +1743,7 @@ namespace LanvoBex
             this.CycleUnitBox.SelectedIndexChanged += new EventHandler(this.F0_1_SelectedIndexChanged);
             this.EndTypeCombo.SelectedIndexChanged += new EventHandler(this.F0_1_SelectedIndexChanged);
             this.FR_Tree.AfterSelect += new TreeViewEventHandler(this.FR_Tree_AfterSelect);
-            this.MoveUpButton.Click += new EventHandler(this.b_FUp_Click);
+            this.b_FUp.Click += new EventHandler(this.b_FUp_Click);
             this.b_FDown.Click += new EventHandler(this.b_FDown_Click);
             this.b_Ref.Click += new EventHandler(this.b_Ref_Click);
             this.b_AddFrame.Click += new EventHandler(this.b_AddFrame_Click);
@@ -1834,7 +1834,7 @@ namespace LanvoBex
             this.r_RegASUNO.SelectedIndexChanged += new EventHandler(this.r_RegASUNO_SelectedIndexChanged);
             this.b_ReadLinesIOState.Click += new EventHandler(this.b_ReadLinesIOState_Click);
             this.rg_LineIO_InOut.SelectedIndexChanged += new EventHandler(this.rg_LineIO_InOut_SelectedIndexChanged);
-            this.LineIo4CheckBox.CheckedChanged += new EventHandler(this.ch_LIO4_CheckedChanged);
+            this.ch_LIO4.CheckedChanged += new EventHandler(this.ch_LIO4_CheckedChanged);
             this.b_Change_IO1.Click += new EventHandler(this.b_Change_IO1_Click);
             this.b_Change_IO4.Click += new EventHandler(this.b_Change_IO4_Click);
             this.ch_LIO2.CheckedChanged += new EventHandler(this.ch_LIO2_CheckedChanged);
@@ -1959,7 +1959,7 @@ namespace LanvoBex
             SendFlags2List, CL_CV;
         private ComboBox EndTypeCombo;
         private ComboBoxEdit c_COM, c_Speed, c_FormCom, MaxBufferSize, c_Protocol, TAcc, c_TypeDev, VarIsp, VarIsp_Act, VarIsp_React,
-            FirstPropertySelector, SecondPropertySelector, ThirdPropertySelector, F1, F2, F3, S1, S2, S3, Access1, Access2, Access3, c_Type_Schedule,
+            P1, P2, P3, F1, F2, F3, S1, S2, S3, Access1, Access2, Access3, c_Type_Schedule,
             c_Type_DOut, c_month, cb_BD_On_Indikator, c_BD_Selector, c_BDType, c_BPer, c_TypeReriod, c_LenHead, c_Jur_Selector, c_Jur2_Selector,
             TypeCombo, dlms_hex2ascii, cb_FileName, COMModBus, cb_TypeMem, dcP1, dcP2, dcP3, dcF1, dcF2, dcF3, dcS1, dcS2, dcS3;
         private DataGridView g_ActSeason, g_ActWeek, g_ActDayId, g_ActDays, g_PassSeason, g_PassWeek, g_PassDayId, g_PassDays, G_SpDays, memoryGrid,

@@ -98,15 +98,15 @@ namespace LanvoBex
             {
                 NetAdr.Value = SmartMap.Bl_0.NetAdr;
 
-                FirstPropertySelector.SelectedIndex = SmartMap.Bl_0.UART1_P;
+                P1.SelectedIndex = SmartMap.Bl_0.UART1_P;
                 F1.SelectedIndex = SmartMap.Bl_0.UART1_F;
                 S1.SelectedIndex = SmartMap.Bl_0.UART1_S;
 
-                SecondPropertySelector.SelectedIndex = SmartMap.Bl_0.UART2_P;
+                P2.SelectedIndex = SmartMap.Bl_0.UART2_P;
                 F2.SelectedIndex = SmartMap.Bl_0.UART2_F;
                 S2.SelectedIndex = SmartMap.Bl_0.UART2_S;
 
-                ThirdPropertySelector.SelectedIndex = SmartMap.Bl_0.UART3_P;
+                P3.SelectedIndex = SmartMap.Bl_0.UART3_P;
                 F3.SelectedIndex = SmartMap.Bl_0.UART3_F;
                 S3.SelectedIndex = SmartMap.Bl_0.UART3_S;
 

@@ -10,7 +10,7 @@ namespace LanvoBex
         /// buttons disabled.
         /// </summary>
         private SimpleButton b_ReadLinesIOState;
-        private CheckEdit LineIo4CheckBox;
+        private CheckEdit ch_LIO4;
         private SimpleButton b_Change_IO1;
         private CheckEdit ch_EnableDistrib;
         private PanelControl pan_Frames;
@@ -39,7 +39,7 @@ namespace LanvoBex
         private PanelControl Fr_Panel;
         private SimpleButton b_Ref;
         private SimpleButton b_FDown;
-        private SimpleButton MoveUpButton;
+        private SimpleButton b_FUp;
         private SimpleButton b_DelFrame;
         private CheckBox Fr_SendLastCicle;
         private CheckBox Fr_SendFirstCicle;

@@ -25,7 +25,7 @@ namespace LanvoBex
         /// </summary>
         private void FR_Tree_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            Fr_Panel.Visible = MoveUpButton.Visible = b_FDown.Visible = b_Ref.Visible = b_DelFrame.Visible = FR_Tree.SelectedNode.Level != 0;
+            Fr_Panel.Visible = b_FUp.Visible = b_FDown.Visible = b_Ref.Visible = b_DelFrame.Visible = FR_Tree.SelectedNode.Level != 0;
             if (FR_Tree.SelectedNode.Level == 0)
             {
                 Fr_SendOnWrite.Visible = Fr_SendFirstCicle.Visible = Fr_SendLastCicle.Visible = FR_Tree.SelectedNode.Name == "Send";
@@ -544,7 +544,7 @@ namespace LanvoBex
             // Apply buttons are enabled only after the line state has been read, when the read
             // button's Tag is not "0".
             if (b_ReadLinesIOState.Tag.ToString() != "0") b_Change_IO1.Enabled = true;
-            LineIo4CheckBox.Enabled = rg_LineIO_InOut.SelectedIndex == 1;
+            ch_LIO4.Enabled = rg_LineIO_InOut.SelectedIndex == 1;
         }
         private void ch_LOut_CheckedChanged(object sender, EventArgs e)
         {

@@ -279,7 +279,7 @@ namespace LanvoBex
                     Gr_Out.Enabled = true;
                     ch_LIO2.Checked = ba2[6];
                     ch_LIO3.Checked = ba2[0];
-                    LineIo4CheckBox.Checked = ba2[5];
+                    ch_LIO4.Checked = ba2[5];
                     ch_LOut.Checked = ba2[1];
 
                     PrintStatus("Данные считаны");                  
@@ -324,9 +324,9 @@ namespace LanvoBex
             {
                 // The first byte 1 selects output direction and the second gives the level; a
                 // single zero byte selects input.
-                outb = new byte[]{1,(LineIo4CheckBox.Checked ? (byte)1 : (byte)0)};
+                outb = new byte[]{1,(ch_LIO4.Checked ? (byte)1 : (byte)0)};
                 Prnt = "Направление линии InOut - ВЫВОД";
-                if (LineIo4CheckBox.Checked) Prnt += ". Состояние ВКЛЮЧЕНО."; else Prnt += ". Состояние ВЫКЛЮЧЕНО.";
+                if (ch_LIO4.Checked) Prnt += ". Состояние ВКЛЮЧЕНО."; else Prnt += ". Состояние ВЫКЛЮЧЕНО.";
             }
             else
             {
@@ -376,7 +376,7 @@ namespace LanvoBex
             if (!OpenCon()) return;
             byte[] outb;
             string Prnt;
-            if (LineIo4CheckBox.Checked)
+            if (ch_LIO4.Checked)
             {
                 outb = new byte[]{1,1};
                 Prnt = "Линия InOut включена";
