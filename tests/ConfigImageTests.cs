@@ -121,7 +121,7 @@ namespace Tests
                     {
                         Assert.True(Gui.Connect(form, sim.Port, 2, "03030303"), Gui.Log(form));
                         // База из 100 записей по 20 байтов, еще не размещенная (адрес 0).
-                        Spin(form, "DatabaseCountSpin").Value = 1;
+                        Spin(form, "C_BD").Value = 1;
                         var data = Gui.Get<DataSet>(form, "Data");
                         data.Tables["BD"].Rows.Add(0, 3, 1, 100, 20, 6, false, false, false, false, 0L, "", 0);
                         Gui.Get<XtraTabControl>(form, "tc_Main").SelectedTabPage = Gui.Get<XtraTabPage>(form, "Page_Memory");

@@ -63,7 +63,7 @@ namespace Tests
         /// </summary>
         private static MeterServer ArchiveMeter(FMain form)
         {
-            C<SpinEdit>(form, "DatabaseCountSpin").Value = 1;
+            C<SpinEdit>(form, "C_BD").Value = 1;
             C<SpinEdit>(form, "C_Jurnal").Value = 1;
             char[] bs = new string('0', 80).ToCharArray();
             foreach (int i in new[] { 0, 1, 21, 25 })

@@ -148,7 +148,7 @@ namespace LanvoBex
             byte[] TimeouteSetting = Compil_G();
             byte[] Config = mr;
             //Запись 79-го байта
-            byte b79 = Bin2Byte("0000" + rg_79_3.SelectedIndex.ToString() + rg_79_2.SelectedIndex.ToString() + ModeOption.SelectedIndex.ToString() + ModeSelector.SelectedIndex.ToString());
+            byte b79 = Bin2Byte("0000" + rg_79_3.SelectedIndex.ToString() + rg_79_2.SelectedIndex.ToString() + rg_79_1.SelectedIndex.ToString() + rg_79_0.SelectedIndex.ToString());
             byte[] b79a = new byte[] { b79 };
             BitArray ba = new BitArray(b79a);
             ba[5] = ch_79_5.Checked;

@@ -113,7 +113,7 @@ namespace LanvoBex
         {
             byte[] arr = new byte[2];
             //1-й байт emm
-            arr[0] = (byte)this.DatabaseCountSpin.Value;
+            arr[0] = (byte)this.C_BD.Value;
             //2-й байт emm
             arr[1] = (byte)this.C_Jurnal.Value;
             if(this.C_Jurnal2.Value>0)
@@ -126,9 +126,9 @@ namespace LanvoBex
             //признак события при запитывании от хвоста
             if (this.rb_TypeJurnals.SelectedIndex == 1) arr[1] += 0x80;
 
-            DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.DatabaseCountSpin.Value.ToString());
+            DataRow[] _dr = Data.Tables["BD"].Select("Ind<" + this.C_BD.Value.ToString());
             //Произошли изменения
-            if (_dr.Count() != this.DatabaseCountSpin.Value)
+            if (_dr.Count() != this.C_BD.Value)
             {
                 MessageBox.Show("Найдено несоответствие количества записей по базам");
                 return new byte[0];
@@ -231,7 +231,7 @@ namespace LanvoBex
             if (Data.Frames.Count() > 0) b_Ref_Click(null, null);
             
             //Информация по функциям счетчика SEND 2B
-            byte[] arr = new byte[2] { (byte)this.CycleUnitBox.SelectedIndex, byte.Parse(this.CycleValueBox.Items[this.CycleValueBox.SelectedIndex].ToString()) };
+            byte[] arr = new byte[2] { (byte)this.F0_1.SelectedIndex, byte.Parse(this.CycleValueBox.Items[this.CycleValueBox.SelectedIndex].ToString()) };
             string b = this.Flag0Check.Checked ? "1" : "0";
             b = (this.Flag1Check.Checked ? "1" : "0") + b;
             b = (this.Flag2Check.Checked ? "1" : "0") + b;
@@ -741,15 +741,15 @@ namespace LanvoBex
             #endregion
 
             #region Страница "Дискретный выход" (блок B)
-            this.ModeSelector = new RadioGroup { Name = "ModeSelector", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
-            this.ModeOption = new RadioGroup { Name = "ModeOption", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
+            this.rg_79_0 = new RadioGroup { Name = "rg_79_0", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
+            this.rg_79_1 = new RadioGroup { Name = "rg_79_1", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
             this.rg_79_2 = new RadioGroup { Name = "rg_79_2", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
             this.rg_79_3 = new RadioGroup { Name = "rg_79_3", Size = new Size(120, 24), Properties = { Items = { new RadioGroupItem(0, "0"), new RadioGroupItem(1, "1") } } };
             this.ch_79_5 = new CheckEdit { Name = "ch_79_5", Text = "IO1 по расписанию" };
             this.ch_79_6 = new CheckEdit { Name = "ch_79_6", Text = "IO2 по расписанию" };
             this.ch_79_7 = new CheckEdit { Name = "ch_79_7", Text = "Реле по расписанию" };
             GroupControl gr_79 = new GroupControl { Text = "Управление линиями (байт 79h)" };
-            Place(gr_79, "Режим IO1 (бит 0)", this.ModeSelector, "Вариант режима (бит 1)", this.ModeOption, "Режим IO2 (бит 2)", this.rg_79_2,
+            Place(gr_79, "Режим IO1 (бит 0)", this.rg_79_0, "Вариант режима (бит 1)", this.rg_79_1, "Режим IO2 (бит 2)", this.rg_79_2,
                 "Бит 3", this.rg_79_3, this.ch_79_5, this.ch_79_6, this.ch_79_7);
             this.Count_switch = new SpinEdit { Name = "Count_switch", Width = 60, Properties = { MaxValue = 255 } };
             this.c_Type_Schedule = new ComboBoxEdit { Name = "c_Type_Schedule", Width = 140,
@@ -880,7 +880,7 @@ namespace LanvoBex
                 Properties = { Items = { new RadioGroupItem(0, "9 байт"), new RadioGroupItem(1, "13 байт") } } };
             GroupControl gr_JurType = new GroupControl { Text = "Длина записи журналов" };
             Place(gr_JurType, this.rb_TypeJurnals);
-            this.DatabaseCountSpin = new SpinEdit { Name = "DatabaseCountSpin", Width = 60, Properties = { MaxValue = 31 } };
+            this.C_BD = new SpinEdit { Name = "C_BD", Width = 60, Properties = { MaxValue = 31 } };
             this.b_BD_Add = new SimpleButton { Name = "b_BD_Add", Text = "Добавить" };
             this.c_BD_Selector = new ComboBoxEdit { Name = "c_BD_Selector", Width = 60 };
             this.b_BD_Del = new SimpleButton { Name = "b_BD_Del", Text = "Удалить", Visible = false };
@@ -901,7 +901,7 @@ namespace LanvoBex
             this.se_AdrBD = new SpinEdit { Name = "se_AdrBD", Width = 100, Properties = { MaxValue = uint.MaxValue } };
             this.b_ProParams = new SimpleButton { Name = "b_ProParams", Text = "Параметры...", Visible = false };
             this.panel_BD = new PanelControl { Name = "panel_BD" };
-            Place(this.panel_BD, "Количество баз", new Control[] { this.DatabaseCountSpin, this.b_BD_Add }, "База", new Control[] { this.c_BD_Selector, this.b_BD_Del },
+            Place(this.panel_BD, "Количество баз", new Control[] { this.C_BD, this.b_BD_Add }, "База", new Control[] { this.c_BD_Selector, this.b_BD_Del },
                 "Тип базы", this.c_BDType, "Базовый период", this.c_BPer, "Вид периода", this.c_TypeReriod,
                 new Control[] { this.Lab_reccount_per1, this.se_CountRecBP }, "Всего записей", this.se_CountRecAll, "Глубина архива", this.t_Retro,
                 "Длина заголовка", this.c_LenHead, this.ch_GenRecordsInOutPower, "Алгоритм создания записей", this.chbl_AlgoritmRecoredCreate,
@@ -949,7 +949,7 @@ namespace LanvoBex
             this.ch_EnableIniCom = new CheckEdit { Name = "ch_EnableIniCom", Text = "Инициализация оборудования связи" };
             GroupControl gr_DistOn = new GroupControl { Text = "Рассылка" };
             Place(gr_DistOn, this.ch_EnableDistrib, this.ch_EnableIniCom);
-            this.CycleUnitBox = new ComboBox { Name = "F0_1", Width = 90, DropDownStyle = ComboBoxStyle.DropDownList, Items = { "Год", "Час", "Сутки", "Минута" } };
+            this.F0_1 = new ComboBox { Name = "F0_1", Width = 90, DropDownStyle = ComboBoxStyle.DropDownList, Items = { "Год", "Час", "Сутки", "Минута" } };
             this.CycleValueBox = new ComboBox { Name = "CycleValueBox", Width = 60, DropDownStyle = ComboBoxStyle.DropDownList };
             this.Flag0Check = new CheckEdit { Name = "Flag0Check", Text = "Флаг 0" };
             this.Flag1Check = new CheckEdit { Name = "Flag1Check", Text = "Флаг 1" };
@@ -966,7 +966,7 @@ namespace LanvoBex
             this.IdentifierSpin = new SpinEdit { Name = "IdentifierSpin", Width = 100, Properties = { MaxValue = 0xFFFFFF } };
             this.SendAlgoritm = new SpinEdit { Name = "SendAlgoritm", Width = 60, Properties = { MaxValue = 255 } };
             this.g_DistMode = new GroupControl { Name = "g_DistMode", Text = "Режим рассылки", Enabled = false };
-            Place(this.g_DistMode, "Базовый период", this.CycleUnitBox, "Активаций за период", this.CycleValueBox,
+            Place(this.g_DistMode, "Базовый период", this.F0_1, "Активаций за период", this.CycleValueBox,
                 new Control[] { this.Flag0Check, this.Flag1Check, this.Flag2Check, this.Flag3Check, this.Flag4Check }, "Тип данных", this.TypeCombo,
                 "Режим", this.ModeRadioGroup, this.Flag10Check, "Мин. записей", this.FirstTimeSpin, "Макс. записей", this.SecondTimeSpin,
                 "Идентификатор", this.IdentifierSpin, "Алгоритм отправки", this.SendAlgoritm);
@@ -1678,7 +1678,7 @@ namespace LanvoBex
             this.gb_DayArray.Leave += new EventHandler(this.gb_DayArray_Leave);
             this.b_ListChang.Click += new EventHandler(this.b_ListChang_Click);
             // дискретный выход
-            this.ModeSelector.SelectedIndexChanged += new EventHandler(this.rg_79_0_SelectedIndexChanged);
+            this.rg_79_0.SelectedIndexChanged += new EventHandler(this.rg_79_0_SelectedIndexChanged);
             this.ch_79_5.CheckedChanged += new EventHandler(this.ch_79_5_CheckedChanged);
             this.ch_79_6.CheckedChanged += new EventHandler(this.ch_79_5_CheckedChanged);
             this.ch_79_7.CheckedChanged += new EventHandler(this.ch_79_5_CheckedChanged);
@@ -1707,7 +1707,7 @@ namespace LanvoBex
             this.rb_TypeJurnals.SelectedIndexChanged += new EventHandler(this.rb_TypeJurnals_SelectedIndexChanged);
             this.Tab_Arc.SelectedPageChanged += new TabPageChangedEventHandler(this.Tab_Arc_SelectedPageChanged);
             this.panel_BD.Leave += new EventHandler(this.panel_BD_Leave);
-            this.DatabaseCountSpin.EditValueChanged += new EventHandler(this.C_BD_EditValueChanged);
+            this.C_BD.EditValueChanged += new EventHandler(this.C_BD_EditValueChanged);
             this.b_BD_Add.Click += new EventHandler(this.b_BD_Add_Click);
             this.b_BD_Del.Click += new EventHandler(this.b_BD_Del_Click);
             this.c_BD_Selector.SelectedIndexChanged += new EventHandler(this.c_BD_Selector_SelectedIndexChanged);
@@ -1740,7 +1740,7 @@ namespace LanvoBex
             // рассылка
             this.ch_EnableDistrib.CheckedChanged += new EventHandler(this.ch_EnableDistrib_CheckedChanged);
             this.ch_EnableIniCom.CheckedChanged += new EventHandler(this.ch_EnableIniCom_CheckedChanged);
-            this.CycleUnitBox.SelectedIndexChanged += new EventHandler(this.F0_1_SelectedIndexChanged);
+            this.F0_1.SelectedIndexChanged += new EventHandler(this.F0_1_SelectedIndexChanged);
             this.EndTypeCombo.SelectedIndexChanged += new EventHandler(this.F0_1_SelectedIndexChanged);
             this.FR_Tree.AfterSelect += new TreeViewEventHandler(this.FR_Tree_AfterSelect);
             this.b_FUp.Click += new EventHandler(this.b_FUp_Click);
@@ -1977,7 +1977,7 @@ namespace LanvoBex
         private NumericUpDown BD1_Adres, n_AdrBegin, n_ByteCount, n_ReadRecCount, n_BeginInd, numIndFW;
         private PanelControl panelControl1, p_week2, p_week3, p_week4, p_week5, p_Indicator, panel_BD, P_Mem, pan_ASUNO, Pan_LinesIO;
         private ProgressBar progressFW;
-        private RadioGroup rg_LimEnergi, rg_LimPower, ModeSelector, ModeOption, rg_79_2, rg_79_3, rb_TypeJurnals, ModeRadioGroup, rg_Stamp0,
+        private RadioGroup rg_LimEnergi, rg_LimPower, rg_79_0, rg_79_1, rg_79_2, rg_79_3, rb_TypeJurnals, ModeRadioGroup, rg_Stamp0,
             rg_Stamp1, rg_Stamp2, r_BDLocation, rg_ReadSelector, r_RegASUNO, rb_RPov, r_ProtocolRead, r_DCC_Chanel, r_DCC_TypeRead, r_DCCCalibrChanel;
         private SimpleButton b_RefreshCOMs, b_Connect, b_ReadFromDevice, b_Write2Device, b_ReadDeviceInfo, b_SetDateTime, b_ReadVarIsp,
             b_WriteVarIsp, b_Restar, b_ReReadConfig, b_WriteUART1, b_WriteUART2, b_WriteUART3, b_Tarif, b_Save_Template, b_Load_Template,
@@ -1997,7 +1997,7 @@ namespace LanvoBex
             DLMS_Tg_Fi, DLMS_Gister, tarif_Count, e_maxtypeday, Switch_Tarif_Count, SCHED_Volum, md1, md2, md3, md4, md5, md6, md7, md8, dl_Sesons,
             dl_Holiday, dl_Special, Count_switch, ValueSpin00, ValueSpin02, ValueSpin04, ValueSpin06, ValueSpin08, ValueSpin0A, ValueSpin0C,
             ValueSpin0E, ValueSpin10, ValueSpin12, ValueSpin14, ValueSpin16, ValueSpin18, ValueSpin1A, ValueSpin1C, ValueSpin1E, ValueSpin20, Dx04,
-            DatabaseCountSpin, se_CountRecBP, se_CountRecAll, se_LenRec, se_LenBD, se_AdrBD, C_Jurnal, se_RecCount_Jur, se_LenJur,
+            C_BD, se_CountRecBP, se_CountRecAll, se_LenRec, se_LenBD, se_AdrBD, C_Jurnal, se_RecCount_Jur, se_LenJur,
             JournalAddressSpin, C_Jurnal2, se_RecCount_Jur2, se_LenRec_Jur2, se_TypeEvent_Jur2, se_AdrJur2, se_LenJur2, FirstTimeSpin,
             SecondTimeSpin, IdentifierSpin, SendAlgoritm, s800_Port, s800_DevId, DLMS_Volum, dlms_address, dlms_disconnect_timeout, dlms_byte_ictmo,
             dlms_flags, time_daylight_deviation, time_zone, s_RelayMode, s_RelayConState, F_ind, F_Size, F_Format, fileCrcSpin, ramfram, a0a1, a2a3,

@@ -198,8 +198,8 @@ namespace LanvoBex
                 string st2 = Byte2Bin(SmartMap.Bl_0.ControlIO);
                 // Byte2Bin is MSB-first, so Substring(7,1) is bit 0 and Substring(4,1) is bit 3.
                 // BitArray indexes from the LSB, so controlBits[5..7] are bits 5–7.
-                ModeSelector.SelectedIndex = int.Parse(st2.Substring(7, 1));
-                ModeOption.SelectedIndex = int.Parse(st2.Substring(6, 1));
+                rg_79_0.SelectedIndex = int.Parse(st2.Substring(7, 1));
+                rg_79_1.SelectedIndex = int.Parse(st2.Substring(6, 1));
                 rg_79_2.SelectedIndex = int.Parse(st2.Substring(5, 1));
                 rg_79_3.SelectedIndex = int.Parse(st2.Substring(4, 1));
                 BitArray controlBits = new BitArray(new byte[] { SmartMap.Bl_0.ControlIO });
@@ -425,7 +425,7 @@ namespace LanvoBex
             try
             {
                 rb_TypeJurnals.SelectedIndex = SmartMap.Bl_E.JurType;
-                DatabaseCountSpin.Value = SmartMap.Bl_E.BD_Count;
+                C_BD.Value = SmartMap.Bl_E.BD_Count;
                 C_Jurnal.Value = SmartMap.Bl_E.J_Count;
                 C_Jurnal2.Value = SmartMap.Bl_E.J2_Count;
 

@@ -59,7 +59,7 @@ namespace LanvoBex
             Count_switch_EditValueChanged(sender, e);
             b_DOUT = new Control[]{b_Day1,b_Day2,b_Day3,b_Day4,b_Day5,b_Day6,b_Day7,b_Day8,b_Day9,b_Day10,b_Day11,b_Day12,b_Day13,
                 b_Day14,b_Day15,b_Day16,b_Day17,b_Day18,b_Day19,b_Day20,b_Day21,b_Day22,b_Day23,b_Day24,b_Day25,b_Day26,b_Day27,b_Day28,b_Day29,b_Day30,b_Day31};
-            ModeSelector.SelectedIndex = ModeOption.SelectedIndex = rg_79_2.SelectedIndex = rg_79_3.SelectedIndex = 0;
+            rg_79_0.SelectedIndex = rg_79_1.SelectedIndex = rg_79_2.SelectedIndex = rg_79_3.SelectedIndex = 0;
             ch_79_5.Checked = ch_79_6.Checked = ch_79_7.Checked = false;
             ch_79_5_CheckedChanged(null, null);
 
@@ -181,7 +181,7 @@ namespace LanvoBex
             LoadDCCMap();
             Pass.Select();
             FR_Tree.SelectedNode = FR_Tree.Nodes[0];
-            CycleUnitBox.SelectedIndex = EndTypeCombo.SelectedIndex = 0;
+            F0_1.SelectedIndex = EndTypeCombo.SelectedIndex = 0;
             rg_ASCII_Hex.SelectedIndex= 1;
             cb_TypeMem.SelectedIndex = 2;
             t_FileName.Text = Application.StartupPath + "\\dump.bin";

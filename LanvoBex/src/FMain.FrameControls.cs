@@ -45,7 +45,7 @@ namespace LanvoBex
         private CheckBox Fr_SendFirstCicle;
         private CheckBox Fr_SendOnWrite;
         private ComboBox CycleValueBox;
-        private ComboBox CycleUnitBox;
+        private ComboBox F0_1;
         private ListBoxControl StatusList;
         private RadioGroup rg_LineIO_InOut;
         private SimpleButton b_Change_LOut;

@@ -19,8 +19,8 @@ namespace LanvoBex
             // The mode selectors are locked while output IO1 is in the schedule; otherwise the
             // option is only enabled for mode index 1.
             if (ch_79_5.Checked)
-                ModeOption.Enabled = ModeSelector.Enabled = false;
-            else {ModeSelector.Enabled = true;ModeOption.Enabled = ModeSelector.SelectedIndex == 1;}
+                rg_79_1.Enabled = rg_79_0.Enabled = false;
+            else {rg_79_0.Enabled = true;rg_79_1.Enabled = rg_79_0.SelectedIndex == 1;}
             rg_79_2.Enabled = !ch_79_6.Checked;
             // Columns are renumbered so hidden output columns leave no gaps: hours, minutes, then
             // each ticked output in order.

@@ -271,15 +271,15 @@ namespace LanvoBex
 
 		private void rg_79_0_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			// ModeOption is used only in mode 1. Other modes reset it to 0.
-			if (ModeSelector.SelectedIndex == 1)
+			// rg_79_1 is used only in mode 1. Other modes reset it to 0.
+			if (rg_79_0.SelectedIndex == 1)
 			{
-				ModeOption.Enabled = true;
+				rg_79_1.Enabled = true;
 			}
 			else
 			{
-				ModeOption.Enabled = false;
-				ModeOption.SelectedIndex = 0;
+				rg_79_1.Enabled = false;
+				rg_79_1.SelectedIndex = 0;
 			}
 		}
 

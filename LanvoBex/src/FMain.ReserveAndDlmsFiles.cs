@@ -395,7 +395,7 @@ namespace LanvoBex
             // that they stay the same length.
             SmartMap.Bl_E.LBD.RemoveAt(ind);
             SmartMap.Bl_E.BD_Count--;
-            DatabaseCountSpin.Value = SmartMap.Bl_E.BD_Count;
+            C_BD.Value = SmartMap.Bl_E.BD_Count;
             c_BD_Selector.SelectedIndex = -1;
 
             foreach (DataRow r in Data.BD.Select("Ind=" + ind)) Data.BD.Rows.Remove(r);
@@ -418,15 +418,15 @@ namespace LanvoBex
             // The device configuration allows at most 32 databases. The counter and the map's list
             // are raised here (b_BD_Del removes from both); the table row is made when the new
             // database is selected.
-            if (DatabaseCountSpin.Value + 1 > 32)
+            if (C_BD.Value + 1 > 32)
             {
                 MessageBox.Show("Нельзя создавать больше 32 баз");
                 return;
             }
-            if (MessageBox.Show("Добавить базу №" + (DatabaseCountSpin.Value + 1).ToString() + "?", "Добавление БД",
+            if (MessageBox.Show("Добавить базу №" + (C_BD.Value + 1).ToString() + "?", "Добавление БД",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             SmartMap.Bl_E.LBD.Add(new Map.BD { Ind = SmartMap.Bl_E.BD_Count++ });
-            DatabaseCountSpin.Value++;
+            C_BD.Value++;
         }
 
         private void b_Jur_Add_Click(object sender, EventArgs e)

@@ -18,7 +18,7 @@ namespace LanvoBex
                 {
                     ch_EnableDistrib.Checked = SmartMap.Bl_0.len_f > 0;
                     ch_EnableIniCom.Checked = SmartMap.Bl_F.BP_Active_ICO != 0;
-                    CycleUnitBox.SelectedIndex = (int)SmartMap.Bl_F.BasePeriod;
+                    F0_1.SelectedIndex = (int)SmartMap.Bl_F.BasePeriod;
                     
                     // The combo items are boxed ints, so the lookup must use an int value; a
                     // stored count not in the list falls back to the first entry and warns instead
@@ -493,15 +493,15 @@ namespace LanvoBex
                 {
                     // Keeps the selector holding exactly one entry per database, labelled from 1,
                     // and clears the selection, since the old index may no longer exist.
-                    if ((int)DatabaseCountSpin.Value > (c_BD_Selector.Properties.Items).Count)
+                    if ((int)C_BD.Value > (c_BD_Selector.Properties.Items).Count)
                     {
-                        for (int i = (c_BD_Selector.Properties.Items).Count; i < (int)DatabaseCountSpin.Value; i++)
+                        for (int i = (c_BD_Selector.Properties.Items).Count; i < (int)C_BD.Value; i++)
                             c_BD_Selector.Properties.Items.Add((i + 1).ToString());
                     }
                     else
-                        if ((int)DatabaseCountSpin.Value < (c_BD_Selector.Properties.Items).Count)
+                        if ((int)C_BD.Value < (c_BD_Selector.Properties.Items).Count)
                         {
-                            for (int i = (c_BD_Selector.Properties.Items).Count; i > (int)DatabaseCountSpin.Value; i--)
+                            for (int i = (c_BD_Selector.Properties.Items).Count; i > (int)C_BD.Value; i--)
                                 c_BD_Selector.Properties.Items.Remove(c_BD_Selector.Properties.Items[i - 1]);
                         }
                     c_BD_Selector.SelectedIndex = -1;
